@@ -1,0 +1,503 @@
+using System;
+using System.Collections.Generic;
+using System.Collections.ObjectModel;
+using System.Linq;
+using System.Threading.Tasks;
+
+using Xamarin.Forms;
+using Xamarin.Forms.Xaml;
+
+using SegmentedControl.FormsPlugin.Abstractions;
+using Acr.UserDialogs;
+using Newtonsoft.Json;
+using Newtonsoft.Json.Linq;
+using Flurl;
+using Flurl.Http;
+
+using Solritra.Common;
+using Solritra.Model;
+
+using Attribute = Solritra.Model.Attribute;
+using ValueChangedEventArgs = SegmentedControl.FormsPlugin.Abstractions.ValueChangedEventArgs;
+using Microsoft.Azure.Mobile.Analytics;
+
+namespace Solritra
+{
+	[XamlCompilation(XamlCompilationOptions.Compile)]
+	public partial class WikiSearchPage : BasePage
+	{
+		List<Article> articles;
+		List<SpecificationAttributeOption> activeIngredients;
+		ObservableCollection<Product> products;
+		List<Manufacturer> registrants;
+		List<SelectListItem> searchFilters;
+		string bgColor = "White";
+		string selectedColor = "#327515";
+		string filterSelectedColor = "#1f490d";
+		public WikiSearchPage()
+		{
+			InitializeComponent();
+			mainSearchBar.Placeholder = $"{AppResources.Search} {AppResources.Here}";
+
+			tab.ValueChanged += OnTabChanged;
+			subTab.ValueChanged += OnSubTabChanged;
+
+			BackgroundColor = Color.FromHex(bgColor);
+			tab.BackgroundColor = Color.FromHex(bgColor);
+			tab.TintColor = Color.FromHex(selectedColor);
+			tab.SelectedTextColor = Color.White;
+			subTab.BackgroundColor = Color.FromHex(bgColor);
+			subTab.TintColor = Color.FromHex(selectedColor);
+			subTab.SelectedTextColor = Color.White;
+
+			searchFilters = new List<SelectListItem>();
+
+			searchFilters.Add(new SelectListItem { Name = AppResources.Crop, Description = "search_crop", BackgroundColor = selectedColor, ForegroundColor = bgColor, IsChecked = true });
+			searchFilters.Add(new SelectListItem { Name = AppResources.Symptoms, Description = "search_symptoms", BackgroundColor = bgColor, ForegroundColor = filterSelectedColor });
+			searchFilters.Add(new SelectListItem { Name = AppResources.Pest, Description = "search_pest", BackgroundColor = bgColor, ForegroundColor = filterSelectedColor });
+			searchFilters.Add(new SelectListItem { Name = AppResources.Disease, Description = "search_disease", BackgroundColor = bgColor, ForegroundColor = filterSelectedColor });
+			searchFilters.Add(new SelectListItem { Name = AppResources.ActiveIngredient, Description = "search_ai", BackgroundColor = bgColor, ForegroundColor = filterSelectedColor });
+			searchFilters.Add(new SelectListItem { Name = AppResources.Product, Description = "search_product", BackgroundColor = bgColor, ForegroundColor = filterSelectedColor });
+			searchFilters.Add(new SelectListItem { Name = AppResources.Registrant, Description = "search_registrant", BackgroundColor = bgColor, ForegroundColor = filterSelectedColor });
+			// The blank eighth entry only pads the list to a whole number of four-column rows;
+			// SetSelectedFilter ignores it because its Name is empty, so it can never become the
+			// checked filter.
+			searchFilters.Add(new SelectListItem { Name = "", Description = "", BackgroundColor = bgColor, ForegroundColor = filterSelectedColor });
+
+			FourColumnList<SelectListItem> allFilters = new FourColumnList<SelectListItem>(searchFilters);
+
+			searchFilterListView.ItemsSource = allFilters.ModelPairs;
+		}
+
+		protected override async void OnAppearing()
+		{
+			base.OnAppearing();
+
+			try
+			{
+				UserDialogs.Instance.ShowLoading(null, null);
+
+				if (currentUser == null)
+				{
+					Customer result = await GetCurrentUser();
+
+					BasePage.currentUser = result;
+				}
+			}
+			catch (Exception e)
+			{
+				HandleException(e);
+			}
+			finally
+			{
+				UserDialogs.Instance.HideLoading();
+			}
+		}
+
+		void OnSearch(object sender, EventArgs e)
+		{
+			try
+			{
+				var model = new WikiSearchModel();
+				model.Keyword = mainSearchBar.Text?.Trim();
+
+				// Exactly one filter is checked at all times: the constructor checks Crop and
+				// SetSelectedFilter unchecks the old one before checking the new. Find would
+				// return null if none were checked, and Name would then throw.
+				string category = searchFilters.Find(s => s.IsChecked).Name;
+
+				// The category is matched by its localized display name, so these flags depend on
+				// the Name values in searchFilters staying equal to the same AppResources strings.
+				model.SearchCrop = category.Equals(AppResources.Crop);
+				model.SearchSymptom = category.Equals(AppResources.Symptoms);
+				model.SearchPest = category.Equals(AppResources.Pest);
+				model.SearchDisease = category.Equals(AppResources.Disease);
+				model.SearchActiveIngredients = category.Equals(AppResources.ActiveIngredient);
+				model.SearchProduct = category.Equals(AppResources.Product);
+				model.SearchRegistrant = category.Equals(AppResources.Registrant);
+
+				if (string.IsNullOrEmpty(model.Keyword))
+				{
+					DisplayAlert("", $"{AppResources.PleaseEnter} {AppResources.Keyword}", "OK");
+					return;
+				}
+
+				// Only reachable if the checked name matches none of the seven categories; the
+				// blank padding entry is never checked, so this is a guard rather than a normal
+				// path.
+				if (!model.SearchCrop && !model.SearchPest && !model.SearchDisease &&
+					!model.SearchActiveIngredients && !model.SearchRegistrant && !model.SearchProduct
+				   && !model.SearchSymptom)
+				{
+					DisplayAlert("", $"{AppResources.PleaseSelect} {AppResources.Category}", "OK");
+					return;
+				}
+
+				//Track search event
+				string analyticsEvent = "KB Search";
+				Dictionary<string, string> analyticsProps = new Dictionary<string, string>();
+				analyticsProps.Add("Category", category);
+				analyticsProps.Add("Keyword", model.Keyword);
+				Analytics.TrackEvent(analyticsEvent, analyticsProps);
+
+				Navigation.PushAsync(new WikiSearchResultPage(model));
+			}
+			catch (Exception ex)
+			{
+				HandleException(ex);
+			}
+		}
+
+		async void OnTabChanged(object sender, EventArgs e)
+		{
+			var tab = sender as SegmentedControl.FormsPlugin.Abstractions.SegmentedControl;
+			searchLayout.IsVisible = false;
+			subTabLayout.IsVisible = false;
+			subSearchBarFrame.IsVisible = false;
+
+			cropListView.IsVisible = false;
+			articleListView.IsVisible = false;
+			activeIngredientListView.IsVisible = false;
+			productListView.IsVisible = false;
+			registrantListView.IsVisible = false;
+
+			int selectedSegment = tab.SelectedSegment;
+
+			switch (selectedSegment)
+			{
+				default:
+					searchLayout.IsVisible = true;
+					break;
+				case 1:
+					// Resetting to the Crop sub-tab means returning to this tab always starts on
+					// crops; the crop list is then loaded directly below.
+					this.subTab.SelectedSegment = 0;
+					subTabLayout.IsVisible = true;
+
+					await GetCrops();
+					cropListView.IsVisible = true;
+					break;
+			}
+
+		}
+
+		async void OnSubTabChanged(object sender, EventArgs e)
+		{
+			// Setting subTab.SelectedSegment from OnTabChanged raises this handler; returning
+			// while the sub-tab layout is hidden stops catalogues loading on the first tab.
+			if (!subTabLayout.IsVisible)
+				return;
+			
+			var segementControl = sender as SegmentedControl.FormsPlugin.Abstractions.SegmentedControl;
+			cropListView.IsVisible = false;
+			articleListView.IsVisible = false;
+			productListView.IsVisible = false;
+			activeIngredientListView.IsVisible = false;
+			registrantListView.IsVisible = false;
+
+			subSearchBarFrame.IsVisible = true;
+			// Clearing the filter text raises TextChanged with an empty value, which
+			// SubSearchBar_TextChanged ignores, so the newly loaded catalogue is shown unfiltered.
+			subSearchBar.Text = "";
+
+			string selectedTabName = "";
+			switch (segementControl.SelectedSegment)
+			{
+				case 0:
+					selectedTabName = "Crop";
+					subSearchBarFrame.IsVisible = false;
+					cropListView.IsVisible = true;
+					await GetCrops();
+					break;
+				case 1:
+					selectedTabName = "Pest";
+					articleListView.IsVisible = true;
+					await GetArticles(1);
+					break;
+				case 2:
+					selectedTabName = "Disease";
+					articleListView.IsVisible = true;
+					await GetArticles(2);
+					break;
+				case 3:
+					selectedTabName = "AI";
+					activeIngredientListView.IsVisible = true;
+					await GetActiveIngredients();
+					break;
+				case 4:
+					selectedTabName = "Products";
+
+					productListView.IsVisible = true;
+					await GetProducts();
+					break;
+				case 5:
+					selectedTabName = "Registrant";
+					registrantListView.IsVisible = true;
+					await GetRegistrants();
+					break;
+			}
+			// Segment 0 (Crop) is not tracked as a catalogue view; only the other sub-tabs raise
+			// "KB View Catalogue".
+			if(segementControl.SelectedSegment > 0)
+			{
+				string analyticsEvent = "KB View Catalogue";
+				Dictionary<string, string> analyticsProps = new Dictionary<string, string>();
+				analyticsProps.Add("Tab", selectedTabName);
+				Analytics.TrackEvent(analyticsEvent, analyticsProps);
+			}
+		}
+
+		void Handle_ItemSelected(object sender, Xamarin.Forms.SelectedItemChangedEventArgs e)
+		{
+			var lv = (ListView)sender;
+			// Clearing the selection lets the same cell be tapped again and keeps no row
+			// highlighted.
+			lv.SelectedItem = null;
+		}
+
+		public void SetSelectedFilter(SelectListItem selectedFilter)
+		{
+			// Empty Name marks the padding cell, so tapping it leaves the current filter
+			// unchanged.
+			if (string.IsNullOrEmpty(selectedFilter.Name))
+				return;
+			
+			// The previous filter is reset before the new one is marked, so if the same item is
+			// tapped it ends up checked again.
+			SelectListItem currentlySelected = searchFilters.Find(s => s.IsChecked);
+			currentlySelected.IsChecked = false;
+			currentlySelected.BackgroundColor = bgColor;
+			currentlySelected.ForegroundColor = filterSelectedColor;
+
+			selectedFilter.IsChecked = true;
+			selectedFilter.BackgroundColor = filterSelectedColor;
+			selectedFilter.ForegroundColor = bgColor;
+
+		}
+
+		private async Task GetCrops()
+		{
+			try
+			{
+				UserDialogs.Instance.ShowLoading(null, null);
+				// An empty faq_provider is sent as an empty query value; NullValueHandling.Remove
+				// only drops nulls.
+				string isVeg = "";
+
+				var algoliaHits = await $"{Config.baseUrl}/api/".AppendPathSegment("categories")
+					 .SetQueryParams(new
+					 {
+						 page = 1,
+						 published = "published",
+						 faq_provider = isVeg,
+						 translation_id = Config.LanguageID
+					 }, Flurl.NullValueHandling.Remove)
+					 .WithOAuthBearerToken(Config.AccessToken)
+					 .GetStringAsync();
+				string convertedString = algoliaHits;
+				JObject jsonResponse = JsonConvert.DeserializeObject<JObject>(convertedString);
+
+				if (jsonResponse["categories"] != null)
+				{
+					var lists = JsonConvert.DeserializeObject<List<Category>>(jsonResponse["categories"].ToString());
+
+					// With an empty result the previous ItemsSource is kept rather than cleared.
+					if (lists.Count > 0)
+					{
+						ThreeColumnList<Category> threeColumn = new ThreeColumnList<Category>(lists);
+
+						cropListView.ItemsSource = threeColumn.ModelPairs;
+
+					}
+				}
+			}
+			catch (Exception ex)
+			{
+				HandleException(ex);
+			}
+			finally
+			{
+				UserDialogs.Instance.HideLoading();
+			}
+		}
+
+		private async Task GetArticles(int wikiCategoryId)
+		{
+			try
+			{
+				UserDialogs.Instance.ShowLoading(null, null);
+				// The list is cleared first so that a failed or empty load does not leave the
+				// other wiki category's articles on screen.
+				articleListView.ItemsSource = null;
+				string word = "";
+				var algoliaHits = await $"{Config.baseUrl}/api/wiki/".AppendPathSegment("articles")
+					 .SetQueryParams(new
+					 {
+						 loadBodyInResponse = true,
+						 translation_id = Config.LanguageID,
+						 word = word,
+						 sortExpression = ProductSortingEnum.NameAsc,
+						 wikicategory_id = wikiCategoryId
+					 }, Flurl.NullValueHandling.Remove)
+					 .WithOAuthBearerToken(Config.AccessToken)
+					 .GetStringAsync();
+				string convertedString = algoliaHits;
+				// The cached list is reused by SubSearchBar_TextChanged for filtering, so it
+				// reflects whichever of Pest (1) or Disease (2) was loaded last.
+				articles = JsonConvert.DeserializeObject<List<Article>>(convertedString);
+
+				if (articles.Count > 0)
+				{
+					ThreeColumnList<Article> threeColumn = new ThreeColumnList<Article>(articles);
+
+					articleListView.ItemsSource = threeColumn.ModelPairs;
+				}
+			}
+			catch (Exception ex)
+			{
+				HandleException(ex);
+			}
+			finally
+			{
+				UserDialogs.Instance.HideLoading();
+			}
+		}
+
+		private async Task GetActiveIngredients()
+		{
+			// Unlike the other loaders this has no try/catch or loading dialog, so a request or
+			// parse failure propagates to the async void caller.
+			var algoliaHits = await $"{Config.baseUrl}/api/".AppendPathSegment("activeingredient")
+				 .SetQueryParams(new
+				 {
+					 translation_id = Config.LanguageID
+				 }, Flurl.NullValueHandling.Remove)
+				 .WithOAuthBearerToken(Config.AccessToken)
+				 .GetStringAsync();
+			string convertedString = algoliaHits;
+			activeIngredients = JsonConvert.DeserializeObject<List<SpecificationAttributeOption>>(convertedString);
+
+			if (activeIngredients.Count > 0)
+			{
+				ThreeColumnList<SpecificationAttributeOption> threeColumn = new ThreeColumnList<SpecificationAttributeOption>(activeIngredients);
+
+				activeIngredientListView.ItemsSource = threeColumn.ModelPairs;
+			}
+		}
+
+		private async Task GetProducts()
+		{
+			try
+			{
+				UserDialogs.Instance.ShowLoading(null, null);
+
+				var algoliaHits = await $"{Config.baseUrl}/api/".AppendPathSegment("products")
+					 .SetQueryParams(new
+					 {
+						 page = 1,
+						 published = "published",
+						 translation_id = Config.LanguageID
+					 })
+					 .WithOAuthBearerToken(Config.AccessToken)
+					 .GetStringAsync();
+				string convertedString = algoliaHits;
+				JObject jsonResponse = JsonConvert.DeserializeObject<JObject>(convertedString);
+
+				// Products are read from the "products" property of the response object, so a
+				// response without it throws here and is only written to the console.
+				products = JsonConvert.DeserializeObject<ObservableCollection<Product>>(jsonResponse["products"].ToString());
+
+
+				if (products.Count > 0)
+				{
+					foreach (var product in products)
+					{
+						// Each product is prepared before binding so the cells show the prepared
+						// fields; filtered lists reuse these same prepared instances.
+						PrepareProductModel(product);
+					}
+
+					TwoColumnList<Product> threeColumn = new TwoColumnList<Product>(products);
+
+					productListView.ItemsSource = threeColumn.ModelPairs;
+
+					// The empty-state label is hidden and collapsed to zero height once any
+					// product is shown.
+					noProductLabel.IsVisible = false;
+					noProductLabel.HeightRequest = 0;
+				}
+			}
+			catch (Exception ex)
+			{
+
+				Console.WriteLine("Wiki Search Page Error:");
+				Console.WriteLine(ex.Message);
+			}
+			finally
+			{
+				UserDialogs.Instance.HideLoading();
+			}
+
+		}
+
+		private async Task GetRegistrants()
+		{
+			// No separator is added between "config" and the appended segment only if Flurl
+			// inserts one; AppendPathSegment adds a slash, giving .../api/config/manufacturers.
+			var algoliaHits = await $"{Config.baseUrl}/api/config".AppendPathSegment("manufacturers")
+				 .SetQueryParams(new
+				 {
+					 translation_id = Config.LanguageID,
+				 }, Flurl.NullValueHandling.Remove)
+				 .WithOAuthBearerToken(Config.AccessToken)
+				 .GetStringAsync();
+			string convertedString = algoliaHits;
+			registrants = JsonConvert.DeserializeObject<List<Manufacturer>>(convertedString);
+
+			if (registrants.Count > 0)
+			{
+				ThreeColumnList<Manufacturer> threeColumn = new ThreeColumnList<Manufacturer>(registrants);
+
+				registrantListView.ItemsSource = threeColumn.ModelPairs;
+			}
+		}
+
+		void SubSearchBar_TextChanged(object sender, Xamarin.Forms.TextChangedEventArgs e)
+		{
+			// An empty filter returns early, so deleting the text leaves the last filtered view
+			// rather than restoring the full list.
+			if (string.IsNullOrEmpty(e.NewTextValue))
+				return;
+
+			switch (subTab.SelectedSegment)
+			{
+				case 1:
+				case 2:
+					articleListView.ItemsSource = null;
+					// Matching is a case-insensitive substring test on trimmed input; e.g. " Rus"
+					// matches the title "Leaf Rust". A null Title would throw here.
+					IEnumerable<Article> articleList = articles.Where(c => c.Title.ToLower().Contains(e.NewTextValue.ToLower().Trim()));
+					articleListView.ItemsSource = new ThreeColumnList<Article>(articleList.ToList()).ModelPairs;
+					break;
+				case 3:
+					activeIngredientListView.ItemsSource = null;
+					IEnumerable<Model.SpecificationAttributeOption> activeIngredientList = activeIngredients.Where(c => c.Name.ToLower().Contains(e.NewTextValue.ToLower().Trim()));
+					activeIngredientListView.ItemsSource = new ThreeColumnList<Model.SpecificationAttributeOption>(activeIngredientList.ToList()).ModelPairs;
+					break;
+				case 4:
+					productListView.ItemsSource = null;
+					// The filtered set is wrapped in a new collection so the cached products list
+					// is never changed by filtering.
+					IEnumerable<Product> productList = products.Where(c => c.name.ToLower().Contains(e.NewTextValue.ToLower().Trim()));
+					ObservableCollection<Product> p = new ObservableCollection<Product>(productList);
+					productListView.ItemsSource = new TwoColumnList<Product>(p).ModelPairs;
+					break;
+				case 5:
+					registrantListView.ItemsSource = null;
+					IEnumerable<Model.Manufacturer> registrantList = registrants.Where(c => c.Name.ToLower().Contains(e.NewTextValue.ToLower().Trim()));
+					registrantListView.ItemsSource = new ThreeColumnList<Model.Manufacturer>(registrantList.ToList()).ModelPairs;
+					break;
+			}
+		}
+	}
+}

@@ -1,0 +1,38 @@
+using Flurl;
+using Flurl.Http;
+using Solritra.Globals;
+using Xamarin.Forms;
+using Xamarin.Forms.Xaml;
+using Plugin.Settings;
+using Plugin.Settings.Abstractions;
+using Acr.UserDialogs;
+using Newtonsoft.Json;
+using System.Net.Http;
+
+using Net = System.Net;
+using PT = System.Threading.Tasks;
+using Col = System.Collections.Generic;
+using System.Net.Http.Headers;
+
+using Solritra.Common;
+
+namespace Solritra
+{
+	public partial class WikiSearchResultPage : BasePage
+	{
+		private sealed partial class es
+		{
+#pragma warning disable 169
+			/// <summary>
+			/// Values handed down from the enclosing parent scope, stored untyped as objects, so
+			/// readers must cast each element back to its expected type.
+			/// </summary>
+			internal object[] parentValues;
+			/// <summary>
+			/// Reference back to the owning page.
+			/// </summary>
+			internal WikiSearchResultPage root;
+#pragma warning restore 169
+		}
+	}
+}

@@ -1,0 +1,22 @@
+using Java.Net;
+using Plugin.Settings;
+using Solritra.Common;
+using Solritra.Services;
+using Solritra.Translation;
+using Xamarin.Forms;
+using Solritra.Core;
+
+namespace Solritra
+{
+    public partial class WikiSearchResultPage : BasePage
+    {
+        /// <summary>
+        /// Layout and bindings come from the XAML; this constructor sets no binding context.
+        /// </summary>
+        public WikiSearchResultPage()
+        {
+            // Must run first: it builds the controls declared in the XAML, including ResultList.
+            InitializeComponent();
+        }
+    }
+}
