@@ -2,8 +2,6 @@ using Acr.UserDialogs;
 using System;
 using System.Collections.Generic;
 using Solritra.Common;
-using Solritra.Models;
-using Solritra.Services;
 using Solritra.Translation;
 using Xamarin.Forms.Xaml;
 

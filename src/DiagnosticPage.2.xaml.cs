@@ -11,7 +11,6 @@ using FormsPlugin.Iconize;
 using Rg.Plugins.Popup.Services;
 using Plugin.Settings;
 using Plugin.Settings.Abstractions;
-using Plugin.CurrentActivity;
 using System.Linq;
 using Newtonsoft.Json.Linq;
 using Newtonsoft.Json;

@@ -1,5 +1,3 @@
-using Android.Support.V7.Widget;
-using Android.Widget;
 using FFImageLoading.Forms;
 using Flurl;
 using Flurl.Http;
@@ -7,7 +5,6 @@ using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using Plugin.Media.Abstractions;
 using System;
-using static Android.Views.View;
 using System.IO;
 using System.Threading.Tasks;
 using Xamarin.Forms;

@@ -10,7 +10,6 @@ using Flurl.Http;
 using Rg.Plugins.Popup.Extensions;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
-using Plugin.CurrentActivity;
 using Plugin.Settings;
 using Rg.Plugins.Popup.Services;
 using Solritra.Common;

@@ -8,14 +8,12 @@ using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Linq;
 using System.Threading.Tasks;
-using Solritra.Helpers;
 using Solritra.Common;
 using Solritra.Model;
 using Solritra.Translation;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 using Xamarin.Forms.Internals;
-using Solritra.ShoppingCart;
 
 namespace Solritra
 {

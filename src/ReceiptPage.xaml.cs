@@ -7,7 +7,6 @@ using Flurl;
 using Flurl.Http;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
-using Solritra.Commerce;
 using Solritra.Common;
 using Solritra.Model;
 using Solritra.Translation;

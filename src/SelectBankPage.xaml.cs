@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using Solritra.Common;
-using Solritra.Interface;
 using Solritra.Translation;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;

@@ -1,8 +1,6 @@
 using Solritra.Common;
-using Solritra.Common.Model;
 using Solritra.Model;
 using FFImageLoading.Forms;
-using Solritra.Service;
 
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;

@@ -1,8 +1,4 @@
-using Solritra.Api;
 using Solritra.Common;
-using Solritra.Dialog;
-using Solritra.Helpers;
-using Solritra.Services;
 using Xamarin.Forms;
 
 namespace Solritra

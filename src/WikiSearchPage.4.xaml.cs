@@ -1,7 +1,5 @@
 using FFImageLoading.Forms;
 using Solritra.Common;
-using Solritra.Controls;
-using Solritra.Services;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 

@@ -1,6 +1,5 @@
 using Flurl;
 using Flurl.Http;
-using Solritra.Globals;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 using Plugin.Settings;

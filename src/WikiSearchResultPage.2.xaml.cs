@@ -11,7 +11,6 @@ using System.Threading.Tasks;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using Xamarin.Forms.Xaml;
-using Com.ViewPagerIndicator;
 using Microsoft.Azure.Mobile.Analytics;
 using Flurl;
 using CarouselView.FormsPlugin.Abstractions;

@@ -1,10 +1,7 @@
-using Java.Net;
 using Plugin.Settings;
 using Solritra.Common;
-using Solritra.Services;
 using Solritra.Translation;
 using Xamarin.Forms;
-using Solritra.Core;
 
 namespace Solritra
 {

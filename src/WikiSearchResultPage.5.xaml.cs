@@ -3,7 +3,6 @@ using System.Collections.ObjectModel;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 using Solritra.Common;
-using Solritra.Helpers;
 using Solritra.Model;
 using Xamarin.Forms.Internals;
 using System.Runtime.CompilerServices;
