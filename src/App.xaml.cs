@@ -20,6 +20,7 @@ namespace Solritra
     {
         public static double ScreenHeight;
         public static double ScreenWidth;
+        public const string shopURL = Config.DOMAIN;
 
         public App()
         {

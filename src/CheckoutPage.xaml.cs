@@ -19,7 +19,7 @@ namespace Solritra
 {
     public partial class CheckoutPage : BasePage
     {
-        private ObservableCollection<ShoppingCartItem> cartItems;
+        private new ObservableCollection<ShoppingCartItem> cartItems;
         private Address selectedAddress;
         private SelectListItem selectedBank;
         private Model.CheckoutShippingMethodModel.ShippingMethodModel selectedShippingMethod;

@@ -20,6 +20,9 @@ namespace Solritra
 
         public const string DOMAIN = "https://b2b.store.example";
 
+        // The server's address under the names the pages read it by.
+        public const string ServerUrl = DOMAIN, baseUrl = DOMAIN, BaseURL = DOMAIN, BaseURLExternal = DOMAIN, WEB_API_URL_V3 = DOMAIN, ApiLink = DOMAIN + "/api";
+
         public const int COUNTRY_ID = 52;
 
         public const string FORUM_URL = "http://forum.example/forum/";
@@ -33,6 +36,8 @@ namespace Solritra
 
         public const int KB_CATEGORY_PEST = 1;
         public const int KB_CATEGORY_DISEASE = 2;
+
+        public enum WikiArticleType { Pest = KB_CATEGORY_PEST, Disease = KB_CATEGORY_DISEASE }
 
         public const int LISTING_DISPLAY_LIMIT = 8;
 

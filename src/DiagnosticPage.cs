@@ -4,6 +4,26 @@ using Solritra.Common;
 
 namespace Solritra {
 	public partial class DiagnosticPage: global::Solritra.Common.BasePage {
+		// The form's controls, created by InitializeComponent (DiagnosticPage.3.xaml.cs).
+		Label totalImageLabel, imageLabel1, imageLabel2, imageLabel3, imageLabel4, imageLabel5, imageLabel6;
+		StackLayout photoLayout, farmingMethodLayout, farmConditionLayout, chemicalElementLayout, waterLayout, soilIndicationLayout, culturePracticeLayout;
+		Image image1, image2, image3, image4, image5, image6;
+		DatePicker startDateEntry, datePicker;
+		CustomPicker farmingMethodPicker1, farmingMethodPicker2, farmingMethodPicker3, farmingMethodPicker4, farmConditionPicker1, farmConditionPicker2,
+			waterPicker1, waterPicker2, waterPicker3, waterPicker4, soilIndicationPicker1, soilIndicationPicker2, soilIndicationPicker3, soilIndicationPicker4,
+			culturePracticePicker1, culturePracticePicker2, culturePracticePicker3, culturePracticePicker4;
+		Entry farmingMethodEntry, phEntry, ecEntry, entryN, entryP, entryK, entryCa, entryMg, entryS, entryB, entryFe, entryMn, entryZn, entryCu, entryMo, entryCl, entryNa,
+			waterEntry, soilIndicatorEntry, brandEntry, culturePracticeEntry;
+		global::AsNum.XFControls.RadioGroup concentrationFactorRadioGroup;
+
+		Category selectedCrop;
+		// Deepest level chosen in each section; the message lists pickers 1 to this level.
+		int lastFarmingMethodLevel, lastFarmConditionLevel, lastWaterLevel, lastSoilIndicatorLevel, lastCulturePracticeLevel;
+		// Photo slot id ("1" to "6") to the picture's local file, attached to the message.
+		System.Collections.Generic.Dictionary<string, string> imageList = new System.Collections.Generic.Dictionary<string, string>();
+		SelectListItem selectedMeasurementUnit = new SelectListItem();
+		string selectedImageId;
+
 		/// <summary>
 		/// Runtime path: LoadFromXaml builds the page from its XAML at run time. Each named element
 		/// is then looked up by the x:Name string, so a renamed element in the XAML leaves its
@@ -92,7 +112,7 @@ namespace Solritra {
 		/// Each presenter gets its own NameScope, so names inside the template do not clash with
 		/// names on the page. Width is fixed at 200 device-independent units.
 		/// </summary>
-		static object LoadFirstPresenterTemplate () {
+		static object CreateUnselectedRadioItem () {
 			global::Xamarin.Forms.ContentPresenter presenter = new global::Xamarin.Forms.ContentPresenter ();
 			global::Xamarin.Forms.Internals.NameScope.SetNameScope (presenter, new global::Xamarin.Forms.Internals.NameScope ());
 			presenter.SetValue (global::Xamarin.Forms.VisualElement.WidthRequestProperty, 200d);
@@ -103,7 +123,7 @@ namespace Solritra {
 		/// Same as the first presenter template: a separate name scope and a 200 unit width
 		/// request.
 		/// </summary>
-		static object LoadSecondPresenterTemplate () {
+		static object CreateSelectedRadioItem () {
 			global::Xamarin.Forms.ContentPresenter presenter = new global::Xamarin.Forms.ContentPresenter ();
 			global::Xamarin.Forms.Internals.NameScope.SetNameScope (presenter, new global::Xamarin.Forms.Internals.NameScope ());
 			presenter.SetValue (global::Xamarin.Forms.VisualElement.WidthRequestProperty, 200d);

@@ -1,4 +1,6 @@
 using System;
+using System.Reflection;
+using System.Threading.Tasks;
 
 using Xamarin.Forms;
 
@@ -7,11 +9,84 @@ using Solritra.Clinic;
 using Solritra.Translation;
 
 using Acr.UserDialogs;
+using Plugin.Media;
+using Plugin.Media.Abstractions;
+using Rg.Plugins.Popup.Services;
 
 namespace Solritra
 {
     public partial class DiagnosticPage : BasePage
     {
+        public DiagnosticPage(Category crop)
+        {
+            InitializeComponent();
+
+            // The form is built in code, so each control field is registered under its own name,
+            // as XAML would, for the FindByName lookups of the message and the photo slots.
+            var names = new Xamarin.Forms.Internals.NameScope();
+            Xamarin.Forms.Internals.NameScope.SetNameScope(this, names);
+            foreach (var field in typeof(DiagnosticPage).GetFields(BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+                if (field.GetValue(this) is Element element)
+                    ((Xamarin.Forms.Internals.INameScope)names).RegisterName(field.Name, element);
+
+            selectedCrop = crop;
+            SetWater();
+            SetSoilIndicator();
+            SetCulturePractice();
+            concentrationFactorRadioGroup.PropertyChanged += OnRadioGroupPropertyChanged;
+            chemicalElementLayout.BindingContext = selectedMeasurementUnit;
+        }
+
+        async void OnUpload(object sender, EventArgs e)
+        {
+            // StyleId "1".."6" on each photo cell maps to image1..image6 and imageLabel1..imageLabel6.
+            selectedImageId = ((StackLayout)sender).StyleId;
+            await PopupNavigation.Instance.PushAsync(new ChoosePicturePopup());
+        }
+
+        public async Task SetPictureByAction(string action)
+        {
+            try
+            {
+                MediaFile file = null;
+                if (action == AppResources.TakePicture)
+                {
+                    await CrossMedia.Current.Initialize();
+
+                    if (!CrossMedia.Current.IsCameraAvailable || !CrossMedia.Current.IsTakePhotoSupported)
+                    {
+                        await DisplayAlert(AppResources.NoCamera, AppResources.CameraNotSupported, "OK");
+                        return;
+                    }
+
+                    file = await CrossMedia.Current.TakePhotoAsync(new StoreCameraMediaOptions { PhotoSize = PhotoSize.Medium, CompressionQuality = 60 });
+                }
+                else if (action == AppResources.ChooseFromGallery)
+                {
+                    if (!CrossMedia.Current.IsPickPhotoSupported)
+                    {
+                        await DisplayAlert(AppResources.PhotoNotSupported, AppResources.NoPermissionForPhoto, "OK");
+                        return;
+                    }
+
+                    file = await CrossMedia.Current.PickPhotoAsync(new PickMediaOptions { PhotoSize = PhotoSize.Medium, CompressionQuality = 60 });
+                }
+
+                if (file == null)
+                    return;
+
+                // The file stays on the device; OnSubmit attaches it from this path.
+                imageList[selectedImageId] = file.Path;
+                photoLayout.FindByName<Image>($"image{selectedImageId}").Source = ImageSource.FromFile(file.Path);
+                photoLayout.FindByName<Label>($"imageLabel{selectedImageId}").Text = AppResources.Edit;
+                totalImageLabel.Text = string.Format("{0} ({1}/{2})", AppResources.UploadedPicture, imageList.Count, 6);
+            }
+            catch (Exception ex)
+            {
+                HandleException(ex, "Error");
+            }
+        }
+
         /// <summary>
         /// Call this only once per page. Each call adds the level-1 items again and attaches
         /// another set of Unfocused handlers, so the cascade would run twice.

@@ -319,8 +319,7 @@ namespace Solritra
                     .WithOAuthBearerToken(Config.AccessToken)
                     .DeleteAsync();
 
-                // Unlike Save, the reloaded user is not assigned to currentUser here.
-                await GetCurrentUser();
+                currentUser = await GetCurrentUser();
 
                 await DisplayAlert("", AppResources.ProfileUpdated, "OK");
                 await Navigation.PopAsync();

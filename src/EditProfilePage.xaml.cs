@@ -111,7 +111,7 @@ namespace Solritra
                     customer = currentUser
                 };
 
-                var data = JsonConvert.SerializeObject(customer, Formatting.Indented, new JsonSerializerSettings { NullValueHandling = NullValueHandling.Ignore });
+                var data = JsonConvert.SerializeObject(customer, Formatting.Indented, new JsonSerializerSettings { NullValueHandling = Newtonsoft.Json.NullValueHandling.Ignore });
 
                 string json = await "https://b2b.store.example"
             .AppendPathSegment("api")

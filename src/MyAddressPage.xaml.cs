@@ -38,10 +38,10 @@ namespace Solritra
                 emptyLabel.IsVisible = true;
 
                 //not update, load current user address
+                addressListView.ItemsSource = currentUser.addresses;
                 if (currentUser.addresses != null && currentUser.addresses.Count > 0)
                 {
                     emptyLabel.IsVisible = false;
-                    addressListView.ItemsSource = currentUser.addresses;
                 }
             }
             catch (Exception ex)

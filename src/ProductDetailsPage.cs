@@ -348,7 +348,7 @@ namespace Solritra
                 var json = JsonConvert.SerializeObject(postitem, Formatting.Indented,
                 new JsonSerializerSettings
                 {
-                    NullValueHandling = NullValueHandling.Ignore,
+                    NullValueHandling = Newtonsoft.Json.NullValueHandling.Ignore,
                 });
 
 

@@ -23,7 +23,7 @@ namespace Solritra {
 			// If a resource provider supplies this XAML, the page loads at run time instead of
 			// running the compiled tree below; the resource id must match the embedded resource
 			// name.
-			if (global::Xamarin.Forms.Internals.ResourceLoader.ResourceProvider != null && global::Xamarin.Forms.Internals.ResourceLoader.ResourceProvider ("Solritra.Droid.Market.ProductImagePage.xaml") != null) {
+			if (global::Xamarin.Forms.Internals.ResourceLoader.ResourceProvider != null && global::Xamarin.Forms.Internals.ResourceLoader.ResourceProvider (typeof(ProductImagePage).Assembly.GetName(), "Solritra.Droid.Market.ProductImagePage.xaml") != null) {
 				__InitComponentRuntime ();
 				return;
 			}

@@ -85,7 +85,7 @@ namespace Solritra
                 // body rather than sending them as explicit nulls.
                 var json = JsonConvert.SerializeObject(root, Formatting.Indented, new JsonSerializerSettings
                 {
-                    NullValueHandling = NullValueHandling.Ignore
+                    NullValueHandling = Newtonsoft.Json.NullValueHandling.Ignore
                 });
 
 				var responseString = await "https://b2b.farmstore.example"

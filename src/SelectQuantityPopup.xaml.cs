@@ -56,7 +56,7 @@ namespace Solritra
                     var label = new Label { Text = attribute.product_attribute_name, VerticalTextAlignment = TextAlignment.Center, InputTransparent = true };
                     grid.Children.Add(label, 0, 0);
 
-                    var radioButtonGroup = new RadioButtonGroup { ClassId = attribute.id.ToString(), DisplayPath = "name", ItemsSource = attribute.attribute_values, ShowRadio = false, VerticalOptions = LayoutOptions.CenterAndExpand, InputTransparent = false};
+                    var radioButtonGroup = new AsNum.XFControls.RadioButtonGroup { ClassId = attribute.id.ToString(), DisplayPath = "name", ItemsSource = attribute.attribute_values, ShowRadio = false, VerticalOptions = LayoutOptions.CenterAndExpand, InputTransparent = false};
                     radioButtonGroup.PropertyChanged += OnRadioButtonPropertyChanged;
                     grid.Children.Add(radioButtonGroup, 1, 0);
 
@@ -117,7 +117,7 @@ namespace Solritra
                 // Only attributes with a selected value go into the cart line. Unselected ones are
                 // left out.
                 var grid = (Grid)this.attributeLayout.Children.FirstOrDefault(c => c.ClassId == attribute.id.ToString());
-                var radioButtonGroup = (RadioButtonGroup)grid.Children.FirstOrDefault(c => c.ClassId == attribute.id.ToString());
+                var radioButtonGroup = (AsNum.XFControls.RadioButtonGroup)grid.Children.FirstOrDefault(c => c.ClassId == attribute.id.ToString());
                 if (radioButtonGroup.SelectedItem != null)
                 {
                     ProductAttributeValue selectedAttributeValue = (ProductAttributeValue)radioButtonGroup.SelectedItem;
@@ -155,7 +155,7 @@ namespace Solritra
                     foreach (var attribute in this.product.attributes)
                     {
                         var grid = (Grid)this.attributeLayout.Children.FirstOrDefault(c => c.ClassId == attribute.id.ToString());
-                        var radioButtonGroup = (RadioButtonGroup)grid.Children.FirstOrDefault(c => c.ClassId == attribute.id.ToString());
+                        var radioButtonGroup = (AsNum.XFControls.RadioButtonGroup)grid.Children.FirstOrDefault(c => c.ClassId == attribute.id.ToString());
                         if (radioButtonGroup.SelectedItem != null)
                         {
                             ProductAttributeValue selectedAttributeValue = (ProductAttributeValue)radioButtonGroup.SelectedItem;
@@ -175,7 +175,7 @@ namespace Solritra
                     item.customer_id = 0;
                     item.shopping_cart_type = "shoppingcart";
                     // Null fields are left out of the request body.
-                    var json = JsonConvert.SerializeObject(new { shopping_cart_item = item }, Newtonsoft.Json.Formatting.Indented, new JsonSerializerSettings { NullValueHandling = NullValueHandling.Ignore });
+                    var json = JsonConvert.SerializeObject(new { shopping_cart_item = item }, Newtonsoft.Json.Formatting.Indented, new JsonSerializerSettings { NullValueHandling = Newtonsoft.Json.NullValueHandling.Ignore });
 
                     var result = await string.Format("{0}/api/", "https://b2b.marketplace.example")
                             .AppendPathSegment("shopping_cart_items")

@@ -37,7 +37,7 @@ namespace Solritra
                  .SetQueryParams(new
                  {
                      customerId = currentUser.id
-                 }, NullValueHandling.Remove)
+                 }, Flurl.NullValueHandling.Remove)
                  .WithOAuthBearerToken(Config.AccessToken)
                  .GetStringAsync();
 

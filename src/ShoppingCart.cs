@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 
 namespace Solritra
 {
@@ -146,5 +147,16 @@ namespace Solritra
     {
         public int id { get; set; }
         public string value { get; set; }
+    }
+
+    public static class ShoppingCartExtensions
+    {
+        /// <summary>
+        /// True when any item's product is shipped (is_ship_enabled), so a shipping method is needed.
+        /// </summary>
+        public static bool RequiresShipping(this IEnumerable<ShoppingCartItem> items)
+        {
+            return items.Any(item => item.product.is_ship_enabled);
+        }
     }
 }

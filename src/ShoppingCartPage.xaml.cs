@@ -261,7 +261,7 @@ namespace Solritra
                     string json = JsonConvert.SerializeObject(cart, Formatting.Indented,
                         new JsonSerializerSettings
                         {
-                            NullValueHandling = NullValueHandling.Ignore
+                            NullValueHandling = Newtonsoft.Json.NullValueHandling.Ignore
                         });
                     var result = await "https://b2b.store.example/api/"
                      .AppendPathSegment("shopping_cart_items")

@@ -146,7 +146,7 @@ namespace Solritra
             {
                 try
                 {
-                    var radioButtonGroup = sender as RadioButtonGroup;
+                    var radioButtonGroup = sender as AsNum.XFControls.RadioButtonGroup;
                     if (radioButtonGroup.SelectedItem != null)
                     {
                         var selectedMeasurementUnit = radioButtonGroup.SelectedItem as SelectListItem;

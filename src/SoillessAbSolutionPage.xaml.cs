@@ -208,8 +208,9 @@ namespace Solritra
             ppmListView2.ItemsSource = _FertilizerPPMList2;
         }
 
-        void PPM_TextChanged(Entry sender, TextChangedEventArgs e)
+        void PPM_TextChanged(object entry, TextChangedEventArgs e)
         {
+            var sender = (Entry)entry;
             decimal newValue;
             if (!string.IsNullOrEmpty(sender.Text) && decimal.TryParse(sender.Text, out newValue))
             {

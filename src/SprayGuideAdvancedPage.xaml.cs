@@ -141,7 +141,7 @@ namespace Solritra
 			{
 				try
 				{
-					var radioGroup = sender as RadioButtonGroup;
+					var radioGroup = sender as AsNum.XFControls.RadioButtonGroup;
 					// ItemsSource have been loaded
 					if (radioGroup.SelectedItem != null)
 					{

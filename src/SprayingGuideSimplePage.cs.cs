@@ -128,7 +128,7 @@ namespace Solritra
             {
                 try
                 {
-                    var rbg = sender as RadioButtonGroup;
+                    var rbg = sender as AsNum.XFControls.RadioButtonGroup;
 
                     if (rbg.SelectedItem != null)
                     {

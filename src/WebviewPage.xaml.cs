@@ -174,7 +174,7 @@ namespace Solritra
             if (commonWebView.CanGoBack)
                 commonWebView.GoBack();
             else
-                Navigation.PopModalAsync();
+                OnCancel(this, EventArgs.Empty);
             return true;
         }
     }

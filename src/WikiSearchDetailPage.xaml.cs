@@ -1,6 +1,5 @@
 using Solritra.Common;
 using Solritra.Model;
-using FFImageLoading.Forms;
 
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;

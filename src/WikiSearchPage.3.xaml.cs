@@ -22,12 +22,12 @@ namespace Solritra
                     Padding = new Thickness(0,0),
                     ColumnSpacing = 1,
                     ColumnDefinitions = {
-                        new ColumnDefinition { Width = new GridLengthTypeConverter ().ConvertFromInvariantString("25*") },
-                        new ColumnDefinition { Width = new GridLengthTypeConverter ().ConvertFromInvariantString("25*") },
-                        new ColumnDefinition { Width = new GridLengthTypeConverter ().ConvertFromInvariantString("25*") },
-                        new ColumnDefinition { Width = new GridLengthTypeConverter ().ConvertFromInvariantString("25*") }
+                        new ColumnDefinition { Width = (GridLength)new GridLengthTypeConverter ().ConvertFromInvariantString("25*") },
+                        new ColumnDefinition { Width = (GridLength)new GridLengthTypeConverter ().ConvertFromInvariantString("25*") },
+                        new ColumnDefinition { Width = (GridLength)new GridLengthTypeConverter ().ConvertFromInvariantString("25*") },
+                        new ColumnDefinition { Width = (GridLength)new GridLengthTypeConverter ().ConvertFromInvariantString("25*") }
                     },
-                    RowDefinitions = { new RowDefinition { Height = new GridLengthTypeConverter().ConvertFromInvariantString("Auto")} }
+                    RowDefinitions = { new RowDefinition { Height = (GridLength)new GridLengthTypeConverter().ConvertFromInvariantString("Auto")} }
                 };
 
                 var wrapperCategory = new StackLayout

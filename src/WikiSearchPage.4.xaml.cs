@@ -5,7 +5,6 @@ using Xamarin.Forms.Xaml;
 
 namespace Solritra
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class WikiSearchPage : BasePage
     {
         /// <summary>

@@ -10,6 +10,8 @@ namespace Solritra
 	{
 		
 		private sealed partial class fo {
+			internal object[] parentValues;
+
 			/// <summary>
 			/// Builds one list row holding three results side by side; each column binds to the
 			/// row's Item1, Item2 and Item3, so the row's binding context must expose those

@@ -4,19 +4,8 @@ using Xamarin.Forms.Xaml;
 
 namespace Solritra
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class WikiSearchPage : BasePage
     {
-        #region Constructor
-
-
-		public WikiSearchPage()
-        {
-            InitializeComponent();
-        }
-
-        #endregion
-
         #region Templates
 
         /// <summary>

@@ -16,8 +16,8 @@ using Flurl.Http;
 
 using Solritra.Common;
 using Solritra.Model;
+using Solritra.Translation;
 
-using Attribute = Solritra.Model.Attribute;
 using ValueChangedEventArgs = SegmentedControl.FormsPlugin.Abstractions.ValueChangedEventArgs;
 using Microsoft.Azure.Mobile.Analytics;
 

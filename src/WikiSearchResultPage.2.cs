@@ -2,9 +2,6 @@ using Flurl;
 using Flurl.Http;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
-using Plugin.Settings;
-using Plugin.Settings.Abstractions;
-using Acr.UserDialogs;
 using Newtonsoft.Json;
 using System.Net.Http;
 
@@ -22,11 +19,6 @@ namespace Solritra
 		private sealed partial class es
 		{
 #pragma warning disable 169
-			/// <summary>
-			/// Values handed down from the enclosing parent scope, stored untyped as objects, so
-			/// readers must cast each element back to its expected type.
-			/// </summary>
-			internal object[] parentValues;
 			/// <summary>
 			/// Reference back to the owning page.
 			/// </summary>

@@ -13,7 +13,6 @@ using Newtonsoft.Json.Linq;
 using Xamarin.Forms.Xaml;
 using Microsoft.Azure.Mobile.Analytics;
 using Flurl;
-using CarouselView.FormsPlugin.Abstractions;
 
 namespace Solritra
 {
@@ -77,9 +76,9 @@ namespace Solritra
 		{
 			string ingredienIds = string.Join(",", activeIngredienIds);
 			// Ids are sent as one comma-joined string, e.g. [4, 9, 12] becomes "4,9,12";
-			// NameEqualsEmpty keeps a null parameter in the query as "name=" rather than dropping
+			// NameOnly keeps a null parameter in the query as a bare "name" rather than dropping
 			// it.
-			string response = await "https://b2b.shop.example/api/".AppendPathSegment("activeingredient").SetQueryParams(new { langauge_id = Config.LanguageID, ids = ingredienIds }, Flurl.NullValueHandling.NameEqualsEmpty).WithOAuthBearerToken(Config.AccessToken).GetStringAsync();
+			string response = await "https://b2b.shop.example/api/".AppendPathSegment("activeingredient").SetQueryParams(new { langauge_id = Config.LanguageID, ids = ingredienIds }, Flurl.NullValueHandling.NameOnly).WithOAuthBearerToken(Config.AccessToken).GetStringAsync();
 			searchModel.ActiveIngredients = JsonConvert.DeserializeObject<List<SpecificationAttributeOption>>(response);
 
 			viewAllAiLabel.IsVisible = searchModel.ActiveIngredients.Count > 3;
@@ -101,7 +100,7 @@ namespace Solritra
 		private async Task GetProductsByActiveIngredients(List<int> specOptionIds)
 		{
 			string ingredienIds = string.Join(",", specOptionIds);
-			string response = await "https://b2b.shop.example/api/products".AppendPathSegment("activeingredient").SetQueryParams(new { ids = ingredienIds, fields = product_fields + ",manufacturer_ids", use_specification_attribute_option_id = 1 }, Flurl.NullValueHandling.NameEqualsEmpty).WithOAuthBearerToken(Config.AccessToken).GetStringAsync();
+			string response = await "https://b2b.shop.example/api/products".AppendPathSegment("activeingredient").SetQueryParams(new { ids = ingredienIds, fields = product_fields + ",manufacturer_ids", use_specification_attribute_option_id = 1 }, Flurl.NullValueHandling.NameOnly).WithOAuthBearerToken(Config.AccessToken).GetStringAsync();
 			JObject productsJsonObject = JsonConvert.DeserializeObject<JObject>(response);
 			// The products endpoint wraps its list in a "products" property, unlike the other two
 			// endpoints, which return a bare array.
@@ -132,7 +131,7 @@ namespace Solritra
 			// keyword.
 			string ids = manufacturerIds != null ? string.Join(",", manufacturerIds) : null;
 			string keyword = ids != null ? "" : searchModel.Keyword;
-			string response = await "https://b2b.shop.example/api/config".AppendPathSegment("manufacturers").SetQueryParams(new { ids = ids, keyword = keyword, language_id = Config.LanguageID }, Flurl.NullValueHandling.NameEqualsEmpty).WithOAuthBearerToken(Config.AccessToken).GetStringAsync();
+			string response = await "https://b2b.shop.example/api/config".AppendPathSegment("manufacturers").SetQueryParams(new { ids = ids, keyword = keyword, language_id = Config.LanguageID }, Flurl.NullValueHandling.NameOnly).WithOAuthBearerToken(Config.AccessToken).GetStringAsync();
 			searchModel.Registrants = JsonConvert.DeserializeObject<List<Manufacturer>>(response);
 
 			viewAllRegistrantLabel.IsVisible = searchModel.Registrants.Count > 3;

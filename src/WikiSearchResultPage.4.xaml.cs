@@ -5,7 +5,6 @@ using Xamarin.Forms.Xaml;
 
 namespace Solritra
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class WikiSearchResultPage : BasePage
     {
         /// <summary>
@@ -18,7 +17,7 @@ namespace Solritra
             return view;
         }
 
-        DataTemplate LoadDataTemplate()
+        DataTemplate LoadProductTemplate()
         {
             // Every row's binding context is expected to carry TapCommand, Item1 and Item2; each
             // path below is resolved against that row object, not against a single product.

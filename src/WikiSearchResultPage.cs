@@ -10,7 +10,7 @@ namespace Solritra
 		/// or Item3 of the row's binding context, so each row item must expose those members plus a
 		/// TapCommand.
 		/// </summary>
-		object LoadDataTemplate()
+		object LoadCategoryTemplate()
 		{
 			// Page resources take precedence over application resources; the application lookup
 			// throws if the key is absent there too.

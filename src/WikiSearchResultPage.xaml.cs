@@ -28,6 +28,12 @@ namespace Solritra
         public WikiSearchResultPage(WikiSearchModel model)
         {
             InitializeComponent();
+            // Each list gets its row layout from the code-built templates; the active
+            // ingredient layout is in the XAML.
+            categoryListView.ItemTemplate = new DataTemplate(LoadCategoryTemplate);
+            pestListView.ItemTemplate = diseaseListView.ItemTemplate = new DataTemplate(new es { root = this }.LoadDataTemplate);
+            productListView.ItemTemplate = LoadProductTemplate();
+            registrantListView.ItemTemplate = CreateResultRowTemplate();
             searchModel = model;
             viewAllCateogryLabel.IsVisible = true;
             viewAllPestLabel.IsVisible = false;
@@ -381,6 +387,14 @@ namespace Solritra
             // extra request here.
             searchModel.SelectedType = WikiSearchModel.SearchType.ActiveIngredient;
             Navigation.PushAsync(new WikiSearchDetailPage(searchModel));
+        }
+
+        /// <summary>
+        /// Named by the XAML's placeholder cells, which the constructor replaces with the
+        /// code-built templates before any cell is made.
+        /// </summary>
+        void Handle_BindingContextChanged(object sender, EventArgs e)
+        {
         }
     }
 }
