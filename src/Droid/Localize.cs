@@ -7,6 +7,8 @@ using Android.Util;
 using Solritra.Common;
 using Xamarin.Forms;
 
+[assembly: Dependency(typeof(Solritra.Droid.Localize))]
+
 namespace Solritra.Droid
 {
     public class Localize : ILocalize

@@ -4,6 +4,8 @@ using Android.Webkit;
 using Solritra.Common;
 using Xamarin.Forms;
 
+[assembly: Dependency(typeof(Solritra.Droid.NativeHelper))]
+
 namespace Solritra.Droid
 {
     public class NativeHelper : INative

@@ -1,0 +1,86 @@
+using System;
+using System.IO;
+using System.Linq;
+using Microsoft.AspNetCore.Builder;
+using Microsoft.Extensions.DependencyInjection;
+using PhoneHost;
+using Plugin.Settings;
+using Stubs;
+using Xamarin.Forms;
+using Xunit;
+
+// The host stand-in is one per process (Application.Current, the UI thread), so tests run one at a time.
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+namespace Tests
+{
+    /// <summary>
+    /// Each test gets a fresh server on a free loopback port, the host pointed at it, settings in a temporary
+    /// file, and (through Start) the app as a phone starts it. Helpers drive it as a user would.
+    /// </summary>
+    public abstract class AppTest : IDisposable
+    {
+        protected readonly WebApplication server;
+        protected readonly string settingsFile = Path.GetTempFileName();
+
+        protected AppTest()
+        {
+            server = Server.Start(0);
+            Host.Start(server.Urls.First());
+            File.Delete(settingsFile);
+            CrossSettings.FilePath = settingsFile;
+        }
+
+        protected ServerState State => server.Services.GetRequiredService<ServerState>();
+
+        /// <summary>Starts the app; with a language given, as a later start after that language was chosen.</summary>
+        protected Solritra.App Start(string language = null, int languageId = 1)
+        {
+            if (language != null)
+            {
+                Solritra.Config.Language = language;
+                Solritra.Config.LanguageID = languageId;
+                Solritra.Config.HasChosenLanguage = true;
+            }
+            return Host.Load(() => new Solritra.App());
+        }
+
+        protected static Page Current => Host.CurrentPage;
+
+        /// <summary>Waits, up to ten seconds, until the page on screen is a T, and gives it.</summary>
+        protected static T WaitForPage<T>() where T : Page
+        {
+            Assert.True(Host.WaitFor(() => Host.CurrentPage is T), $"expected {typeof(T).Name}, saw {Host.Run(() => Host.CurrentPage)?.GetType().Name}");
+            return (T)Host.Run(() => Host.CurrentPage);
+        }
+
+        /// <summary>Waits until an alert with this title (or message) has been shown, and gives it.</summary>
+        protected static Dialog WaitForAlert(string text)
+        {
+            Assert.True(Host.WaitFor(() => Host.Dialogs.Any(d => d.Title == text || d.Message == text)),
+                $"no alert '{text}'; shown: {string.Join("; ", Host.Dialogs)}");
+            return Host.Dialogs.Last(d => d.Title == text || d.Message == text);
+        }
+
+        /// <summary>The control the page names x:Name.</summary>
+        protected static T Find<T>(Page page, string name) where T : Element => Host.Run(() => page.FindByName<T>(name));
+
+        protected static void Type(Page page, string entry, string text) => Host.Run(() => Find<InputView>(page, entry).Text = text);
+
+        protected static void Click(Page page, string button) => Host.Run(() => Find<Button>(page, button).SendClicked());
+
+        /// <summary>Taps the visible button with this text, as a user who reads the screen.</summary>
+        protected static void Tap(Element page, string text) => Host.Run(() => Descendants(page).OfType<Button>().First(b => b.Text == text && b.IsVisible).SendClicked());
+
+        protected static System.Collections.Generic.IEnumerable<Element> Descendants(Element element) =>
+            new[] { element }.Concat(element.LogicalChildren.SelectMany(Descendants));
+
+        public void Dispose()
+        {
+            Host.Run(() => Application.Current = null);
+            server.DisposeAsync().AsTask().Wait();
+            CrossSettings.FilePath = null;
+            File.Delete(settingsFile);
+        }
+    }
+}
