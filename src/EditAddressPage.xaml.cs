@@ -237,6 +237,7 @@ namespace Solritra
                 address.LastName = "";
                 address.PhoneNumber = phoneEntry.Text.Trim();
                 address.Email = emailEntry.Text.Trim();
+                address.Company = companyEntry.Text.Trim();
                 address.Address1 = address1Entry.Text.Trim();
                 address.Address2 = address2Entry.Text.Trim();
                 address.City = cityEntry.Text.Trim();

@@ -77,7 +77,7 @@ namespace Solritra
 
             try
             {
-                var urlEncodedResponse = await "https://b2b.shop.example/api/".AppendPathSegment("token").PostUrlEncodedAsync(new
+                var urlEncodedResponse = await "https://b2b.shop.example/api/".AppendPathSegment("token").AllowHttpStatus("400").PostUrlEncodedAsync(new
                 {
                     username = username,
                     password = password,
@@ -87,8 +87,9 @@ namespace Solritra
 
                 var jArrayResponse = JsonConvert.DeserializeObject<JObject>(urlEncodedResponse);
 
-                // A response without access_token is treated as a failure and goes through the
-                // same catch path as network errors.
+                // A response without access_token (a refused login answers 400 with its
+                // error_description) is treated as a failure and goes through the same catch path
+                // as network errors.
                 if (jArrayResponse["access_token"] != null)
                 {
                     Config.Username = username;
@@ -119,7 +120,7 @@ namespace Solritra
                     return "";
                 } else
                 {
-                    throw new Exception(AppResources.ServerError);
+                    throw new Exception((string)jArrayResponse["error_description"] ?? AppResources.ServerError);
                 }
             }
             catch (Exception ex)

@@ -29,6 +29,15 @@ namespace Tests
             Host.Start(server.Urls.First());
             File.Delete(settingsFile);
             CrossSettings.FilePath = settingsFile;
+            // A fresh process starts on the market tab; an earlier test may have left another one.
+            Solritra.Common.Footer.SelectedTab = Solritra.Config.Tabs.Market;
+            // Likewise no popup open, no customer read and no cart.
+            while (Rg.Plugins.Popup.Services.PopupNavigation.Instance.PopupStack.Count > 0)
+            {
+                Rg.Plugins.Popup.Services.PopupNavigation.Instance.PopAsync().Wait();
+            }
+            Solritra.Common.BasePage.currentUser = null;
+            Solritra.Common.BasePage.cartItems = null;
         }
 
         protected ServerState State => server.Services.GetRequiredService<ServerState>();
