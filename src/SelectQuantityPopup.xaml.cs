@@ -169,13 +169,15 @@ namespace Solritra
                     }
 
                     item.product_id = int.Parse(product.id);
-                    // The stock query always sends a quantity of 1 and customer id 0, whatever
-                    // quantity is entered.
+                    // The stock query always sends a quantity of 1 and customer id 0; the entered
+                    // quantity is put back once the body is built.
+                    var quantity = item.quantity;
                     item.quantity = 1;
                     item.customer_id = 0;
                     item.shopping_cart_type = "shoppingcart";
                     // Null fields are left out of the request body.
                     var json = JsonConvert.SerializeObject(new { shopping_cart_item = item }, Newtonsoft.Json.Formatting.Indented, new JsonSerializerSettings { NullValueHandling = Newtonsoft.Json.NullValueHandling.Ignore });
+                    item.quantity = quantity;
 
                     var result = await string.Format("{0}/api/", "https://b2b.marketplace.example")
                             .AppendPathSegment("shopping_cart_items")
