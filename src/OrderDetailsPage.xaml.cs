@@ -98,10 +98,11 @@ namespace Solritra
 
                 // Every value is HTML-encoded before it goes into the table markup, so user text
                 // cannot break the note's HTML.
-                string note= "<table><tr><td>Order<td>:</td>" + System.Net.WebUtility.HtmlEncode(order.CustomOrderNumber) + "</td></tr>";
-                note += "<tr><td>Name</td><td>:</td>" + System.Net.WebUtility.HtmlEncode(currentUser.first_name + " " + currentUser.last_name) + "</td></tr>";
-                note += "<tr><td>Phone</td><td>:</td>" + System.Net.WebUtility.HtmlEncode(currentUser.username) + "</td></tr>";
-                note += "<tr><td>Note</td><td>:</td>" + System.Net.WebUtility.HtmlEncode(orderNote.Note) + "</td></tr>";
+                // The popup's "<br>" line breaks are kept as markup.
+                string note= "<table><tr><td>Order</td><td>:</td><td>" + System.Net.WebUtility.HtmlEncode(order.CustomOrderNumber) + "</td></tr>";
+                note += "<tr><td>Name</td><td>:</td><td>" + System.Net.WebUtility.HtmlEncode(currentUser.first_name + " " + currentUser.last_name) + "</td></tr>";
+                note += "<tr><td>Phone</td><td>:</td><td>" + System.Net.WebUtility.HtmlEncode(currentUser.username) + "</td></tr>";
+                note += "<tr><td>Note</td><td>:</td><td>" + System.Net.WebUtility.HtmlEncode(orderNote.Note).Replace("&lt;br&gt;", "<br>") + "</td></tr>";
                 note += "</table>";
 
                 // Throws on a non-numeric Id; the catch below reports it and success stays false.

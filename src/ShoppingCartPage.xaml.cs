@@ -185,7 +185,7 @@ namespace Solritra
                 if (cart.quantity != null && picker.SelectedItem != null)
                 {
                     // Picker items come from product.AllowedQuantity, so SelectedItem is expected
-                    // to hold a whole number as text.
+                    // to hold a whole number.
                     cart.quantity = int.Parse(picker.SelectedItem.ToString());
                     updateList.Add(cart);
                 }

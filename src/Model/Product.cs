@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Linq;
 using Newtonsoft.Json;
 
 namespace Solritra
@@ -48,10 +49,11 @@ namespace Solritra
         public string QuantityFormatted { get; set; }
         public bool Verified { get; set; }
         /// <summary>
-        /// The cart's quantity picker choices, from allowed_quantities ("1,5,10").
+        /// The cart's quantity picker choices, from allowed_quantities ("1,5,10"), as numbers so the
+        /// picker's SelectedItem matches the item's quantity.
         /// </summary>
         [JsonIgnore]
-        public string[] AllowedQuantity => allowed_quantities?.Split(',');
+        public List<int> AllowedQuantity => allowed_quantities?.Split(',').Select(int.Parse).ToList();
     }
 
     /// <summary>
