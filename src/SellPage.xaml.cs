@@ -33,21 +33,21 @@ namespace Solritra
 		string selectedImageId;
 
 		/// <summary>
-		/// Static, so the flags outlive this instance. hasAppeared stops InitDropdown from
-		/// reloading everything when the page reappears after the camera or gallery.
+		/// hasAppeared stops InitDropdown from reloading everything when the page reappears after
+		/// the camera or gallery.
 		/// </summary>
-		static bool hasAppeared = false;
+		bool hasAppeared = false;
 		/// <summary>
 		/// True while SetPictureByAction runs, so OnDisappearing caused by the camera or gallery
 		/// leaves hasAppeared set.
 		/// </summary>
-		static bool isPickPhoto = false;
+		bool isPickPhoto = false;
 		const int MAX_PHOTO_UPLOAD = 6;
 		/// <summary>
 		/// Level of the deepest category picker that should hold the chosen category; Submit and
 		/// Validated read categoryPicker{lastCategoryLevel}, and 0 means no category yet.
 		/// </summary>
-		static int lastCategoryLevel = 0;
+		int lastCategoryLevel = 0;
 
 		public SellPage()
 		{
@@ -330,8 +330,8 @@ namespace Solritra
 				if (file == null)
 					return;
 
-				// Counts existing slots before adding, so a seventh picture is refused.
-				if (imageList.Count >= MAX_PHOTO_UPLOAD)
+				// Counts existing slots before adding to an empty one, so a seventh picture is refused.
+				if (!imageList.ContainsKey(selectedImageId) && imageList.Count >= MAX_PHOTO_UPLOAD)
 				{
 					await DisplayAlert("", string.Format(AppResources.ExceedMaxPhoto, MAX_PHOTO_UPLOAD), "OK");
 					return;
@@ -495,12 +495,8 @@ namespace Solritra
 			{
 				picker.IsVisible = false;
 
-				// The chosen category is a leaf, so the final choice sits one picker higher; e.g.
-				// switching picker 2 from a parent (level 3) to a leaf lowers 3 to 2.
-				if (lastCategoryLevel >= level)
-				{
-					lastCategoryLevel--;
-				}
+				// The chosen category is a leaf, so the final choice is the picker above this one.
+				lastCategoryLevel = level - 1;
 			}
 		}		
 
@@ -687,7 +683,7 @@ namespace Solritra
 
 			weightUnitPicker.SelectedItem = weights.Find(w => w.Id == product.weight_measure_id);
 
-			descriptionEditor.Text = product.full_description;
+			descriptionEditor.Text = product.short_description;
 
 			minimumQuantityEntry.Text = product.order_minimum_quantity.ToString();
 			maximumQuantityEntry.Text = product.order_maximum_quantity.ToString();
@@ -746,6 +742,7 @@ namespace Solritra
 				}
 
 				product.short_description = descriptionEditor.Text.Trim();
+				product.name = titleEntry.Text.Trim();
 
 				decimal productPrice = 0.00M;
 				// Unlike Submit, unparsable price or quantities keep the product's current values.
