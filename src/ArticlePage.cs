@@ -139,7 +139,6 @@ namespace Solritra
             recommendedSolutionsLabel.IsVisible = true;
             activeIngredientListView.IsVisible = true;
             subTabLayout.IsVisible = true;
-            contentWebView.IsVisible = false;
 
             if (solutionSegmentControl.SelectedSegment == 0)
             {

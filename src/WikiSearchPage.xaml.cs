@@ -77,7 +77,7 @@ namespace Solritra
 			{
 				UserDialogs.Instance.ShowLoading(null, null);
 
-				if (currentUser == null)
+				if (currentUser == null && !string.IsNullOrEmpty(Config.AccessToken))
 				{
 					Customer result = await GetCurrentUser();
 

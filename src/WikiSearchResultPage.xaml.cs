@@ -269,7 +269,7 @@ namespace Solritra
 
                     // Requests only the first page of products. The detail list works from what is
                     // stored in searchModel.Products.
-                    content = await $"{Config.WEB_API_URL_V3}/api/".AppendPathSegment("products").SetQueryParams(new { page = 1, keyword = searchModel.Keyword, isSearchTag = true, lid = Config.LanguageID, ProductFields = product_fields }, Flurl.NullValueHandling.Remove)
+                    content = await $"{Config.WEB_API_URL_V3}/api/".AppendPathSegment("products").SetQueryParams(new { page = 1, keyword = searchModel.Keyword, isSearchTag = true, lid = Config.LanguageID, fields = product_fields }, Flurl.NullValueHandling.Remove)
                    .WithOAuthBearerToken(Config.AccessToken)
                   .GetStringAsync();
                     var j = JsonConvert.DeserializeObject<JObject>(content);

@@ -15,7 +15,11 @@ namespace Stubs
             // name finds a category at any level. published/status=published leaves out unpublished ones.
             app.On("GET", "/api/categories", c =>
             {
-                var parent = c.Q("parent_id") ?? c.Q("parentId") ?? "0";
+                // The knowledge base: faq_provider gives the crops (under category 1), isWikiArticle
+                // the crops articles cover, by keyword (Wiki.cs).
+                if (c.Q("isWikiArticle") == "True")
+                    return new JObject { ["categories"] = new JArray(Wiki.Crops(c)) };
+                var parent = c.Q("parent_id") ?? c.Q("parentId") ?? (c.Q("faq_provider") != null ? "1" : "0");
                 var name = c.Q("name");
                 var published = (c.Q("published") ?? c.Q("status")) == "published";
                 var list = c.S.All("categories")
@@ -38,6 +42,8 @@ namespace Stubs
                     list = list.Where(p => (string)p["vendor_id"] == vendor);
                 if (c.Q("manufacturer_id") is string manufacturer)
                     list = list.Where(p => p["manufacturer_ids"].Any(x => (string)x == manufacturer));
+                if (c.Q("keyword") is string keyword)
+                    list = list.Where(p => Wiki.ProductMatches(c.S, p, keyword, c.Q("isSearchTag") == "True"));
                 if (c.Q("name") is string name && name != "")
                     list = list.Where(p => ((string)p["name"]).Contains(name, StringComparison.OrdinalIgnoreCase));
                 if (c.Q("has_discount") == "1")
