@@ -116,9 +116,8 @@ namespace Solritra
                 culturePracticePicker4.IsVisible = false;
 
                 string selectedItem = picker.SelectedItem.ToString();
-                // The order of these checks matters. LiquidFertilizer can appear under both
-                // Irrigation and Foliage, so it is matched before the Foliage check and gets the
-                // formula list under either parent.
+                // The order of these checks matters: under Foliage every choice but Other gets the
+                // interval list; Other opens the free-text entry below.
                 if (selectedItem == AppResources.PreviousFertilizerUsed)
                 {
                     culturePracticePicker3.Items.Add(AppResources.ChemicalCompound);
@@ -130,7 +129,7 @@ namespace Solritra
                     culturePracticePicker3.Items.Add(AppResources.Own + " " + AppResources.Formula);
                     culturePracticePicker3.Items.Add(AppResources.Buy + " " + AppResources.Formula);
                 }
-                else if (culturePracticePicker1.SelectedItem.ToString() == AppResources.Foliage)
+                else if (culturePracticePicker1.SelectedItem.ToString() == AppResources.Foliage && selectedItem != AppResources.Other)
                 {
                     culturePracticePicker3.Items.Add(AppResources.Weekly);
                     culturePracticePicker3.Items.Add(AppResources.Monthly);

@@ -152,6 +152,7 @@ namespace Solritra
                         var selectedMeasurementUnit = radioButtonGroup.SelectedItem as SelectListItem;
 
                         cropProductionUnitLabel.Text = $"{Translation.AppResources.Kg}/{selectedMeasurementUnit.Name}";
+                        DensityTextChanged(null, null);
                     }
                 }
                 catch (Exception ex)
@@ -206,7 +207,7 @@ namespace Solritra
                 List<FertilizerPPM> lsFertilizerPPMParms = new List<FertilizerPPM>();
 
                 decimal kgPerPack;
-                // The pack weight is optional. Without it, every N, P and K amount becomes 0.
+                // The pack weight is optional. Without it, every N, P, K, Ca and Mg amount becomes 0.
                 kgPerPack = decimal.TryParse(kgPerPackEntry.Text, out kgPerPack) ? kgPerPack : 0;
                 decimal value;
 
@@ -239,7 +240,7 @@ namespace Solritra
                     Element = "Ca",
                     SecondaryElement = Translation.AppResources.CALCIUM,
                     CompositionSecondaryElement = i,
-                    PPM = decimal.TryParse(caEntry.Text, out value) ? value : 0,
+                    PPM = decimal.TryParse(caEntry.Text, out value) ? kgPerPack * value / 100 : 0,
                 };
 
                 var fertilizerNpkMg = new FertilizerPPM()
@@ -247,7 +248,7 @@ namespace Solritra
                     Element = "Mg",
                     SecondaryElement = Translation.AppResources.MAGNESIUM,
                     CompositionSecondaryElement = i,
-                    PPM = decimal.TryParse(mgEntry.Text, out value) ? value : 0,
+                    PPM = decimal.TryParse(mgEntry.Text, out value) ? kgPerPack * value / 100 : 0,
                 };
 
                 // The nutrients are added in the same order as the entry rows on the screen.

@@ -61,7 +61,7 @@ namespace Solritra
                 data["majorFactor"] = majorFactor.ToString();
                 var url = "https://b2b.soilclinic.example/api/wiki/";
                 var response = await url.AppendPathSegment("nutrients")
-                                        .SetQueryParams(new { croptid = cropId })
+                                        .SetQueryParams(new { cropId = cropId })
                                         .GetStringAsync();
                 var str = response;
                 var json = JsonConvert.DeserializeObject<List<Nutrient>>(str);
