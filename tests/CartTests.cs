@@ -14,22 +14,6 @@ namespace Tests
 {
     public class CartTests : AppTest
     {
-        public CartTests()
-        {
-            BasePage.currentUser = null;
-            BasePage.cartItems = null;
-        }
-
-        /// <summary>Logs in as the seed's customer, as the login page stores it.</summary>
-        void LogIn()
-        {
-            var form = new FormUrlEncodedContent(new Dictionary<string, string> { ["username"] = "0123456789", ["password"] = "secret123", ["grant_type"] = "password" });
-            var reply = new HttpClient().PostAsync(server.Urls.First() + "/api/token", form).Result.Content.ReadAsStringAsync().Result;
-            Config.AccessToken = (string)JObject.Parse(reply)["access_token"];
-            Config.Username = "0123456789";
-            Config.Password = "secret123";
-        }
-
         /// <summary>Puts a product in the customer's cart on the server (as the product page does).</summary>
         void InCart(int productId, int quantity, string attributes = "[]")
         {

@@ -44,11 +44,6 @@ namespace Tests
             return WaitForPage<T>();
         }
 
-        public ClinicTests()
-        {
-            BasePage.currentUser = null;
-        }
-
         static void TapCrop(Page list, string crop) => TapCrop(Find<ListView>(list, "subCategoryListView"), crop);
 
         static void TapCrop(ListView view, string crop)

@@ -1,8 +1,11 @@
 using System;
 using System.IO;
+using System.Collections.Generic;
 using System.Linq;
+using System.Net.Http;
 using Microsoft.AspNetCore.Builder;
 using Microsoft.Extensions.DependencyInjection;
+using Newtonsoft.Json.Linq;
 using PhoneHost;
 using Plugin.Settings;
 using Stubs;
@@ -32,10 +35,13 @@ namespace Tests
             // A fresh process starts on the market tab; an earlier test may have left another one.
             Solritra.Common.Footer.SelectedTab = Solritra.Config.Tabs.Market;
             // Likewise no popup open, no customer read and no cart.
-            while (Rg.Plugins.Popup.Services.PopupNavigation.Instance.PopupStack.Count > 0)
+            Host.Run(() =>
             {
-                Rg.Plugins.Popup.Services.PopupNavigation.Instance.PopAsync().Wait();
-            }
+                while (Rg.Plugins.Popup.Services.PopupNavigation.Instance.PopupStack.Count > 0)
+                {
+                    Rg.Plugins.Popup.Services.PopupNavigation.Instance.PopAsync();
+                }
+            });
             Solritra.Common.BasePage.currentUser = null;
             Solritra.Common.BasePage.cartItems = null;
         }
@@ -52,6 +58,16 @@ namespace Tests
                 Solritra.Config.HasChosenLanguage = true;
             }
             return Host.Load(() => new Solritra.App());
+        }
+
+        /// <summary>Logs the seed's customer in through the server's token call, and keeps the session as the login page does.</summary>
+        protected void LogIn()
+        {
+            var form = new FormUrlEncodedContent(new Dictionary<string, string> { ["username"] = "0123456789", ["password"] = "secret123", ["grant_type"] = "password" });
+            var reply = new HttpClient().PostAsync(server.Urls.First() + "/api/token", form).Result.Content.ReadAsStringAsync().Result;
+            Solritra.Config.AccessToken = (string)JObject.Parse(reply)["access_token"];
+            Solritra.Config.Username = "0123456789";
+            Solritra.Config.Password = "secret123";
         }
 
         protected static Page Current => Host.CurrentPage;

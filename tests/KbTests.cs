@@ -16,11 +16,6 @@ namespace Tests
 {
     public class KbTests : AppTest
     {
-        public KbTests()
-        {
-            BasePage.currentUser = null;
-        }
-
         /// <summary>The app started in English, the KB tab opened from the tab bar.</summary>
         WikiSearchPage Kb()
         {

@@ -18,13 +18,9 @@ namespace Tests
 {
     public class MarketTests : AppTest, System.IDisposable
     {
-        /// <summary>The signed-in customer and cart are static in the app: each test starts and ends without them.</summary>
-        public MarketTests() => BasePage.currentUser = null;
-
+        /// <summary>Each test ends with the banner interval the app ships with.</summary>
         public new void Dispose()
         {
-            BasePage.currentUser = null;
-            BasePage.cartItems = null;
             Config.BannerRotateInterval = 4000;
             base.Dispose();
         }
@@ -38,14 +34,12 @@ namespace Tests
             return home;
         }
 
-        /// <summary>Logs the seed customer in with the server's token call, as LoginPage and ProfilePage do;
-        /// with a quantity, the customer's cart holds that many of product 3.</summary>
+        /// <summary>Logs the seed customer in, as LoginPage and ProfilePage do; with a quantity, the customer's
+        /// cart holds that many of product 3.</summary>
         void LogIn(int inCart = 0)
         {
+            base.LogIn();
             var http = new HttpClient();
-            var token = JObject.Parse(http.PostAsync($"{server.Urls.First()}/api/token", new FormUrlEncodedContent(new Dictionary<string, string>
-                { ["username"] = "0123456789", ["password"] = "secret123", ["grant_type"] = "password" })).Result.Content.ReadAsStringAsync().Result);
-            Config.AccessToken = (string)token["access_token"];
             http.DefaultRequestHeaders.Authorization = new System.Net.Http.Headers.AuthenticationHeaderValue("Bearer", Config.AccessToken);
             BasePage.currentUser = JObject.Parse(http.GetStringAsync($"{server.Urls.First()}/api/customers/me").Result)["customers"][0].ToObject<Customer>();
             if (inCart > 0)

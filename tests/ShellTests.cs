@@ -15,12 +15,6 @@ namespace Tests
     /// <summary>The tab bars, logging in and out, registering, the password, the profile and the addresses.</summary>
     public class ShellTests : AppTest
     {
-        public ShellTests()
-        {
-            BasePage.currentUser = null;
-            BasePage.cartItems = null;
-        }
-
         JObject Customer(string phone) => Host.Run(() => State.All("customers").FirstOrDefault(c => (string)c["username"] == phone));
 
         /// <summary>Starts as the seeded customer (a token the server gave), on the market home.</summary>
