@@ -77,7 +77,7 @@ namespace Solritra
 			{
 				UserDialogs.Instance.ShowLoading(null, null);
 
-				if (currentUser == null && !string.IsNullOrEmpty(Config.AccessToken))
+				if (currentUser == null)
 				{
 					Customer result = await GetCurrentUser();
 

@@ -16,9 +16,11 @@ namespace Tests
 {
     public class KbTests : AppTest
     {
-        /// <summary>The app started in English, the KB tab opened from the tab bar.</summary>
+        /// <summary>The app started in English by a customer (the KB tab asks for the user), the KB tab opened
+        /// from the tab bar.</summary>
         WikiSearchPage Kb()
         {
+            LogIn();
             Start("en");
             Tap(WaitForPage<BuyPage>(), AppResources.KnowledgeBase);
             return WaitForPage<WikiSearchPage>();
