@@ -43,15 +43,6 @@ namespace Tests
             return page;
         }
 
-        /// <summary>Taps the view as a user would: the nearest tap gesture of it or its parents.</summary>
-        static void TapOn(View view) => Host.Run(() =>
-        {
-            Element e = view;
-            while (!(e is View v && v.GestureRecognizers.OfType<TapGestureRecognizer>().Any()))
-                e = e.Parent;
-            ((View)e).GestureRecognizers.OfType<TapGestureRecognizer>().First().SendTapped((View)e);
-        });
-
         static void TapLabel(Page page, string text) => TapOn(Host.Run(() => Descendants(page).OfType<Label>().First(l => l.Text == text && l.IsVisible)));
 
         static List<View> Rows(ListView list) => Host.Run(() => ((ITemplatedItemsView<Cell>)list).TemplatedItems.Cast<ViewCell>().Select(c => c.View).ToList());
@@ -78,8 +69,6 @@ namespace Tests
             Assert.Equal("Total: RM345.00", Find<Label>(page, "totalLabel").Text);
             Assert.Equal("Quantity: 7", Find<Label>(page, "totalQuantityLabel").Text);
         }
-
-        static void Toolbar(Page page, string text) => Host.Run(() => page.ToolbarItems.Single(t => t.Text == text).Command.Execute(null));
 
         static void Press(View row, string icon) => Host.Run(() => Descendants(row).OfType<Button>().Single(b => b.Text == icon).SendClicked());
 
@@ -143,8 +132,6 @@ namespace Tests
             Assert.True(Host.WaitFor(() => Find<Label>(page, "totalLabel").Text != null && !((Acr.UserDialogs.RecordedUserDialogs)Acr.UserDialogs.UserDialogs.Instance).IsLoading));
             return page;
         }
-
-        static string Text(Page page, string name) => Host.Run(() => Find<Label>(page, name).Text);
 
         [Fact]
         public void CheckoutNeedsAShippingMethodThenSubmitCreatesTheOrderAndOpensPayment()

@@ -22,18 +22,12 @@ namespace Tests
         /// <summary>Starts the app signed in (the Clinic and KB tabs ask for the user) and opens the Clinic tab.</summary>
         ClinicPage OpenClinic()
         {
-            StartSignedIn();
+            LogIn();
+            Start("en");
             Tap(WaitForPage<BuyPage>(), AppResources.Clinic);
             var clinic = WaitForPage<ClinicPage>();
             Assert.True(Host.WaitFor(() => BasePage.currentUser != null));
             return clinic;
-        }
-
-        void StartSignedIn()
-        {
-            State.Tokens["clinic-token"] = 1;
-            Config.AccessToken = "clinic-token";
-            Start("en");
         }
 
         /// <summary>Clinic → the button → the crop list → the crop; gives the page the crop opens.</summary>
@@ -60,20 +54,15 @@ namespace Tests
         static void Choose(RadioGroupBase group, string name) =>
             Host.Run(() => group.SelectedItem = group.ItemsSource.Cast<SelectListItem>().First(i => i.Name == name));
 
-        static readonly BindablePropertyKey IsFocusedKey = (BindablePropertyKey)typeof(VisualElement)
-            .GetField("IsFocusedPropertyKey", System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).GetValue(null);
-
         /// <summary>Picks an item and closes the picker, as the user does.</summary>
         static void Pick(Page page, string picker, string item) => Host.Run(() =>
         {
             var p = Find<Picker>(page, picker);
             Assert.True(p.IsVisible, picker);
-            p.SetValue(IsFocusedKey, true);
+            p.SetValue(VisualElement.IsFocusedPropertyKey, true);
             p.SelectedIndex = p.Items.IndexOf(item);
-            p.SetValue(IsFocusedKey, false);
+            p.SetValue(VisualElement.IsFocusedPropertyKey, false);
         });
-
-        static void TapView(View view) => Host.Run(() => view.GestureRecognizers.OfType<TapGestureRecognizer>().First().SendTapped(view));
 
         /// <summary>Answers the foliage questions (Y/N), each on the page it opens; gives the last page.</summary>
         static Page Walk(Page page, string answers)
@@ -88,8 +77,6 @@ namespace Tests
             return page;
         }
 
-        static string Text(Page page, string label) => Host.Run(() => Find<Label>(page, label).Text);
-
         static System.Collections.Generic.List<FertilizerPPM> Rows(Page page, string list)
         {
             var view = Find<ListView>(page, list);
@@ -100,7 +87,8 @@ namespace Tests
         [Fact]
         public void CropNutrientTopicShowsNutrientsInPairsWithoutBoron()
         {
-            StartSignedIn();
+            LogIn();
+            Start("en");
             Tap(WaitForPage<BuyPage>(), AppResources.KnowledgeBase);
             var kb = WaitForPage<WikiSearchPage>();
             T Field<T>(string name) => Host.Run(() => (T)kb.GetType().GetField(name, System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(kb));
@@ -357,10 +345,10 @@ namespace Tests
             CrossMedia.PickFilePath = photo;
             var page = OpenForCrop<DiagnosticPage>(AppResources.FarmAdvisoryService);
 
-            TapView(Descendants(Find<StackLayout>(page, "photoLayout")).OfType<StackLayout>().First(c => c.StyleId == "1" && c.GestureRecognizers.Any()));
+            TapOn(Descendants(Find<StackLayout>(page, "photoLayout")).OfType<StackLayout>().First(c => c.StyleId == "1" && c.GestureRecognizers.Any()));
             Assert.True(Host.WaitFor(() => PopupNavigation.Instance.PopupStack.LastOrDefault() is ChoosePicturePopup));
             var popup = PopupNavigation.Instance.PopupStack.Last();
-            TapView((View)Descendants(popup).OfType<Label>().First(l => l.Text == AppResources.ChooseFromGallery).Parent);
+            TapOn((View)Descendants(popup).OfType<Label>().First(l => l.Text == AppResources.ChooseFromGallery).Parent);
             Assert.True(Host.WaitFor(() => Text(page, "imageLabel1") == AppResources.Edit && !PopupNavigation.Instance.PopupStack.Contains(popup)));
 
             Host.Run(() => Find<DatePicker>(page, "startDateEntry").Date = new DateTime(2024, 3, 1));

@@ -100,6 +100,37 @@ namespace Tests
         protected static System.Collections.Generic.IEnumerable<Element> Descendants(Element element) =>
             new[] { element }.Concat(element.LogicalChildren.SelectMany(Descendants));
 
+        /// <summary>Taps the view as a user would: the nearest tap gesture of it or its parents.</summary>
+        protected static void TapOn(View view) => Host.Run(() =>
+        {
+            Element e = view;
+            while (!(e is View v && v.GestureRecognizers.OfType<TapGestureRecognizer>().Any()))
+                e = e.Parent;
+            ((View)e).GestureRecognizers.OfType<TapGestureRecognizer>().First().SendTapped((View)e);
+        });
+
+        /// <summary>Taps the first thing that takes taps inside the view.</summary>
+        protected static void TapIn(Element view) => Host.Run(() =>
+        {
+            var target = Descendants(view).OfType<View>().First(v => v.GestureRecognizers.OfType<TapGestureRecognizer>().Any());
+            target.GestureRecognizers.OfType<TapGestureRecognizer>().First().SendTapped(target);
+        });
+
+        /// <summary>The text of the label the page names x:Name.</summary>
+        protected static string Text(Page page, string label) => Host.Run(() => Find<Label>(page, label).Text);
+
+        /// <summary>Runs the toolbar item with this text, as a tap on it does (its command, its Clicked handlers).</summary>
+        protected static void Toolbar(Page page, string text) => Host.Run(() => ((IMenuItemController)page.ToolbarItems.First(t => t.Text == text)).Activate());
+
+        /// <summary>Opens and closes a picker on this choice of its ItemsSource, as a user does.</summary>
+        protected static void Pick(Page page, string picker, Func<object, bool> choice) => Host.Run(() =>
+        {
+            var p = Find<Picker>(page, picker);
+            p.SetValueFromRenderer(VisualElement.IsFocusedPropertyKey, true);
+            p.SelectedItem = p.ItemsSource.Cast<object>().First(choice);
+            p.SetValueFromRenderer(VisualElement.IsFocusedPropertyKey, false);
+        });
+
         public void Dispose()
         {
             Host.Run(() => Application.Current = null);

@@ -76,13 +76,6 @@ namespace Tests
             list.SendCellAppearing(cell);
         });
 
-        /// <summary>Taps the first thing that takes taps inside the view.</summary>
-        static void TapIn(Element view) => Host.Run(() =>
-        {
-            var target = Descendants(view).OfType<View>().First(v => v.GestureRecognizers.OfType<TapGestureRecognizer>().Any());
-            target.GestureRecognizers.OfType<TapGestureRecognizer>().First().SendTapped(target);
-        });
-
         static string Badge(Page page) => Host.Run(() =>
         {
             var label = Find<NavigationBarWithShoppingCart>(page, "customNavigationBar").FindByName<Label>("cartCountLabel");

@@ -17,12 +17,10 @@ namespace Tests
     {
         JObject Customer(string phone) => Host.Run(() => State.All("customers").FirstOrDefault(c => (string)c["username"] == phone));
 
-        /// <summary>Starts as the seeded customer (a token the server gave), on the market home.</summary>
+        /// <summary>Starts as the seeded customer, logged in through the server, on the market home.</summary>
         void StartSignedIn()
         {
-            State.Tokens["test-token"] = 1;
-            Config.AccessToken = "test-token";
-            Config.Username = "0123456789";
+            LogIn();
             Start("en");
             WaitForPage<BuyPage>();
         }
@@ -36,20 +34,7 @@ namespace Tests
             return page;
         }
 
-        /// <summary>Opens and closes a picker on this choice, as a user does.</summary>
-        static void Pick(Page page, string picker, Func<object, bool> choice) => Host.Run(() =>
-        {
-            var p = Find<Picker>(page, picker);
-            p.SetValueFromRenderer(VisualElement.IsFocusedPropertyKey, true);
-            p.SelectedItem = p.ItemsSource.Cast<object>().First(choice);
-            p.SetValueFromRenderer(VisualElement.IsFocusedPropertyKey, false);
-        });
-
-        static void TapGesture(View view) => Host.Run(() => view.GestureRecognizers.OfType<TapGestureRecognizer>().First().SendTapped(view));
-
         static string R(string key) => key.Length == 0 ? key : AppResources.ResourceManager.GetString(key) ?? key;
-
-        static void Toolbar(Page page, string text) => Host.Run(() => page.ToolbarItems.First(t => t.Text == text).Command.Execute(null));
 
         [Fact]
         public void TabsOpenTheirRootsAndHeaderOpensBuySellAndNews()
@@ -209,7 +194,7 @@ namespace Tests
         {
             var page = OpenRegister();
 
-            TapGesture(Descendants(page).OfType<View>().First(v => v.GestureRecognizers.Any()));
+            TapOn(Descendants(page).OfType<View>().First(v => v.GestureRecognizers.Any()));
 
             var terms = WaitForPage<WebviewPage>();
             Assert.Equal(AppResources.TnC, terms.Title);
@@ -225,7 +210,7 @@ namespace Tests
             WaitForPage<BuyPage>();
             Click(ShowTab<ProfilePage>("profileButton"), "loginButton");
             var login = WaitForPage<LoginPage>();
-            TapGesture(Find<Label>(login, "retrievePasswordLabel"));
+            TapOn(Find<Label>(login, "retrievePasswordLabel"));
             var page = WaitForPage<ForgotPasswordPage>();
 
             Type(page, "emailText", email);
@@ -324,7 +309,7 @@ namespace Tests
             File.WriteAllBytes(photo, new byte[] { 137, 80, 78, 71, 1, 2, 3 });
             CrossMedia.PickFilePath = photo;
 
-            TapGesture(Descendants(page).OfType<Label>().First(l => l.Text == AppResources.ChangePhoto));
+            TapOn(Descendants(page).OfType<Label>().First(l => l.Text == AppResources.ChangePhoto));
             Assert.True(Host.WaitFor(() => Find<Image>(page, "profileImage").Source is StreamImageSource));
             Type(page, "fullNameText", "Ali Baba");
             Type(page, "emailText", "ali@example.com");
@@ -389,7 +374,7 @@ namespace Tests
             Assert.True(Host.WaitFor(() => Find<ListView>(list, "addressListView").ItemsSource?.Cast<Address>().Count() == 1));
             Assert.False(Host.Run(() => Find<Label>(list, "emptyLabel").IsVisible));
 
-            TapGesture(Find<Label>(list, "addAddressLabel"));
+            TapOn(Find<Label>(list, "addAddressLabel"));
             var add = FillAddress(WaitForPage<EditAddressPage>());
             Type(add, "companyEntry", "Kebun Sdn Bhd");
             Assert.Equal(new[] { 1, 2, 3, 4, 5, 6, 7 }, Host.Run(() => Find<Picker>(add, "statePicker").ItemsSource.Cast<State>().Select(s => s.id)));
@@ -436,7 +421,7 @@ namespace Tests
         public void AddressChecksRunInOrder(int filled, string expected)
         {
             var list = OpenAddresses();
-            TapGesture(Find<Label>(list, "addAddressLabel"));
+            TapOn(Find<Label>(list, "addAddressLabel"));
             var page = FillAddress(WaitForPage<EditAddressPage>(), filled - 1);
 
             Toolbar(page, AppResources.Save);
