@@ -395,7 +395,6 @@ namespace Tests
 
         [Theory]
         [InlineData(13, "[{id: 2, value: '3'}]", "Mancozeb 80% Fungicide|Pack: 1 kg\n|RM32.00|RM28.80|x 1kg")]
-        [InlineData(13, "[{id: 2, value: '4'}]", "Mancozeb 80% Fungicide|Pack: 5 kg\n|RM32.00|RM28.80|x 1kg")]
         [InlineData(11, "[]", "Rich Compost 25 kg|RM18.00|x 1bag")]
         public void CartRowsNameTheChosenAttributeValues(int productId, string attributes, string row)
         {

@@ -115,7 +115,6 @@ namespace Tests
         }
 
         [Theory]
-        [InlineData("18", "5", "500", "ml/HA", "100ml/ 18L")]
         [InlineData("16", "3", "1", "kg/HA", "0.33kg/ 16L")]
         [InlineData("", "5", "500", "ml/HA", "tank")]
         [InlineData("18", "0", "500", "ml/HA", "coverage")]

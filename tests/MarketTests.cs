@@ -145,7 +145,7 @@ namespace Tests
             var home = Home();
             TapCategory(home, "mallCategoryListView", "Fertilizers");
             var fertilizers = WaitForPage<BuySubCategoryPage>();
-            Assert.True(Host.WaitFor(() => Find<ListView>(fertilizers, "subCategoryListView").ItemsSource != null));
+            Assert.True(Host.WaitFor(() => Find<CarouselViewControl>(fertilizers, "bottomCarousel").ItemsSource != null));
             Assert.Equal(new[] { "Compound fertilizer", "Organic fertilizer", null }, Names(fertilizers, "subCategoryListView"));
             Assert.Equal(new[] { 3, 4 }, Host.Run(() => ((IEnumerable<JsonImage>)Find<CarouselViewControl>(fertilizers, "bottomCarousel").ItemsSource).Select(b => b.id)));
 
