@@ -301,9 +301,12 @@ namespace Solritra
             // marshalled to the main thread, because System.Timers.Timer raises Elapsed on a
             // thread-pool thread.
             pos = ++pos == bannerCount ? 0 : pos;
+            // The middle banners (the ads) turn the same way.
+            var adPos = bottomCarousel.Position + 1 == ads.Count ? 0 : bottomCarousel.Position + 1;
             Device.BeginInvokeOnMainThread(() =>
             {
                 topCarousel.Position = pos;
+                bottomCarousel.Position = adPos;
             });
         }
 

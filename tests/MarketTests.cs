@@ -94,8 +94,9 @@ namespace Tests
                 groups.Single().SelectMany(r => new[] { r.Item1.name, r.Item2.name, r.Item3.name }));
             var top = Find<CarouselViewControl>(home, "topCarousel");
             Assert.Equal(new[] { 1, 2 }, Host.Run(() => ((IEnumerable<JsonImage>)top.ItemsSource).Select(b => b.id)));
-            Assert.Equal(new[] { 3, 4 }, Host.Run(() => ((IEnumerable<JsonImage>)Find<CarouselViewControl>(home, "bottomCarousel").ItemsSource).Select(b => b.id)));
-            Assert.True(Host.WaitFor(() => top.Position == 1) && Host.WaitFor(() => top.Position == 0));
+            var middle = Find<CarouselViewControl>(home, "bottomCarousel");
+            Assert.Equal(new[] { 3, 4 }, Host.Run(() => ((IEnumerable<JsonImage>)middle.ItemsSource).Select(b => b.id)));
+            Assert.True(Host.WaitFor(() => top.Position == 1 && middle.Position == 1) && Host.WaitFor(() => top.Position == 0 && middle.Position == 0));
 
             var discounted = Published(p => (decimal)p["discount_percent"] > 0).Count();
             Assert.Equal(4, Products(home, "latestProductListView").Count);
