@@ -48,6 +48,15 @@ namespace Tests
 
         protected ServerState State => server.Services.GetRequiredService<ServerState>();
 
+        /// <summary>Reads the server's state under its lock, since the app's calls may be changing it meanwhile.</summary>
+        protected T OnServer<T>(Func<ServerState, T> read)
+        {
+            lock (State)
+            {
+                return read(State);
+            }
+        }
+
         /// <summary>Starts the app; with a language given, as a later start after that language was chosen.</summary>
         protected Solritra.App Start(string language = null, int languageId = 1)
         {

@@ -303,7 +303,7 @@ namespace Tests
             ((TapGestureRecognizer)((View)target).GestureRecognizers[0]).SendTapped((View)target);
         });
 
-        JObject CartLine(string id) => State.All("cart_items").FirstOrDefault(l => (string)l["product_id"] == id);
+        JObject CartLine(string id) => OnServer(s => s.All("cart_items").FirstOrDefault(l => (string)l["product_id"] == id));
 
         [Fact]
         public void AddToCartTakesQuantityAndChoiceThenLeavesWithTheBadge()
