@@ -286,6 +286,8 @@ namespace Tests
             TapIn(Find<View>(WaitForPage<ProductDetailsPage>(), "smsLayout"));
 
             WaitForPage<LoginPage>();
+            System.Threading.Thread.Sleep(300);
+            Assert.Empty(Host.OpenedUris);
         }
 
         static SelectQuantityPopup Popup()

@@ -1,6 +1,8 @@
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
+using System.Linq;
+using System.Threading;
 using System.Threading.Tasks;
 using Acr.UserDialogs;
 using Flurl;
@@ -51,22 +53,59 @@ namespace Solritra.Common
             }
         }
 
+        Task loginLeft;
+        int loginCalls;
+
         /// <summary>
-        /// With no token, opens the login page and gives null; otherwise reads the customer the
-        /// token belongs to.
+        /// With no token, opens the login page and waits until the user leaves it: backed out, it
+        /// gives null; logged in, or with a token already, it reads the customer the token
+        /// belongs to.
         /// </summary>
         public async Task<Customer> GetCurrentUser()
         {
-            if (string.IsNullOrEmpty(Config.AccessToken))
+            if (string.IsNullOrEmpty(Config.AccessToken) || loginLeft != null)
             {
-                await Navigation.PushAsync(new LoginPage());
-                return null;
+                // The page's return from the login page may start its job again (OnAppearing), so
+                // only the last call made while the login page was open goes on.
+                var call = ++loginCalls;
+                loginLeft = loginLeft ?? OpenLogin();
+                await loginLeft;
+                if (call != loginCalls)
+                {
+                    await Task.Delay(Timeout.Infinite);
+                }
+                loginLeft = null;
+                if (string.IsNullOrEmpty(Config.AccessToken))
+                {
+                    return null;
+                }
             }
 
             var json = await $"{BaseUrl}/api/".AppendPathSegment("customers").AppendPathSegment("me")
                 .WithOAuthBearerToken(Config.AccessToken)
                 .GetStringAsync();
             return JsonConvert.DeserializeObject<JObject>(json)["customers"][0].ToObject<Customer>();
+        }
+
+        /// <summary>
+        /// Ends when this page shows again with the login page gone from the stack.
+        /// </summary>
+        async Task OpenLogin()
+        {
+            var login = new LoginPage();
+            var left = new TaskCompletionSource<bool>();
+            EventHandler shown = null;
+            shown = (s, e) =>
+            {
+                if (!Navigation.NavigationStack.Contains(login))
+                {
+                    Appearing -= shown;
+                    left.TrySetResult(true);
+                }
+            };
+            Appearing += shown;
+            await Navigation.PushAsync(login);
+            await left.Task;
         }
 
         public void HandleException(Exception ex, string title = "Error")
