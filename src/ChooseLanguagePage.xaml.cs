@@ -38,13 +38,14 @@ namespace Solritra
 		private void GoToNextPage()
 		{
 			Config.HasChosenLanguage = true;
-			var navPage = new IconNavigationPage(new BuyPage());
 
 			// Config.Language must be a culture name .NET accepts, such as "zh-Hans"; otherwise
 			// the CultureInfo constructor throws before the app switches pages.
 			CultureInfo ci = new CultureInfo(Config.Language);
 			AppResources.Culture = ci;
 			DependencyService.Get<ILocalize>().SetLocale(ci);
+			// Built once the culture is set, so its texts are in the chosen language.
+			var navPage = new IconNavigationPage(new BuyPage());
 			navPage.Style = (Style)Application.Current.Resources["NaviBarStyle"];
 			// Replacing MainPage instead of pushing a page drops this screen, so Back cannot
 			// return to the language choice.

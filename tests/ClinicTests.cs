@@ -260,6 +260,7 @@ namespace Tests
             Assert.True(Host.WaitFor(() => !string.IsNullOrEmpty(Text(result, "fertilizerSolutionsLabel"))));
             Assert.Equal($"{AppResources.Recommended} {AppResources.Total} {AppResources.Plant}: {Host.Run(() => $"{242m:F}")} {AppResources.Plant}", Text(result, "densityBaselineLabel"));
             Assert.Equal($"{AppResources.Recommended} {AppResources.Spacing}: 30.0 x 30.0 sqft", Text(result, "spacingLabel"));
+            Assert.Equal("Your Total Plants: 242 Plant", Text(result, "yourTotalPlant"));
             var rows = Rows(result, "resultListView").Select(r => $"{r.SecondaryElement} {r.ElementBaseline} {r.Differences} {r.AbsorptionRate} {r.BackgroundColor}");
             Assert.Equal(new[]
             {

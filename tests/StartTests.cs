@@ -1,10 +1,13 @@
+using System.Collections.Generic;
 using System.Globalization;
 using System.Linq;
 using FormsPlugin.Iconize;
 using Newtonsoft.Json.Linq;
 using PhoneHost;
 using Solritra;
+using Solritra.Common;
 using Solritra.Translation;
+using Xamarin.Forms;
 using Xunit;
 
 namespace Tests
@@ -27,6 +30,33 @@ namespace Tests
             Assert.Equal(language, Config.Language);
             Assert.Equal(languageId, Config.LanguageID);
             Assert.True(Config.HasChosenLanguage);
+        }
+
+        /// <summary>The texts of the market's tabs, and the group title its code sets.</summary>
+        static string[] MarketTexts(BuyPage buy)
+        {
+            Assert.True(Host.WaitFor(() => Find<ListView>(buy, "mallCategoryListView").ItemsSource != null));
+            return Host.Run(() => new[] { "marketButton", "kbButton", "clinicButton", "profileButton" }
+                .Select(b => buy.FindByName<Footer>("footer").FindByName<Button>(b).Text)
+                .Append(((IEnumerable<CategoryList>)Find<ListView>(buy, "mallCategoryListView").ItemsSource).First().MainCategoryName).ToArray());
+        }
+
+        [Fact]
+        public void ChosenLanguageTranslatesTheScreensThatFollow()
+        {
+            Start();
+            Tap(WaitForPage<ChooseLanguagePage>(), "Bahasa Melayu");
+            var buy = WaitForPage<BuyPage>();
+            Assert.Equal(new[] { "Pasaran", "Pangkalan Pengetahuan", "Klinik", "Profil", "Kategori" }, MarketTexts(buy));
+
+            Host.Run(() => buy.FindByName<Footer>("footer").FindByName<Button>("profileButton").SendClicked());
+            var profile = WaitForPage<ProfilePage>();
+            Assert.Equal("Log Masuk", Host.Run(() => Find<Button>(profile, "loginButton").Text));
+            Tap(profile, "Bahasa");
+            Tap(WaitForPage<ChooseLanguagePage>(), "中文");
+
+            Assert.Equal(new[] { "市场", "知识库", "诊所", "个人资料", "类别" }, MarketTexts(WaitForPage<BuyPage>()));
+            Assert.Equal(("zh-Hans", 2), (Config.Language, Config.LanguageID));
         }
 
         [Fact]
