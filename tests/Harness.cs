@@ -81,6 +81,15 @@ namespace Tests
 
         protected static Page Current => Host.CurrentPage;
 
+        /// <summary>Taps a bottom tab on the page shown and waits for that tab's root.</summary>
+        protected static T ShowTab<T>(string button) where T : Page
+        {
+            Host.Run(() => Current.FindByName<Solritra.Common.Footer>("footer").FindByName<Button>(button).SendClicked());
+            var page = WaitForPage<T>();
+            Assert.Same(page, ((NavigationPage)Host.MainPage).RootPage);
+            return page;
+        }
+
         /// <summary>Waits, up to ten seconds, until the page on screen is a T, and gives it.</summary>
         protected static T WaitForPage<T>() where T : Page
         {

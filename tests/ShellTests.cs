@@ -25,15 +25,6 @@ namespace Tests
             WaitForPage<BuyPage>();
         }
 
-        /// <summary>Taps a bottom tab on the page shown and waits for that tab's root.</summary>
-        static T ShowTab<T>(string button) where T : Page
-        {
-            Host.Run(() => Current.FindByName<Footer>("footer").FindByName<Button>(button).SendClicked());
-            var page = WaitForPage<T>();
-            Assert.Same(page, ((NavigationPage)Host.MainPage).RootPage);
-            return page;
-        }
-
         static string R(string key) => key.Length == 0 ? key : AppResources.ResourceManager.GetString(key) ?? key;
 
         [Fact]

@@ -49,8 +49,7 @@ namespace Tests
             var buy = WaitForPage<BuyPage>();
             Assert.Equal(new[] { "Pasaran", "Pangkalan Pengetahuan", "Klinik", "Profil", "Kategori" }, MarketTexts(buy));
 
-            Host.Run(() => buy.FindByName<Footer>("footer").FindByName<Button>("profileButton").SendClicked());
-            var profile = WaitForPage<ProfilePage>();
+            var profile = ShowTab<ProfilePage>("profileButton");
             Assert.Equal("Log Masuk", Host.Run(() => Find<Button>(profile, "loginButton").Text));
             Tap(profile, "Bahasa");
             Tap(WaitForPage<ChooseLanguagePage>(), "中文");
