@@ -66,10 +66,10 @@ namespace Solritra
                 // The grid binds to row pairs built from the list, so a row holds two products;
                 // later changes to products do not reach the view until this runs again.
                 productListView.ItemsSource = new TwoColumnList<Product>(products).ModelPairs;
+                productListView.Header = null;
                 closeButton.IsVisible = false;
 
-                // An empty list shows the notice and the close button; otherwise the button stays
-                // hidden.
+                // An empty list shows the notice and the close button; otherwise both stay hidden.
                 if (products.Count == 0)
                 {
                     productListView.Header = AppResources.YouNoProduct;

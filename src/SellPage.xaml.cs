@@ -48,6 +48,7 @@ namespace Solritra
 		/// Validated read categoryPicker{lastCategoryLevel}, and 0 means no category yet.
 		/// </summary>
 		int lastCategoryLevel = 0;
+		bool categoryPickersHooked = false;
 
 		public SellPage()
 		{
@@ -194,8 +195,8 @@ namespace Solritra
 					categoryPicker1.ItemsSource = await GetCategories(0);
 
 					// Pickers 1 to 5 each reveal the next level when they lose focus; picker 6 has
-					// no deeper level.
-					for (int i = 1; i < 6; i++)
+					// no deeper level. They are hooked once, though this runs on each reappearance.
+					for (int i = 1; i < 6 && !categoryPickersHooked; i++)
 					{
 						string categoryString = string.Format("categoryPicker{0}", i);
 						Picker categoryPicker = categoryLayout.FindByName<Picker>(categoryString);
@@ -212,6 +213,7 @@ namespace Solritra
 						};
 
 					}
+					categoryPickersHooked = true;
 				}
 
 				var result = await $"{Config.ServerUrl}/api/".AppendPathSegment($"config", false).AppendPathSegment($"weights", false).SetQueryParams(new
@@ -478,7 +480,7 @@ namespace Solritra
 			List<Category> subcategories = await GetCategories(parentCategory.id);
 
 			//If the category has subcategory
-			if (subcategories.Count > 0)
+			if (subcategories?.Count > 0)
 			{
 				// The new picker at this level now has to hold the final choice.
 				lastCategoryLevel = level;
