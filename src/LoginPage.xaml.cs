@@ -96,10 +96,10 @@ namespace Solritra
                     Config.Password = password;
                     Config.AccessToken = jArrayResponse["access_token"].ToString();
 
-                    // If pages are on the navigation stack, the login page returns to the page
-                    // that opened it. Otherwise it replaces the app root with the buy page inside
-                    // a styled navigation page.
-                    if (Navigation.NavigationStack.Count > 0)
+                    // If pages are on the navigation stack below it, the login page returns to the
+                    // page that opened it. Otherwise (it is the root, or not shown) it replaces the
+                    // app root with the buy page inside a styled navigation page.
+                    if (Navigation.NavigationStack.Count > 1)
                     {
                         await Navigation.PopAsync();
                     }

@@ -70,6 +70,23 @@ namespace Tests
             Assert.Equal("secret123", Config.Password);
         }
 
+        [Fact]
+        public void LoginAsRootOfItsNavigationOpensMarket()
+        {
+            Start("en");
+            WaitForPage<BuyPage>();
+            var login = Host.Run(() => new LoginPage());
+            Host.Run(() => Application.Current.MainPage = new FormsPlugin.Iconize.IconNavigationPage(login));
+            WaitForPage<LoginPage>();
+
+            Type(login, "usernameText", "0123456789");
+            Type(login, "passwordText", "secret123");
+            Tap(login, AppResources.Login);
+
+            WaitForPage<BuyPage>();
+            Assert.Equal(1, Host.Run(() => State.Tokens[Config.AccessToken]));
+        }
+
         [Theory]
         [InlineData("0123456789", "", "", "ValidateLogin")]
         [InlineData("0123456789", "wrong", "UnableLogin", "The user name or password is incorrect.")]
