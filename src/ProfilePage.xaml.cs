@@ -183,7 +183,7 @@ namespace Solritra
                 UserDialogs.Instance.ShowLoading();
                 var url = "https://b2b.marketplace.example/sso/logout.php";
                 //add the SSO logout param
-                url += string.Format("?app_username={0}", Config.Username);
+                url += string.Format("?app_username={0}", System.Net.WebUtility.UrlEncode(Config.Username));
 
                 WebviewPage pge = new WebviewPage(url, AppResources.Logout, false, true);
                 await Navigation.PushAsync(pge);

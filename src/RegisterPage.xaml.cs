@@ -172,10 +172,9 @@ namespace Solritra
 
             // The pattern accepts either a quoted local part or a dotted one that starts and ends
             // with a letter or digit. The domain must be either a bracketed IPv4 literal or dotted
-            // labels. Matching is case sensitive, so upper-case letters only pass where \w allows
-            // them.
+            // labels. Matching ignores case, so upper-case letters pass wherever lower-case ones do.
             Regex regex = new Regex("^(?(\")(\".+?(?<!\\\\)\"@)|(([0-9a-z]((\\.(?!\\.))|[-!#\\$%&'\\*\\+/=\\?\\^`\\{\\}\\|~\\w])*)(?<=[0-9a-z])@))"
-               + "(?(\\[)(\\[(\\d{1,3}\\.){3}\\d{1,3}\\])|(([0-9a-z][-\\w]*[0-9a-z]*\\.)+[a-z0-9][\\-a-z0-9]{0,22}[a-z0-9]))$");
+               + "(?(\\[)(\\[(\\d{1,3}\\.){3}\\d{1,3}\\])|(([0-9a-z][-\\w]*[0-9a-z]*\\.)+[a-z0-9][\\-a-z0-9]{0,22}[a-z0-9]))$", RegexOptions.IgnoreCase);
 
             if (!regex.IsMatch(email))
             {

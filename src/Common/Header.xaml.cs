@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Net;
 using Xamarin.Forms;
 using Microsoft.Azure.Mobile.Analytics;
 using Acr.UserDialogs;
@@ -76,7 +77,7 @@ namespace Solritra.Common
 				}
 
 				var customer = BasePage.currentUser;
-				var forumUrl = $"{WebUrl}/sso/board.php?app_uid={customer.id}&app_username={Config.Username}&app_email={customer.email}&token={textTohash}&app_name={customer.first_name}";
+				var forumUrl = $"{WebUrl}/sso/board.php?app_uid={customer.id}&app_username={WebUtility.UrlEncode(Config.Username)}&app_email={WebUtility.UrlEncode(customer.email)}&token={textTohash}&app_name={WebUtility.UrlEncode(customer.first_name)}";
 
 				var webView = new WebviewPage(forumUrl, AppResources.Forum, true, true);
 				if (Navigation.ModalStack.Count == 0)
@@ -84,7 +85,10 @@ namespace Solritra.Common
 					await Navigation.PushModalAsync(webView, false);
 				}
 			}
-			catch (Exception) { }
+			catch (Exception ex)
+			{
+				await Application.Current.MainPage.DisplayAlert("Error", ex.Message, "OK");
+			}
 		}
 
 		public void SetSelectedTab(Page currentPage)
