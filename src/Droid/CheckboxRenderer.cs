@@ -20,6 +20,8 @@ namespace Solritra.Droid
         {
             base.OnElementChanged(e);
             var model = e.NewElement;
+            if (model == null)
+                return;
 
             checkBox = new CheckBox(Context);
 

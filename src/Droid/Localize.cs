@@ -65,7 +65,7 @@ namespace Solritra.Droid
             // paired with US.
             var country = ci.TwoLetterISOLanguageName == "ms" ? "MY" : ci.TwoLetterISOLanguageName == "zh" ? "CN" : "US";
             conf.SetLocale(new Java.Util.Locale(ci.TwoLetterISOLanguageName, country));
-            activity.CreateConfigurationContext(conf);
+            res.UpdateConfiguration(conf, dm);
         }
 
         private string AndroidToDotnetLanguage(string androidLanguage)

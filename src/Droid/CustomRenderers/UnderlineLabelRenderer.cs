@@ -23,9 +23,8 @@ namespace Solritra.Droid.CustomRenderers
                 // set underline property
                 if (view != null && view.IsUnderline)
                 {
-                    // Assignment replaces every existing paint flag; it does not add underline to
-                    // them.
-                    Control.PaintFlags = PaintFlags.UnderlineText;
+                    // Adds underline to the existing paint flags.
+                    Control.PaintFlags |= PaintFlags.UnderlineText;
                 }
             }
         }

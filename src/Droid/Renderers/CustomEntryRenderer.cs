@@ -30,21 +30,25 @@ namespace Solritra.Droid.Renderers
             {
                 SetReturnType(entry);
                 // ReturnType is read when the key is pressed, but the IME action is set only in
-                // SetReturnType.
-                Control.EditorAction += (object sender, TextView.EditorActionEventArgs args) =>
+                // SetReturnType. The native control outlives a change of element, so the handler
+                // is added once and acts on the current element.
+                if (e.OldElement == null)
                 {
-                    // Next keeps focus and the keyboard so input can move on. Every other action
-                    // ends editing.
-                    if (entry.ReturnType != ReturnType.Next)
+                    Control.EditorAction += (object sender, TextView.EditorActionEventArgs args) =>
                     {
-                        // hide keyboard
-                        Element.Unfocus();
-                    }
+                        // Next keeps focus and the keyboard so input can move on. Every other action
+                        // ends editing.
+                        if (((CustomEntry)Element).ReturnType != ReturnType.Next)
+                        {
+                            // hide keyboard
+                            Element.Unfocus();
+                        }
 
-                    // run attached events
-                    entry.InvokeCompleted();
+                        // run attached events
+                        ((CustomEntry)Element).InvokeCompleted();
 
-                };
+                    };
+                }
             }
         }
 

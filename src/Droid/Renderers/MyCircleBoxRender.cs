@@ -109,11 +109,15 @@ namespace Solritra.Droid.Renderers
             paint.SetStyle(Paint.Style.Fill);
             paint.AntiAlias = true;
             canvas.DrawARGB(0, 0, 0, 0);
-            // Radius uses the larger side, so on a 100 by 60 canvas the circle has radius 50 and
-            // reaches past the shorter sides.
-            canvas.DrawCircle(width / 2, height / 2, (Java.Lang.Math.Max(width, height) / 2), paint);
-            paint.SetXfermode(new PorterDuffXfermode(PorterDuff.Mode.SrcIn));
-            
+            // Radius is the element's, in density-independent units, as in the path-clipping branch.
+            canvas.DrawCircle(width / 2, height / 2, (float)Element.Radius * Context.Resources.DisplayMetrics.Density, paint);
+            var xfermode = new PorterDuffXfermode(PorterDuff.Mode.SrcIn);
+            paint.SetXfermode(xfermode);
+            xfermode.Dispose();
+            rect.Dispose();
+            paint.Dispose();
+            canvas.Dispose();
+
             return bitmap;
         }
 
