@@ -51,18 +51,19 @@ namespace Solritra
 		private void Calculate(){
 			Decimal flowRate;
 			// Fields are checked in order and only the first unparsable one is reported. Empty
-			// text also fails here. Parsing uses the current culture's decimal separator.
-			if (!Decimal.TryParse(flowRateText.Text, out flowRate)) {
+			// text also fails here, and so does a zero flow rate, speed or swag length, which the
+			// division below cannot take. Parsing uses the current culture's decimal separator.
+			if (!Decimal.TryParse(flowRateText.Text, out flowRate) || flowRate == 0) {
 				DisplayAlert("", $"{AppResources.FlowRate} {AppResources.MustBeNumber}", "OK");
 				return;
 			}
 			Decimal walkingSpeed;
-			if (!Decimal.TryParse(walkingSpeedText.Text, out walkingSpeed)) {
+			if (!Decimal.TryParse(walkingSpeedText.Text, out walkingSpeed) || walkingSpeed == 0) {
 				DisplayAlert("", $"{AppResources.WalkingSpeed} {AppResources.MustBeNumber}", "OK");
 				return;
 			}
 			Decimal swagLength;
-			if (!Decimal.TryParse(swagLengthText.Text, out swagLength)) {
+			if (!Decimal.TryParse(swagLengthText.Text, out swagLength) || swagLength == 0) {
 				DisplayAlert("", $"{AppResources.SwagLength} {AppResources.MustBeNumber}", "OK");
 				return;
 			}
@@ -92,9 +93,8 @@ namespace Solritra
 			var chemicalUse = flowRate * 10000 / ( walkingSpeed * swagLength );
 			// chemicalUse is litres per hectare: flow × 10,000 m² ÷ (speed × width). For example,
 			// 2 L/min at 5 m/min over 1.5 m gives 20000 / 7.5 ≈ 2666.67 L/ha. Then a 500 ml/ha
-			// dose in an 18 L tank gives 500 × 18 / 2666.67 ≈ 3.38 ml per tank. A zero speed or
-			// width makes decimal division throw DivideByZeroException, and a zero flow rate does
-			// the same here.
+			// dose in an 18 L tank gives 500 × 18 / 2666.67 ≈ 3.38 ml per tank. A zero speed,
+			// width or flow rate is turned away above, as decimal division by it would throw.
 			var chemicalRate = labelDoseRate * tankSize / chemicalUse;
 
 			// The result stays in the unit the dose was entered in; only the selected item's

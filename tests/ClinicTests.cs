@@ -231,6 +231,19 @@ namespace Tests
             Tap(page, AppResources.Calculate);
 
             Assert.Equal("3.38ml/ 18.00L", Text(page, "chemicalRateLabel"));
+
+            Tap(page, AppResources.CalculateAgain);
+            Type(page, "flowRateText", "2");
+            Type(page, "walkingSpeedText", "0");
+            Type(page, "swagLengthText", "1.5");
+            Type(page, "labelDoseRateText", "500");
+            Type(page, "tankSizeText", "18");
+            Tap(page, AppResources.Calculate);
+            WaitForAlert($"{AppResources.WalkingSpeed} {AppResources.MustBeNumber}");
+            Type(page, "flowRateText", "0");
+            Type(page, "walkingSpeedText", "5");
+            Tap(page, AppResources.Calculate);
+            WaitForAlert($"{AppResources.FlowRate} {AppResources.MustBeNumber}");
         }
 
         [Fact]
