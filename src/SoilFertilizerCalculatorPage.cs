@@ -297,14 +297,14 @@ namespace Solritra
                 return false;
             }
 
-            // EC and pH are optional and are only cross-checked when EC is given. An EC above 0.8
-            // together with a pH of exactly 7 is rejected as an implausible pair.
+            // EC and pH are optional and are only cross-checked when both are given. An EC above
+            // 0.8 together with a pH of exactly 7 is rejected as an implausible pair.
             if (!string.IsNullOrEmpty(ecEntry.Text))
             {
                 var ec = decimal.Parse(ecEntry.Text);
                 if (ec > 0.8m)
                 {
-                    var ph = decimal.Parse(phEntry.Text);
+                    var ph = string.IsNullOrEmpty(phEntry.Text) ? (decimal?)null : decimal.Parse(phEntry.Text);
                     if (ph == 7)
                     {
                         DisplayAlert("", $"{Translation.AppResources.Invalid} {Translation.AppResources.Value}:\r\nEC: {ec}, PH: {ph}\r\n\r\n{Translation.AppResources.PleaseCheckYourDataAgain}", "OK");

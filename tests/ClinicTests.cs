@@ -288,9 +288,13 @@ namespace Tests
 
             Tap(result, AppResources.CalculateAgain);
             WaitForPage<SoilFertilizerCalculatorPage>();
+            Type(page, "phEntry", "");   // pH is optional, also with an EC over 0.8
             Tap(page, AppResources.Next);
             Tap(page, AppResources.Calculate);
-            Tap(WaitForPage<SoilFertilizerResultPage>(), AppResources.Done);
+            result = WaitForPage<SoilFertilizerResultPage>();
+            Assert.True(Host.WaitFor(() => !string.IsNullOrEmpty(Text(result, "fertilizerSolutionsLabel"))));
+            Assert.True(Host.Run(() => Find<Button>(result, "soilTestButton").IsVisible));
+            Tap(result, AppResources.Done);
             WaitForPage<ClinicPage>();
         }
 

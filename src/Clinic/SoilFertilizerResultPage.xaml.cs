@@ -216,10 +216,9 @@ namespace Solritra.Clinic {
                         this.ecResultLabel.Text = "Moderate";
                     }
                     else {
-                        // strPH is parsed here without an empty check. An EC above 0.8 with no pH
-                        // throws, and a pH of exactly 7 leaves the EC text blank while the soil
-                        // test button is still shown.
-                        decimal ph = decimal.Parse(this.strPH);
+                        // The pH is optional. Without one, as with a pH of exactly 7, the EC text
+                        // stays blank while the soil test button is still shown.
+                        decimal? ph = string.IsNullOrEmpty(this.strPH) ? (decimal?)null : decimal.Parse(this.strPH);
                         this.soilTestButton.IsVisible = true;
                         if ((ph < 7)) {
                             this.ecResultLabel.Text = string.Format("N, P, S, B, Zn, Fe, Mn ,Mo {0} {1}", Solritra.Translation.AppResources.ElementsOver, Solritra.Translation.AppResources.SoilTest);
