@@ -330,12 +330,12 @@ namespace Solritra
 
         void CalculateEntity()
         {
-            // An empty area field counts as 1 of the selected unit, so a plant count can still be
-            // shown while the field is being edited.
+            // An empty area field, or one not yet a number (such as "."), counts as 1 of the
+            // selected unit, so a plant count can still be shown while the field is being edited.
             plantArea = 1;
             if (!string.IsNullOrEmpty(areaEntry.Text))
             {
-                plantArea = decimal.Parse(areaEntry.Text);
+                plantArea = decimal.TryParse(areaEntry.Text, out var area) ? area : 1;
             }
 
             var selectedMeasurementUnit = measurementUnitRadioGroup.SelectedItem as SelectListItem;

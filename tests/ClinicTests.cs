@@ -147,6 +147,7 @@ namespace Tests
         [InlineData("2", "Hectare", "2", "3", 35878)]
         [InlineData("1000", "SqM", "1", "1", 10766)]
         [InlineData("43560", "Sqft", "4", "5", 2178)]
+        [InlineData(".", "Acre", "10", "10", 436)]        // an area still being typed counts as 1
         public void PlantCountIsAreaInSqftOverSpacing(string area, string unit, string side1, string side2, int plants)
         {
             var page = OpenForCrop<SoilFertilizerCalculatorPage>(AppResources.CompoundGranularFertilizer);
