@@ -245,6 +245,14 @@ namespace Solritra
                     fertilizer.GramsNeeded = decimal.Round(newValue / fertilizer.Composition / 10 * tankVolume * rawFactor, 2);
                 }
             }
+            else
+            {
+                // A cleared entry takes its fertilizer out of the solution and the totals.
+                var fertilizer = _FertilizerPPMList1.Union(_FertilizerPPMList2).First(fe => fe.Name == sender.ClassId);
+                fertilizer.PPM = null;
+                fertilizer.SecondaryElementPPM = null;
+                fertilizer.GramsNeeded = null;
+            }
         }
 
         void Handle_ItemTapped(object sender, ItemTappedEventArgs e)

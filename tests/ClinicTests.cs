@@ -308,6 +308,8 @@ namespace Tests
                 ((ViewCell)Find<ListView>(page, list).TemplatedItems[row]).View.LogicalChildren.OfType<Entry>().First().Text = ppm);
             TypePpm("ppmListView1", 0, "150");   // calcium nitrate: Ca, and N
             TypePpm("ppmListView2", 0, "100");   // magnesium sulphate: Mg, and S
+            TypePpm("ppmListView1", 1, "200");   // potassium nitrate, then cleared: left out
+            TypePpm("ppmListView1", 1, "");
 
             var rows = Rows(page, "ppmListView1").Concat(Rows(page, "ppmListView2")).Where(r => r.PPM != null).ToList();
             Assert.Equal(new decimal?[] { 122.37m, 130m }, rows.Select(r => r.SecondaryElementPPM));
