@@ -61,7 +61,7 @@ namespace Solritra
 
 			// The questions form a graph keyed by Id. YesId and NoId must name Ids in this list,
 			// and leaves set IsFinalAnswer with a FinalElement matching the ElementName values
-			// returned by the service. Question 33 points back into branches 18 and 22.
+			// returned by the service. A final answer follows the Yes of the question before it.
 			yesNoTest = new List<Question>
 			{
 				new Question()
@@ -337,8 +337,7 @@ namespace Solritra
 				{
 					Id = 33,
 					Text = AppResources.Q21,
-					YesId = 18,
-					NoId = 22,
+					YesId = 34,
 					Image = "Q21"
 				},
 

@@ -326,6 +326,7 @@ namespace Tests
         [Theory]
         [InlineData("YYY", "PHOSPHORUS", "90.00%")]
         [InlineData("YNN", null, null)]
+        [InlineData("NYNYNNY", "ZINC", "60.00%")]
         public void FoliageSymptomsLeadToTheLackingElement(string answers, string element, string rate)
         {
             Page page = OpenForCrop<FoliageFertilizerPage>(AppResources.CropDiagnostic);
@@ -338,8 +339,9 @@ namespace Tests
                 Assert.Equal(AppResources.NoElementMatchingSymptom, Text(page, "answerDescriptionLabel"));
             else
             {
-                Assert.Equal($"{AppResources.YourCropLackOf}: {AppResources.PHOSPHORUS}", Text(page, "answerLabel"));
+                Assert.Equal($"{AppResources.YourCropLackOf}: {AppResources.ResourceManager.GetString(element, AppResources.Culture)}", Text(page, "answerLabel"));
                 Assert.Equal(rate, Text(page, "absorptionRateValueLabel"));
+                Assert.Equal(element == "ZINC" ? AppResources.ZincSymptoms : null, Text(page, "answerDescriptionLabel"));
             }
             Tap(page, AppResources.Done);
             WaitForPage<ClinicPage>();
