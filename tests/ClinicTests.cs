@@ -147,6 +147,7 @@ namespace Tests
         [InlineData("2", "Hectare", "2", "3", 35878)]
         [InlineData("1000", "SqM", "1", "1", 10766)]
         [InlineData("43560", "Sqft", "4", "5", 2178)]
+        [InlineData(".", "Acre", "10", "10", 436)]        // an area still being typed counts as 1
         public void PlantCountIsAreaInSqftOverSpacing(string area, string unit, string side1, string side2, int plants)
         {
             var page = OpenForCrop<SoilFertilizerCalculatorPage>(AppResources.CompoundGranularFertilizer);
@@ -231,6 +232,19 @@ namespace Tests
             Tap(page, AppResources.Calculate);
 
             Assert.Equal("3.38ml/ 18.00L", Text(page, "chemicalRateLabel"));
+
+            Tap(page, AppResources.CalculateAgain);
+            Type(page, "flowRateText", "2");
+            Type(page, "walkingSpeedText", "0");
+            Type(page, "swagLengthText", "1.5");
+            Type(page, "labelDoseRateText", "500");
+            Type(page, "tankSizeText", "18");
+            Tap(page, AppResources.Calculate);
+            WaitForAlert($"{AppResources.WalkingSpeed} {AppResources.MustBeNumber}");
+            Type(page, "flowRateText", "0");
+            Type(page, "walkingSpeedText", "5");
+            Tap(page, AppResources.Calculate);
+            WaitForAlert($"{AppResources.FlowRate} {AppResources.MustBeNumber}");
         }
 
         [Fact]
@@ -275,9 +289,13 @@ namespace Tests
 
             Tap(result, AppResources.CalculateAgain);
             WaitForPage<SoilFertilizerCalculatorPage>();
+            Type(page, "phEntry", "");   // pH is optional, also with an EC over 0.8
             Tap(page, AppResources.Next);
             Tap(page, AppResources.Calculate);
-            Tap(WaitForPage<SoilFertilizerResultPage>(), AppResources.Done);
+            result = WaitForPage<SoilFertilizerResultPage>();
+            Assert.True(Host.WaitFor(() => !string.IsNullOrEmpty(Text(result, "fertilizerSolutionsLabel"))));
+            Assert.True(Host.Run(() => Find<Button>(result, "soilTestButton").IsVisible));
+            Tap(result, AppResources.Done);
             WaitForPage<ClinicPage>();
         }
 
@@ -290,6 +308,8 @@ namespace Tests
                 ((ViewCell)Find<ListView>(page, list).TemplatedItems[row]).View.LogicalChildren.OfType<Entry>().First().Text = ppm);
             TypePpm("ppmListView1", 0, "150");   // calcium nitrate: Ca, and N
             TypePpm("ppmListView2", 0, "100");   // magnesium sulphate: Mg, and S
+            TypePpm("ppmListView1", 1, "200");   // potassium nitrate, then cleared: left out
+            TypePpm("ppmListView1", 1, "");
 
             var rows = Rows(page, "ppmListView1").Concat(Rows(page, "ppmListView2")).Where(r => r.PPM != null).ToList();
             Assert.Equal(new decimal?[] { 122.37m, 130m }, rows.Select(r => r.SecondaryElementPPM));
@@ -306,6 +326,7 @@ namespace Tests
         [Theory]
         [InlineData("YYY", "PHOSPHORUS", "90.00%")]
         [InlineData("YNN", null, null)]
+        [InlineData("NYNYNNY", "ZINC", "60.00%")]
         public void FoliageSymptomsLeadToTheLackingElement(string answers, string element, string rate)
         {
             Page page = OpenForCrop<FoliageFertilizerPage>(AppResources.CropDiagnostic);
@@ -318,8 +339,9 @@ namespace Tests
                 Assert.Equal(AppResources.NoElementMatchingSymptom, Text(page, "answerDescriptionLabel"));
             else
             {
-                Assert.Equal($"{AppResources.YourCropLackOf}: {AppResources.PHOSPHORUS}", Text(page, "answerLabel"));
+                Assert.Equal($"{AppResources.YourCropLackOf}: {AppResources.ResourceManager.GetString(element, AppResources.Culture)}", Text(page, "answerLabel"));
                 Assert.Equal(rate, Text(page, "absorptionRateValueLabel"));
+                Assert.Equal(element == "ZINC" ? AppResources.ZincSymptoms : null, Text(page, "answerDescriptionLabel"));
             }
             Tap(page, AppResources.Done);
             WaitForPage<ClinicPage>();
