@@ -26,10 +26,10 @@ namespace Solritra
 	[XamlCompilation(XamlCompilationOptions.Compile)]
 	public partial class WikiSearchPage : BasePage
 	{
-		List<Article> articles;
-		List<SpecificationAttributeOption> activeIngredients;
-		ObservableCollection<Product> products;
-		List<Manufacturer> registrants;
+		List<Article> articles = new List<Article>();
+		List<SpecificationAttributeOption> activeIngredients = new List<SpecificationAttributeOption>();
+		ObservableCollection<Product> products = new ObservableCollection<Product>();
+		List<Manufacturer> registrants = new List<Manufacturer>();
 		List<SelectListItem> searchFilters;
 		string bgColor = "White";
 		string selectedColor = "#327515";
@@ -326,9 +326,10 @@ namespace Solritra
 			try
 			{
 				UserDialogs.Instance.ShowLoading(null, null);
-				// The list is cleared first so that a failed or empty load does not leave the
-				// other wiki category's articles on screen.
+				// The list and its cache are cleared first so that a failed or empty load does not
+				// leave the other wiki category's articles on screen or in the filter.
 				articleListView.ItemsSource = null;
+				articles = new List<Article>();
 				string word = "";
 				var algoliaHits = await $"{Config.baseUrl}/api/wiki/".AppendPathSegment("articles")
 					 .SetQueryParams(new
@@ -365,23 +366,34 @@ namespace Solritra
 
 		private async Task GetActiveIngredients()
 		{
-			// Unlike the other loaders this has no try/catch or loading dialog, so a request or
-			// parse failure propagates to the async void caller.
-			var algoliaHits = await $"{Config.baseUrl}/api/".AppendPathSegment("activeingredient")
-				 .SetQueryParams(new
-				 {
-					 translation_id = Config.LanguageID
-				 }, Flurl.NullValueHandling.Remove)
-				 .WithOAuthBearerToken(Config.AccessToken)
-				 .GetStringAsync();
-			string convertedString = algoliaHits;
-			activeIngredients = JsonConvert.DeserializeObject<List<SpecificationAttributeOption>>(convertedString);
-
-			if (activeIngredients.Count > 0)
+			try
 			{
-				ThreeColumnList<SpecificationAttributeOption> threeColumn = new ThreeColumnList<SpecificationAttributeOption>(activeIngredients);
+				UserDialogs.Instance.ShowLoading(null, null);
 
-				activeIngredientListView.ItemsSource = threeColumn.ModelPairs;
+				var algoliaHits = await $"{Config.baseUrl}/api/".AppendPathSegment("activeingredient")
+					 .SetQueryParams(new
+					 {
+						 translation_id = Config.LanguageID
+					 }, Flurl.NullValueHandling.Remove)
+					 .WithOAuthBearerToken(Config.AccessToken)
+					 .GetStringAsync();
+				string convertedString = algoliaHits;
+				activeIngredients = JsonConvert.DeserializeObject<List<SpecificationAttributeOption>>(convertedString);
+
+				if (activeIngredients.Count > 0)
+				{
+					ThreeColumnList<SpecificationAttributeOption> threeColumn = new ThreeColumnList<SpecificationAttributeOption>(activeIngredients);
+
+					activeIngredientListView.ItemsSource = threeColumn.ModelPairs;
+				}
+			}
+			catch (Exception ex)
+			{
+				HandleException(ex);
+			}
+			finally
+			{
+				UserDialogs.Instance.HideLoading();
 			}
 		}
 
@@ -404,7 +416,7 @@ namespace Solritra
 				JObject jsonResponse = JsonConvert.DeserializeObject<JObject>(convertedString);
 
 				// Products are read from the "products" property of the response object, so a
-				// response without it throws here and is only written to the console.
+				// response without it throws here; the error is shown to the user.
 				products = JsonConvert.DeserializeObject<ObservableCollection<Product>>(jsonResponse["products"].ToString());
 
 
@@ -432,6 +444,7 @@ namespace Solritra
 
 				Console.WriteLine("Wiki Search Page Error:");
 				Console.WriteLine(ex.Message);
+				HandleException(ex);
 			}
 			finally
 			{
@@ -442,23 +455,36 @@ namespace Solritra
 
 		private async Task GetRegistrants()
 		{
-			// No separator is added between "config" and the appended segment only if Flurl
-			// inserts one; AppendPathSegment adds a slash, giving .../api/config/manufacturers.
-			var algoliaHits = await $"{Config.baseUrl}/api/config".AppendPathSegment("manufacturers")
-				 .SetQueryParams(new
-				 {
-					 translation_id = Config.LanguageID,
-				 }, Flurl.NullValueHandling.Remove)
-				 .WithOAuthBearerToken(Config.AccessToken)
-				 .GetStringAsync();
-			string convertedString = algoliaHits;
-			registrants = JsonConvert.DeserializeObject<List<Manufacturer>>(convertedString);
-
-			if (registrants.Count > 0)
+			try
 			{
-				ThreeColumnList<Manufacturer> threeColumn = new ThreeColumnList<Manufacturer>(registrants);
+				UserDialogs.Instance.ShowLoading(null, null);
 
-				registrantListView.ItemsSource = threeColumn.ModelPairs;
+				// No separator is added between "config" and the appended segment only if Flurl
+				// inserts one; AppendPathSegment adds a slash, giving .../api/config/manufacturers.
+				var algoliaHits = await $"{Config.baseUrl}/api/config".AppendPathSegment("manufacturers")
+					 .SetQueryParams(new
+					 {
+						 translation_id = Config.LanguageID,
+					 }, Flurl.NullValueHandling.Remove)
+					 .WithOAuthBearerToken(Config.AccessToken)
+					 .GetStringAsync();
+				string convertedString = algoliaHits;
+				registrants = JsonConvert.DeserializeObject<List<Manufacturer>>(convertedString);
+
+				if (registrants.Count > 0)
+				{
+					ThreeColumnList<Manufacturer> threeColumn = new ThreeColumnList<Manufacturer>(registrants);
+
+					registrantListView.ItemsSource = threeColumn.ModelPairs;
+				}
+			}
+			catch (Exception ex)
+			{
+				HandleException(ex);
+			}
+			finally
+			{
+				UserDialogs.Instance.HideLoading();
 			}
 		}
 

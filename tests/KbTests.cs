@@ -147,6 +147,26 @@ namespace Tests
         }
 
         [Fact]
+        public void CatalogueLoadFailuresAreShownAndTheFilterBarStillWorks()
+        {
+            var kb = Kb();
+            Select(Get<Segments>(kb, "tab"), 1);
+            Assert.True(Host.WaitFor(() => Rows(kb, "cropListView").Any()));
+            server.StopAsync().Wait();
+
+            var failures = 0;
+            foreach (var (subTab, list) in new[] { (1, "articleListView"), (3, "activeIngredientListView"), (4, "productListView"), (5, "registrantListView") })
+            {
+                Select(Get<Segments>(kb, "subTab"), subTab);
+                failures++;
+                Assert.True(Host.WaitFor(() => Host.Dialogs.Count(d => d.Title == "Error") == failures), $"sub-tab {subTab}: {string.Join("; ", Host.Dialogs)}");
+                Host.Run(() => Get<SearchBar>(kb, "subSearchBar").Text = "a");
+                WaitForNames(kb, list, "");
+            }
+            Assert.Empty(Host.Errors);
+        }
+
+        [Fact]
         public void SearchOpensResultsAndViewMore()
         {
             var kb = Kb();
