@@ -196,8 +196,8 @@ namespace Solritra
 			registrantListView.IsVisible = false;
 
 			subSearchBarFrame.IsVisible = true;
-			// Clearing the filter text raises TextChanged with an empty value, which
-			// SubSearchBar_TextChanged ignores, so the newly loaded catalogue is shown unfiltered.
+			// Clearing the filter text raises TextChanged with an empty value, which shows the
+			// cached list unfiltered until the newly loaded catalogue replaces it.
 			subSearchBar.Text = "";
 
 			string selectedTabName = "";
@@ -490,9 +490,8 @@ namespace Solritra
 
 		void SubSearchBar_TextChanged(object sender, Xamarin.Forms.TextChangedEventArgs e)
 		{
-			// An empty filter returns early, so deleting the text leaves the last filtered view
-			// rather than restoring the full list.
-			if (string.IsNullOrEmpty(e.NewTextValue))
+			// An empty filter matches every item, so deleting the text restores the full list.
+			if (e.NewTextValue == null)
 				return;
 
 			switch (subTab.SelectedSegment)
