@@ -157,8 +157,8 @@ namespace Solritra
                 activeIngredientListView.ItemsSource = activeIngredientList[solutionSegmentControl.Children[solutionSegmentControl.SelectedSegment].Text];
             }
 
-            // This re-checks the selected sub-tab against the newly selected parent, so the
-            // sub-tab row is hidden when that sub-tab belongs to a different parent.
+            // This re-checks the selected sub-tab against the newly selected parent, so a sub-tab
+            // of that parent is selected, or the row is hidden when the parent has none.
             if (subSolutionSegmentControl.Children.Count > 0)
             {
                 SubSolutionTab_ValueChanged(subSolutionSegmentControl, null);
@@ -175,12 +175,17 @@ namespace Solritra
             SegmentedControl.FormsPlugin.Abstractions.SegmentedControl control = sender as SegmentedControl.FormsPlugin.Abstractions.SegmentedControl;
             SegmentedControlOption segment = control.Children[control.SelectedSegment];
 
-            // Only the currently selected sub-tab is checked. If it belongs to another parent, the
-            // whole row is hidden rather than switching to a matching sub-tab.
+            // If the selected sub-tab belongs to another parent, the parent's first sub-tab is
+            // selected instead; the whole row is hidden only when the parent has no sub-tab.
             if (segment.ClassId != solutionSegmentControl.Children[solutionSegmentControl.SelectedSegment].Text)
             {
-                subTabLayout.IsVisible = false;
-                return;
+                segment = control.Children.FirstOrDefault(s => s.ClassId == solutionSegmentControl.Children[solutionSegmentControl.SelectedSegment].Text);
+                if (segment == null)
+                {
+                    subTabLayout.IsVisible = false;
+                    return;
+                }
+                control.SelectedSegment = control.Children.IndexOf(segment);
             }
 
             contentWebView.Source = new HtmlWebViewSource { Html = solutionDescriptionList[segment.Text] };

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
 using System.Runtime.CompilerServices;
+using Newtonsoft.Json.Linq;
 using PhoneHost;
 using Solritra;
 using Solritra.Common;
@@ -144,6 +145,33 @@ namespace Tests
             TapRow(page, "activeIngredientListView", "Cypermethrin");
             var products = WaitForPage<ProductListingPage>();
             WaitForNames(products, "productListView", "Cypermethrin 5.5% Insecticide 1 L");
+        }
+
+        [Fact]
+        public void SecondParentTabReachesItsOwnSubTabs()
+        {
+            lock (State)
+            {
+                State.A("solution_types").Add(new JObject { ["Id"] = 6, ["Name"] = "Pruning", ["ParentId"] = 5 });
+                State.A("wiki_solutions").Add(new JObject { ["Id"] = 15, ["ArticleId"] = 10, ["TypeId"] = 6,
+                    ["Description"] = "<p>Cut out the infected twigs.</p>", ["ActiveIngredientIds"] = new JArray() });
+            }
+            TapTile(Catalog(2, "articleListView"), "articleListView", "Anthracnose");
+            var page = WaitForPage<ArticlePage>();
+            Assert.True(Host.WaitFor(() => Host.Run(() => Find<StackLayout>(page, "subTabLayout").Children.Any())));
+            var tabs = Host.Run(() => (Segments)Find<StackLayout>(page, "tabLayout").Children[0]);
+            var subTabs = Host.Run(() => (Segments)Find<StackLayout>(page, "subTabLayout").Children[0]);
+            string Html() => Host.Run(() => ((HtmlWebViewSource)Find<WebView>(page, "contentWebView").Source).Html);
+
+            Select(tabs, 2);
+            Assert.True(Shown(page, "subTabLayout"));
+            Assert.Equal("Pruning", Host.Run(() => subTabs.Children[subTabs.SelectedSegment].Text));
+            Assert.Contains("Cut out the infected twigs", Html());
+
+            Select(tabs, 1);
+            Assert.True(Shown(page, "subTabLayout"));
+            Assert.Contains("Spray the fruit and leaves weekly", Html());
+            WaitForNames(page, "activeIngredientListView", "Mancozeb");
         }
 
         [Fact]
