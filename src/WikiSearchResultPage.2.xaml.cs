@@ -106,7 +106,7 @@ namespace Solritra
 			// endpoints, which return a bare array.
 			searchModel.Products = JsonConvert.DeserializeObject<ObservableCollection<Product>>(productsJsonObject["products"].ToString());
 
-			viewAllProductLabel.IsVisible = searchModel.Products.Count > 3;
+			viewAllProductLabel.IsVisible = searchModel.Products.Count > 2;
 			if (searchModel.Products.Count > 0)
 			{
 				productListView.HeightRequest = productListView.RowHeight + HEADER_HEIGHT; 

@@ -274,7 +274,7 @@ namespace Solritra
                   .GetStringAsync();
                     var j = JsonConvert.DeserializeObject<JObject>(content);
                     searchModel.Products = JsonConvert.DeserializeObject<ObservableCollection<Product>>(j["products"].ToString());
-                    viewAllProductLabel.IsVisible = searchModel.Products.Count > 3;
+                    viewAllProductLabel.IsVisible = searchModel.Products.Count > 2;
                     if (searchModel.Products.Count > 0)
                     {
                         productListView.HeightRequest = productListView.RowHeight + HEADER_HEIGHT;
@@ -284,8 +284,8 @@ namespace Solritra
                         {
                             PrepareProductModel(p);
                         }
-                        // Products use two columns, unlike the three used by the other sections.
-                        // "View all" still appears only above three products.
+                        // Products use two columns, unlike the three used by the other sections, so
+                        // "view all" appears above two products.
                         productListView.ItemsSource = new TwoColumnList<Product>(searchModel.Products).ModelPairs;
                         noProductLabel.IsVisible = false;
                         noProductLabel.HeightRequest = 0;

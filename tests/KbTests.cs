@@ -174,6 +174,20 @@ namespace Tests
             WaitForNames(page, "activeIngredientListView", "Mancozeb");
         }
 
+        [Theory]
+        [InlineData("Crop", "durian")]
+        [InlineData("Product", "20")]
+        public void ThreeProductsOfferViewAll(string filter, string keyword)
+        {
+            var results = Search(Kb(), filter, keyword);
+
+            Assert.True(Host.WaitFor(() => Names(results, "productListView").Split(',').Length == 3));
+            Assert.True(Host.WaitFor(() => Shown(results, "viewAllProductLabel")));
+            Host.Run(() => Find<Label>(results, "viewAllProductLabel").GestureRecognizers.OfType<TapGestureRecognizer>().First().SendTapped(null));
+            var list = WaitForPage<ProductListingPage>();
+            Assert.True(Host.WaitFor(() => Names(list, "productListView").Split(',').Length == 3));
+        }
+
         [Fact]
         public void CatalogueLoadFailuresAreShownAndTheFilterBarStillWorks()
         {
