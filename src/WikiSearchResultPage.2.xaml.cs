@@ -78,7 +78,7 @@ namespace Solritra
 			// Ids are sent as one comma-joined string, e.g. [4, 9, 12] becomes "4,9,12";
 			// NameOnly keeps a null parameter in the query as a bare "name" rather than dropping
 			// it.
-			string response = await "https://b2b.shop.example/api/".AppendPathSegment("activeingredient").SetQueryParams(new { langauge_id = Config.LanguageID, ids = ingredienIds }, Flurl.NullValueHandling.NameOnly).WithOAuthBearerToken(Config.AccessToken).GetStringAsync();
+			string response = await "https://b2b.shop.example/api/".AppendPathSegment("activeingredient").SetQueryParams(new { language_id = Config.LanguageID, ids = ingredienIds }, Flurl.NullValueHandling.NameOnly).WithOAuthBearerToken(Config.AccessToken).GetStringAsync();
 			searchModel.ActiveIngredients = JsonConvert.DeserializeObject<List<SpecificationAttributeOption>>(response);
 
 			viewAllAiLabel.IsVisible = searchModel.ActiveIngredients.Count > 3;
