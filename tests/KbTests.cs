@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
 using System.Runtime.CompilerServices;
+using Newtonsoft.Json.Linq;
 using PhoneHost;
 using Solritra;
 using Solritra.Common;
@@ -144,6 +145,67 @@ namespace Tests
             TapRow(page, "activeIngredientListView", "Cypermethrin");
             var products = WaitForPage<ProductListingPage>();
             WaitForNames(products, "productListView", "Cypermethrin 5.5% Insecticide 1 L");
+        }
+
+        [Fact]
+        public void SecondParentTabReachesItsOwnSubTabs()
+        {
+            lock (State)
+            {
+                State.A("solution_types").Add(new JObject { ["Id"] = 6, ["Name"] = "Pruning", ["ParentId"] = 5 });
+                State.A("wiki_solutions").Add(new JObject { ["Id"] = 15, ["ArticleId"] = 10, ["TypeId"] = 6,
+                    ["Description"] = "<p>Cut out the infected twigs.</p>", ["ActiveIngredientIds"] = new JArray() });
+            }
+            TapTile(Catalog(2, "articleListView"), "articleListView", "Anthracnose");
+            var page = WaitForPage<ArticlePage>();
+            Assert.True(Host.WaitFor(() => Host.Run(() => Find<StackLayout>(page, "subTabLayout").Children.Any())));
+            var tabs = Host.Run(() => (Segments)Find<StackLayout>(page, "tabLayout").Children[0]);
+            var subTabs = Host.Run(() => (Segments)Find<StackLayout>(page, "subTabLayout").Children[0]);
+            string Html() => Host.Run(() => ((HtmlWebViewSource)Find<WebView>(page, "contentWebView").Source).Html);
+
+            Select(tabs, 2);
+            Assert.True(Shown(page, "subTabLayout"));
+            Assert.Equal("Pruning", Host.Run(() => subTabs.Children[subTabs.SelectedSegment].Text));
+            Assert.Contains("Cut out the infected twigs", Html());
+
+            Select(tabs, 1);
+            Assert.True(Shown(page, "subTabLayout"));
+            Assert.Contains("Spray the fruit and leaves weekly", Html());
+            WaitForNames(page, "activeIngredientListView", "Mancozeb");
+        }
+
+        [Theory]
+        [InlineData("Crop", "durian")]
+        [InlineData("Product", "20")]
+        public void ThreeProductsOfferViewAll(string filter, string keyword)
+        {
+            var results = Search(Kb(), filter, keyword);
+
+            Assert.True(Host.WaitFor(() => Names(results, "productListView").Split(',').Length == 3));
+            Assert.True(Host.WaitFor(() => Shown(results, "viewAllProductLabel")));
+            Host.Run(() => Find<Label>(results, "viewAllProductLabel").GestureRecognizers.OfType<TapGestureRecognizer>().First().SendTapped(null));
+            var list = WaitForPage<ProductListingPage>();
+            Assert.True(Host.WaitFor(() => Names(list, "productListView").Split(',').Length == 3));
+        }
+
+        [Fact]
+        public void CatalogueLoadFailuresAreShownAndTheFilterBarStillWorks()
+        {
+            var kb = Kb();
+            Select(Get<Segments>(kb, "tab"), 1);
+            Assert.True(Host.WaitFor(() => Rows(kb, "cropListView").Any()));
+            server.StopAsync().Wait();
+
+            var failures = 0;
+            foreach (var (subTab, list) in new[] { (1, "articleListView"), (3, "activeIngredientListView"), (4, "productListView"), (5, "registrantListView") })
+            {
+                Select(Get<Segments>(kb, "subTab"), subTab);
+                failures++;
+                Assert.True(Host.WaitFor(() => Host.Dialogs.Count(d => d.Title == "Error") == failures), $"sub-tab {subTab}: {string.Join("; ", Host.Dialogs)}");
+                Host.Run(() => Get<SearchBar>(kb, "subSearchBar").Text = "a");
+                WaitForNames(kb, list, "");
+            }
+            Assert.Empty(Host.Errors);
         }
 
         [Fact]
