@@ -95,7 +95,13 @@ namespace Solritra
 
             // The typed quantity is read first. When allowed quantities exist, the picker's choice
             // replaces it below.
-            item.quantity = int.Parse(this.quantityEntry.Text);
+            if (!int.TryParse(this.quantityEntry.Text, out var quantity))
+            {
+                await DisplayAlert("", $"{Translation.AppResources.PleaseEnter} {Translation.AppResources.Quantity}", "OK");
+                isRunning = false;
+                return;
+            }
+            item.quantity = quantity;
             if (!string.IsNullOrEmpty(this.product.allowed_quantities))
             {
                 if (this.quantityPicker.SelectedItem == null)
@@ -113,7 +119,7 @@ namespace Solritra
             item.product_id = Convert.ToInt32(product.id);
 
             item.product_attributes = new List<ProductItemAttribute>();
-            foreach (var attribute in this.product.attributes) {
+            foreach (var attribute in this.product.attributes ?? new List<ProductAttributeMapping>()) {
                 // Only attributes with a selected value go into the cart line. Unselected ones are
                 // left out.
                 var grid = (Grid)this.attributeLayout.Children.FirstOrDefault(c => c.ClassId == attribute.id.ToString());

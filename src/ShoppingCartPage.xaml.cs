@@ -78,7 +78,7 @@ namespace Solritra
                     // Example: quantity 3 with weight_unit "kg" gives "x 3kg".
                     cart.QuantityFormatted = $"x {cart.quantity}{cart.product.weight_unit}";
 
-                    cart.product.attributes.ForEach(productAttribute =>
+                    cart.product.attributes?.ForEach(productAttribute =>
                     {
                         // get customer's seleted attribute value
                         ProductItemAttribute selectedAttribute = cart.product_attributes.FirstOrDefault(pa => pa.id == productAttribute.id);

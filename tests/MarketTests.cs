@@ -350,6 +350,31 @@ namespace Tests
             Assert.Equal(5, (int)CartLine("2")["quantity"]);
         }
 
+        /// <summary>Confirm asks again for a quantity it cannot read; a product whose attribute list is null
+        /// goes to the cart and shows there.</summary>
+        [Fact]
+        public void ConfirmAsksForAReadableQuantityAndTakesAProductWithNoAttributeList()
+        {
+            LogIn();
+            lock (State)
+                State.Find("products", 3)["attributes"] = null;
+            var home = Home();
+            TapProduct(home, "latestProductListView", "3");
+            TapIn(Find<View>(WaitForPage<ProductDetailsPage>(), "orderNowLayout"));
+            var popup = Popup();
+
+            Type(popup, "quantityEntry", "");
+            TapText(popup, AppResources.Confirm);
+            WaitForAlert($"{AppResources.PleaseEnter} {AppResources.Quantity}");
+            Type(popup, "quantityEntry", "2");
+            TapText(popup, AppResources.Confirm);
+
+            var cart = WaitForPage<ShoppingCartPage>();
+            Assert.True(Host.WaitFor(() => Text(cart, "totalQuantityLabel") == $"{AppResources.Quantity}: 2"));
+            Assert.Equal(2, (int)CartLine("3")["quantity"]);
+            Assert.Empty(Host.Errors);
+        }
+
         /// <summary>A banner goes where its link says; the round button opens the user guide.</summary>
         [Theory]
         [InlineData("topCarousel", 0, "fb://page/examplefarmstore")]
