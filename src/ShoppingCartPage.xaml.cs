@@ -90,8 +90,9 @@ namespace Solritra
                             var selectedAttributeValue = productAttribute.attribute_values.FirstOrDefault(av => av.id == selectedAttributeValueId);
 
                             // Each matching attribute adds one "name: value" line, e.g. "Size:
-                            // L\nColour: Red\n".
-                            cart.SelectedAttributes += string.Format("{0}: {1}\n", productAttribute.product_attribute_name, selectedAttributeValue.name);
+                            // L\nColour: Red\n"; a value the product no longer has adds none.
+                            if (selectedAttributeValue != null)
+                                cart.SelectedAttributes += string.Format("{0}: {1}\n", productAttribute.product_attribute_name, selectedAttributeValue.name);
                         }
                     });
                 }

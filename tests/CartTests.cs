@@ -393,9 +393,11 @@ namespace Tests
             Assert.Equal(saved, ServerCart().Select(i => (int)i["quantity"]));
         }
 
+        /// <summary>A value the product no longer has names nothing.</summary>
         [Theory]
         [InlineData(13, "[{id: 2, value: '3'}]", "Mancozeb 80% Fungicide|Pack: 1 kg\n|RM32.00|RM28.80|x 1kg")]
         [InlineData(11, "[]", "Rich Compost 25 kg|RM18.00|x 1bag")]
+        [InlineData(1, "[{id: 1, value: '9'}]", "NPK 15-15-15 Compound 25 kg|RM45.00|RM40.50|x 1bag")]
         public void CartRowsNameTheChosenAttributeValues(int productId, string attributes, string row)
         {
             InCart(productId, 1, attributes);
