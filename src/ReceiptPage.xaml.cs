@@ -65,8 +65,8 @@ namespace Solritra
                     order.OrderTotalFormatted = string.Format("RM{0:0.00}", order.OrderTotal);
                     var result = order.AuthorizationTransactionResult;
                     // Zero-total orders count as successful whatever the transaction result text
-                    // says.
-                    if (result.Contains("Success") || order.OrderTotal == 0)
+                    // says, or when there is none.
+                    if ((result != null && result.Contains("Success")) || order.OrderTotal == 0)
                     {
                         order.PaymentStatus = AppResources.Successful;
                         order.OrderStatusColor = Color.Green;

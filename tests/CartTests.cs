@@ -191,6 +191,24 @@ namespace Tests
         }
 
         [Fact]
+        public void AZeroTotalOrderWithNoTransactionResultShowsItsReceiptAsSuccessful()
+        {
+            lock (State)
+            {
+                State.Find("orders", 1, "Id")["OrderTotal"] = 0;
+                State.Find("orders", 1, "Id")["AuthorizationTransactionResult"] = null;
+            }
+            LogIn();
+            Start("en");
+            var buy = WaitForPage<BuyPage>();
+            Host.Run(() => buy.Navigation.PushAsync(new ReceiptPage("1")));
+
+            var receipt = WaitForPage<ReceiptPage>();
+            Assert.True(Host.WaitFor(() => receipt.BindingContext != null), string.Join("; ", Host.Dialogs));
+            Assert.Contains("Payment Status|:|Successful|", Texts((View)receipt.Content));
+        }
+
+        [Fact]
         public void CheckoutTakesAnotherAddressFromMyAddresses()
         {
             lock (State)
