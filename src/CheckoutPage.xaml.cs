@@ -77,7 +77,9 @@ namespace Solritra
                 }
 
                 cartListView.ItemsSource = cartItems;
-                totalLabel.Text = $"{AppResources.Total}: RM{cartItems.Sum(c => c.sub_total):0.00}";
+                // A method already chosen on SelectShippingPage stays chosen, so its rate stays in
+                // the total.
+                totalLabel.Text = $"{AppResources.Total}: RM{cartItems.Sum(c => c.sub_total) + (selectedShippingMethod?.Rate ?? 0):0.00}";
 
                 // The rates are fetched on every appearance until an address is chosen; after that
                 // the early return skips this whole call, so a shipping choice made on
@@ -179,6 +181,12 @@ namespace Solritra
         {
             try
             {
+                if (selectedAddress == null)
+                {
+                    await DisplayAlert("", $"{AppResources.PleaseSelect} {AppResources.DeliveryAddress}", "OK");
+                    return;
+                }
+
                 // Shipping is only required when the cart needs it; carts without shippable items
                 // submit with a null method.
                 if (cartItems.RequiresShipping() && selectedShippingMethod == null)

@@ -208,6 +208,31 @@ namespace Tests
             Assert.Contains("Payment Status|:|Successful|", Texts((View)receipt.Content));
         }
 
+        /// <summary>With no saved address, a shipping method chosen stays in the total, and Submit asks for an address.</summary>
+        [Fact]
+        public void CheckoutWithoutAnAddressKeepsTheShippingInTheTotalAndAsksForAnAddress()
+        {
+            lock (State)
+                ((JArray)State.Find("customers", 1)["addresses"]).Clear();
+            InCart(11, 1);
+            var page = OpenCheckout();
+            Assert.Equal("Total: RM18.00", Text(page, "totalLabel"));
+
+            TapOn(Find<View>(page, "shippingLayout"));
+            var select = WaitForPage<SelectShippingPage>();
+            Assert.True(Host.WaitFor(() => Find<ListView>(select, "shippingMethodListView").ItemsSource != null));
+            TapRow(Find<ListView>(select, "shippingMethodListView"), "Standard delivery (RM8.00)");
+            WaitForPage<CheckoutPage>();
+            Assert.True(Host.WaitFor(() => !((Acr.UserDialogs.RecordedUserDialogs)Acr.UserDialogs.UserDialogs.Instance).IsLoading));
+            Assert.Equal("Standard delivery", Text(page, "shippingLabel"));
+            Assert.Equal("Total: RM26.00", Text(page, "totalLabel"));
+
+            TapLabel(page, AppResources.Submit);
+            WaitForAlert("Please select Delivery Address");
+            Assert.Same(page, Current);
+            Assert.Null(Host.Run(() => State.Find("orders", 1001, "Id")));
+        }
+
         [Fact]
         public void CheckoutTakesAnotherAddressFromMyAddresses()
         {
