@@ -164,14 +164,23 @@ namespace Solritra
                     latestProductSkip = 0;
                     // twoColumnList doubles as the "already loaded" flag checked above. It is
                     // assigned only after the categories and banners have loaded, so a failure
-                    // before this point makes the next appearance retry everything.
+                    // before this point makes the next appearance retry everything; a failure of
+                    // the first page undoes it in the handler below.
                     twoColumnList = new TwoColumnList<Product>(new ObservableCollection<Product>())
                     {
-                        LoadMoreItemsCommand = new Command(() =>
+                        LoadMoreItemsCommand = new Command(async () =>
                         {
-                            // The task is not awaited, so an exception thrown inside
-                            // GetLatestProduct is not caught by InitData's handler.
-                            GetLatestProduct();
+                            // InitData's handler does not cover later pages, so this one reports
+                            // the failure, and the next scroll to the end asks again.
+                            try
+                            {
+                                await GetLatestProduct();
+                            }
+                            catch (Exception ex)
+                            {
+                                latestProductListView.IsBusy = false;
+                                HandleException(ex);
+                            }
                         }),
                     };
                     // The first page is awaited before the list is bound, so the list view
@@ -209,6 +218,10 @@ namespace Solritra
             }
             catch (Exception ex)
             {
+                // The timer is made once the first page is shown; without it the load is retried
+                // on the next appearance.
+                if (_timer == null)
+                    twoColumnList = null;
                 HandleException(ex);
 	        }
 	        finally

@@ -140,6 +140,44 @@ namespace Tests
 
         IEnumerable<JObject> Published(System.Func<JObject, bool> filter) => State.All("products").Where(p => (bool)p["published"] && filter(p));
 
+        /// <summary>The server fails (500) on product lists until the returned action undoes it: it cannot read
+        /// the products' discounts.</summary>
+        System.Action BreakProductLists()
+        {
+            var saved = OnServer(s => s.All("products").ToDictionary(p => p, p => p["discount_percent"]));
+            lock (State)
+                foreach (var p in saved.Keys)
+                    p["discount_percent"] = "unreadable";
+            return () =>
+            {
+                lock (State)
+                    foreach (var p in saved)
+                        p.Key["discount_percent"] = p.Value;
+            };
+        }
+
+        /// <summary>Another page shows over this one and goes.</summary>
+        static void LeaveAndComeBack(Page page)
+        {
+            Host.Run(() => page.Navigation.PushAsync(new ContentPage()));
+            Host.Run(() => page.Navigation.PopAsync());
+        }
+
+        [Fact]
+        public void AFailedFirstDiscountPageLoadsWhenTheHomeShowsAgain()
+        {
+            Config.BannerRotateInterval = 200;
+            var restore = BreakProductLists();
+            Start("en");
+            var home = WaitForPage<BuyPage>();
+            WaitForAlert("Error");
+            restore();
+
+            LeaveAndComeBack(home);
+            Assert.True(Host.WaitFor(() => Products(home, "latestProductListView").Count == 4));
+            Assert.True(Host.WaitFor(() => Find<CarouselViewControl>(home, "topCarousel").Position == 1));
+        }
+
         [Fact]
         public void CategoryTilesOpenChildrenAndALeafOpensItsProductList()
         {
