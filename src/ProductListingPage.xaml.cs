@@ -132,7 +132,19 @@ namespace Solritra
                     page = 1;
 
                     twoColumnList = new TwoColumnList<Product> (new ObservableCollection<Product>()) {
-                        LoadMoreItemsCommand = new Command(async () => await GetProducts())
+                        LoadMoreItemsCommand = new Command(async () =>
+                        {
+                            try
+                            {
+                                await GetProducts();
+                            }
+                            catch (Exception e)
+                            {
+                                // The next scroll to the end asks for the same batch again.
+                                productListView.IsBusy = false;
+                                HandleException(e, "Error");
+                            }
+                        })
                     };
                     
                     productListView.BindingContext = twoColumnList;
@@ -149,6 +161,12 @@ namespace Solritra
             }
             catch (Exception e)
             {
+                // A first batch that failed leaves the list busy; it is asked for again on the next
+                // appearance.
+                if (productListView.IsBusy && skip == 0)
+                {
+                    twoColumnList = null;
+                }
                 HandleException(e, "Error");
             }
             finally

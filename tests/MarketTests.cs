@@ -178,6 +178,32 @@ namespace Tests
             Assert.True(Host.WaitFor(() => Find<CarouselViewControl>(home, "topCarousel").Position == 1));
         }
 
+        /// <summary>A failed batch shows the error: the first is asked for again when the list shows again, a
+        /// later one at the next scroll to the end.</summary>
+        [Fact]
+        public void AFailedProductBatchIsAskedForAgain()
+        {
+            var home = Home();
+            var restore = BreakProductLists();
+            TapCategory(home, "mallCategoryListView", "Fertilizers");
+            var fertilizers = WaitForPage<BuySubCategoryPage>();
+            Assert.True(Host.WaitFor(() => Find<ListView>(fertilizers, "subCategoryListView").ItemsSource != null));
+            TapCategory(fertilizers, "subCategoryListView", "Compound fertilizer");
+            var list = WaitForPage<ProductListingPage>();
+            WaitForAlert("Error");
+            restore();
+            LeaveAndComeBack(list);
+            Assert.True(Host.WaitFor(() => Products(list, "productListView").Count == 8));
+
+            restore = BreakProductLists();
+            ScrollToEnd(list, "productListView");
+            Assert.True(Host.WaitFor(() => Host.Dialogs.Count(d => d.Title == "Error") == 2));
+            restore();
+            ScrollToEnd(list, "productListView");
+            Assert.True(Host.WaitFor(() => Products(list, "productListView").Count == Published(p => p["category_ids"].Any(c => (int)c == 21)).Count()));
+            Assert.Empty(Host.Errors);
+        }
+
         [Fact]
         public void CategoryTilesOpenChildrenAndALeafOpensItsProductList()
         {
