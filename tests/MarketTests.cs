@@ -205,6 +205,18 @@ namespace Tests
         }
 
         [Fact]
+        public void BackOnAWebPageWithNoHistoryReturns()
+        {
+            var home = Home();
+            Click(home, "fabBtn");
+            var web = WaitForPage<WebviewPage>();
+
+            Host.Run(() => web.SendBackButtonPressed());
+            Assert.True(Host.WaitFor(() => Current == home));
+            Assert.Empty(Host.Errors);
+        }
+
+        [Fact]
         public void CategoryTilesOpenChildrenAndALeafOpensItsProductList()
         {
             var home = Home();
