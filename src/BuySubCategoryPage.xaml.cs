@@ -17,7 +17,7 @@ namespace Solritra
 	public partial class BuySubCategoryPage : Common.BasePage
 	{
 		Category category;
-        private static System.Timers.Timer _timer;
+        private System.Timers.Timer _timer;
         List<JsonImage> ads;
 
         public BuySubCategoryPage(Category category)
@@ -38,14 +38,18 @@ namespace Solritra
         {
             base.OnAppearing();
 			Title = category.name;
+
+            // On the first appearance the timer is still null; GetCategories creates and starts
+            // it. On later appearances it resumes here.
+            if (_timer != null)
+                _timer.Enabled = true;
         }
 
         protected override void OnDisappearing()
         {
             base.OnDisappearing();
 
-            // Stops the banner rotation while the page is hidden. Nothing restarts it when the
-            // page appears again.
+            // Stops the banner rotation while the page is hidden; OnAppearing restarts it.
             if (_timer != null) {
                 _timer.Stop();
                 _timer.Enabled = false;
@@ -93,8 +97,9 @@ namespace Solritra
 					{
 						// When a category has no subcategories, this page forwards straight to a
 						// destination page. DisplayProduct then removes this page from the stack,
-						// so Back skips it.
+						// so Back skips it, and it needs no ads.
 						Device.BeginInvokeOnMainThread(DisplayProduct);
+						return;
 					}
 				}
 
@@ -114,9 +119,8 @@ namespace Solritra
                 bottomCarousel.ItemsSource = ads;
 
 
-                // A new timer is made on every load, and it keeps running until OnDisappearing
-                // stops it. Because the field is static, it is shared by every instance of this
-                // page, and only the most recently created timer is ever stopped.
+                // Each page has its own timer, made once the ads have loaded; OnDisappearing stops
+                // it and OnAppearing restarts it.
                 _timer = new System.Timers.Timer(Config.BannerRotateInterval);
                 _timer.Elapsed += _timer_Elapsed;
                 _timer.Enabled = true;

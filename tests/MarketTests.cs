@@ -240,6 +240,56 @@ namespace Tests
             Assert.Equal(Config.Tabs.Market, Footer.SelectedTab);
         }
 
+        /// <summary>Whether the carousel moves within a second, once a tick sent before may have landed.</summary>
+        static bool Turns(Page page, string carousel)
+        {
+            System.Threading.Thread.Sleep(300);
+            var control = Find<CarouselViewControl>(page, carousel);
+            var at = Host.Run(() => control.Position);
+            return Host.WaitFor(() => control.Position != at, System.TimeSpan.FromSeconds(1));
+        }
+
+        [Fact]
+        public void SubCategoryAdsTurnAgainAfterAnAdIsOpenedAndLeft()
+        {
+            Config.BannerRotateInterval = 200;
+            var home = Home();
+            TapCategory(home, "mallCategoryListView", "Fertilizers");
+            var fertilizers = WaitForPage<BuySubCategoryPage>();
+            Assert.True(Host.WaitFor(() => Find<CarouselViewControl>(fertilizers, "bottomCarousel").ItemsSource != null));
+            TapIn(Find<CarouselViewControl>(fertilizers, "bottomCarousel"));
+            var web = WaitForPage<WebviewPage>();
+
+            Host.Run(() => web.Navigation.PopAsync());
+            Assert.True(Host.WaitFor(() => Current == fertilizers));
+            Assert.True(Turns(fertilizers, "bottomCarousel"));
+        }
+
+        /// <summary>Of several sub-category pages only the one shown turns its ads; a leaf that forwards turns none.</summary>
+        [Fact]
+        public void OnlyTheSubCategoryPageShownTurnsItsAds()
+        {
+            Config.BannerRotateInterval = 200;
+            var home = Home();
+            var pushed = new List<Page>();
+            Host.Run(() => ((NavigationPage)Host.MainPage).Pushed += (s, e) => pushed.Add(e.Page));
+            TapCategory(home, "mallCategoryListView", "Fertilizers");
+            var fertilizers = WaitForPage<BuySubCategoryPage>();
+            Assert.True(Host.WaitFor(() => Find<CarouselViewControl>(fertilizers, "bottomCarousel").ItemsSource != null));
+            TapCategory(fertilizers, "subCategoryListView", "Organic fertilizer");
+            var organic = WaitForNew<BuySubCategoryPage>(fertilizers);
+            Assert.True(Host.WaitFor(() => Find<CarouselViewControl>(organic, "bottomCarousel").ItemsSource != null));
+
+            Host.Run(() => organic.Navigation.PopAsync());
+            Assert.True(Host.WaitFor(() => Current == fertilizers));
+            Assert.True(Turns(fertilizers, "bottomCarousel"));
+            Assert.False(Turns(organic, "bottomCarousel"));
+
+            TapCategory(fertilizers, "subCategoryListView", "Compound fertilizer");
+            WaitForPage<ProductListingPage>();
+            Assert.False(Turns(Host.Run(() => pushed.OfType<BuySubCategoryPage>().Last()), "bottomCarousel"));
+        }
+
         [Fact]
         public void CategoryListShowsEightThenMoreAndResortsByPrice()
         {
