@@ -68,11 +68,23 @@ namespace Solritra
         {
             base.OnAppearing();
 
+            // The photo timer resumes here; a page opened by id makes a new one in GetProduct.
+            if (_timer != null)
+                _timer.Enabled = true;
+
             this.GetProduct();
 
             // The cart request uses the user id, so it runs only for a signed-in user.
             if (BasePage.currentUser != null)
                 this.GetShoppingCart();
+        }
+
+        protected override void OnDisappearing()
+        {
+            base.OnDisappearing();
+
+            if (_timer != null)
+                _timer.Enabled = false;
         }
 
         void InitProduct()
@@ -84,6 +96,7 @@ namespace Solritra
             this.BindingContext = _product;
             this.productImageCarousel.ItemsSource = _product.images;
 
+            _timer?.Dispose();
             _timer = new Timer(Config.BannerRotateInterval);
             _timer.Elapsed += _timer_Elapsed;
             _timer.Enabled = true;

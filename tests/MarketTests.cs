@@ -290,6 +290,34 @@ namespace Tests
             Assert.False(Turns(Host.Run(() => pushed.OfType<BuySubCategoryPage>().Last()), "bottomCarousel"));
         }
 
+        /// <summary>From a product tile, or opened by the product's id (loaded on each appearance).</summary>
+        [Theory]
+        [InlineData(false)]
+        [InlineData(true)]
+        public void ProductPhotosTurnOnlyWhileTheProductPageShows(bool byId)
+        {
+            Config.BannerRotateInterval = 200;
+            var home = Home();
+            if (byId)
+                Host.Run(() => home.Navigation.PushAsync(new ProductDetailsPage(1)));
+            else
+                TapProduct(home, "latestProductListView", "1");
+            var page = WaitForPage<ProductDetailsPage>();
+            Assert.True(Host.WaitFor(() => page.Title == "NPK 15-15-15 Compound 25 kg"));
+            Assert.True(Turns(page, "productImageCarousel"));
+
+            TapIn(Find<CarouselViewControl>(page, "productImageCarousel"));
+            var photos = WaitForPage<ProductImagePage>();
+            Assert.False(Turns(page, "productImageCarousel"));
+            Host.Run(() => photos.Navigation.PopAsync());
+            Assert.True(Host.WaitFor(() => Current == page));
+            Assert.True(Turns(page, "productImageCarousel"));
+
+            Host.Run(() => page.Navigation.PopAsync());
+            Assert.True(Host.WaitFor(() => Current == home));
+            Assert.False(Turns(page, "productImageCarousel"));
+        }
+
         [Fact]
         public void CategoryListShowsEightThenMoreAndResortsByPrice()
         {
