@@ -313,9 +313,9 @@ namespace Solritra
             // 0,1,2,0. The value is computed on the timer thread, and only the assignment is
             // marshalled to the main thread, because System.Timers.Timer raises Elapsed on a
             // thread-pool thread.
-            pos = ++pos == bannerCount ? 0 : pos;
+            pos = ++pos >= bannerCount ? 0 : pos;
             // The middle banners (the ads) turn the same way.
-            var adPos = bottomCarousel.Position + 1 == ads.Count ? 0 : bottomCarousel.Position + 1;
+            var adPos = bottomCarousel.Position + 1 >= ads.Count ? 0 : bottomCarousel.Position + 1;
             Device.BeginInvokeOnMainThread(() =>
             {
                 topCarousel.Position = pos;

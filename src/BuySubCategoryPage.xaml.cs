@@ -205,7 +205,7 @@ namespace Solritra
             var count = ads.Count;
             var currentPosition = bottomCarousel.Position;
 
-            if (++currentPosition == count)
+            if (++currentPosition >= count)
             {
                 currentPosition = 0;
             }

@@ -226,10 +226,10 @@ namespace Solritra
         /// </summary>
         void _timer_Elapsed(object sender, ElapsedEventArgs e)
         {
-            int total = _product.images.Count;
+            int total = _product.images?.Count ?? 0;
             int nextIndex = this.productImageCarousel.Position;
             nextIndex = nextIndex + 1;
-            if (nextIndex == total)
+            if (nextIndex >= total)
                 nextIndex = 0;
 
             // Carousel properties must be changed on the UI thread.
