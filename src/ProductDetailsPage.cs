@@ -194,22 +194,28 @@ namespace Solritra
 
         async Task GetShoppingCart()
         {
-
-            var result = await $"{Config.BaseURLExternal}/api/"
-            .AppendPathSegment("shopping_cart_items")
-            .AppendPathSegment(BasePage.currentUser.id)
-            .WithOAuthBearerToken(Config.AccessToken).GetStringAsync();
-
-
-            var root = JsonConvert.DeserializeObject<JObject>(result);
-
-            // The badge count is updated only when the response holds a cart list. Otherwise the
-            // cached cart items stay as they are.
-            if (root["shopping_carts"] != null)
+            try
             {
-                root = JsonConvert.DeserializeObject<JObject>(result);
-                BasePage.cartItems = JsonConvert.DeserializeObject<ObservableCollection<ShoppingCartItem>>(root["shopping_carts"].ToString());
-                this.customNavigationBar.SetCount(BasePage.cartItems.ToList());
+                var result = await $"{Config.BaseURLExternal}/api/"
+                .AppendPathSegment("shopping_cart_items")
+                .AppendPathSegment(BasePage.currentUser.id)
+                .WithOAuthBearerToken(Config.AccessToken).GetStringAsync();
+
+
+                var root = JsonConvert.DeserializeObject<JObject>(result);
+
+                // The badge count is updated only when the response holds a cart list. Otherwise
+                // the cached cart items stay as they are.
+                if (root["shopping_carts"] != null)
+                {
+                    root = JsonConvert.DeserializeObject<JObject>(result);
+                    BasePage.cartItems = JsonConvert.DeserializeObject<ObservableCollection<ShoppingCartItem>>(root["shopping_carts"].ToString());
+                    this.customNavigationBar.SetCount(BasePage.cartItems.ToList());
+                }
+            }
+            catch (Exception ex)
+            {
+                HandleException(ex, "Error");
             }
         }
 
