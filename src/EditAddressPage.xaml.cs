@@ -177,7 +177,7 @@ namespace Solritra
 
             var emailRegex = new Regex(@"^(?("")("".+?(?<!\\)""@)|(([0-9a-z]((\.(?!\.))|[-!#\$%&'\*\+/=\?\^`\{\}\|~\w])*)(?<=[0-9a-z])@))(?(\[)(\[(\d{1,3}\.){3}\d{1,3}\])|(([0-9a-z][-\w]*[0-9a-z]*\.)+[a-z0-9][\-a-z0-9]{0,22}[a-z0-9]))$",
                 RegexOptions.IgnoreCase);
-            if (!emailRegex.IsMatch(emailEntry.Text))
+            if (!emailRegex.IsMatch(emailEntry.Text.Trim()))
             {
                 DisplayAlert("", $"{AppResources.Email} {AppResources.Invalid}",
                     "OK");
