@@ -68,11 +68,23 @@ namespace Solritra
         {
             base.OnAppearing();
 
+            // The photo timer resumes here; a page opened by id makes a new one in GetProduct.
+            if (_timer != null)
+                _timer.Enabled = true;
+
             this.GetProduct();
 
             // The cart request uses the user id, so it runs only for a signed-in user.
             if (BasePage.currentUser != null)
                 this.GetShoppingCart();
+        }
+
+        protected override void OnDisappearing()
+        {
+            base.OnDisappearing();
+
+            if (_timer != null)
+                _timer.Enabled = false;
         }
 
         void InitProduct()
@@ -84,6 +96,7 @@ namespace Solritra
             this.BindingContext = _product;
             this.productImageCarousel.ItemsSource = _product.images;
 
+            _timer?.Dispose();
             _timer = new Timer(Config.BannerRotateInterval);
             _timer.Elapsed += _timer_Elapsed;
             _timer.Enabled = true;
@@ -181,22 +194,28 @@ namespace Solritra
 
         async Task GetShoppingCart()
         {
-
-            var result = await $"{Config.BaseURLExternal}/api/"
-            .AppendPathSegment("shopping_cart_items")
-            .AppendPathSegment(BasePage.currentUser.id)
-            .WithOAuthBearerToken(Config.AccessToken).GetStringAsync();
-
-
-            var root = JsonConvert.DeserializeObject<JObject>(result);
-
-            // The badge count is updated only when the response holds a cart list. Otherwise the
-            // cached cart items stay as they are.
-            if (root["shopping_carts"] != null)
+            try
             {
-                root = JsonConvert.DeserializeObject<JObject>(result);
-                BasePage.cartItems = JsonConvert.DeserializeObject<ObservableCollection<ShoppingCartItem>>(root["shopping_carts"].ToString());
-                this.customNavigationBar.SetCount(BasePage.cartItems.ToList());
+                var result = await $"{Config.BaseURLExternal}/api/"
+                .AppendPathSegment("shopping_cart_items")
+                .AppendPathSegment(BasePage.currentUser.id)
+                .WithOAuthBearerToken(Config.AccessToken).GetStringAsync();
+
+
+                var root = JsonConvert.DeserializeObject<JObject>(result);
+
+                // The badge count is updated only when the response holds a cart list. Otherwise
+                // the cached cart items stay as they are.
+                if (root["shopping_carts"] != null)
+                {
+                    root = JsonConvert.DeserializeObject<JObject>(result);
+                    BasePage.cartItems = JsonConvert.DeserializeObject<ObservableCollection<ShoppingCartItem>>(root["shopping_carts"].ToString());
+                    this.customNavigationBar.SetCount(BasePage.cartItems.ToList());
+                }
+            }
+            catch (Exception ex)
+            {
+                HandleException(ex, "Error");
             }
         }
 
@@ -213,10 +232,10 @@ namespace Solritra
         /// </summary>
         void _timer_Elapsed(object sender, ElapsedEventArgs e)
         {
-            int total = _product.images.Count;
+            int total = _product.images?.Count ?? 0;
             int nextIndex = this.productImageCarousel.Position;
             nextIndex = nextIndex + 1;
-            if (nextIndex == total)
+            if (nextIndex >= total)
                 nextIndex = 0;
 
             // Carousel properties must be changed on the UI thread.

@@ -191,6 +191,49 @@ namespace Tests
         }
 
         [Fact]
+        public void AZeroTotalOrderWithNoTransactionResultShowsItsReceiptAsSuccessful()
+        {
+            lock (State)
+            {
+                State.Find("orders", 1, "Id")["OrderTotal"] = 0;
+                State.Find("orders", 1, "Id")["AuthorizationTransactionResult"] = null;
+            }
+            LogIn();
+            Start("en");
+            var buy = WaitForPage<BuyPage>();
+            Host.Run(() => buy.Navigation.PushAsync(new ReceiptPage("1")));
+
+            var receipt = WaitForPage<ReceiptPage>();
+            Assert.True(Host.WaitFor(() => receipt.BindingContext != null), string.Join("; ", Host.Dialogs));
+            Assert.Contains("Payment Status|:|Successful|", Texts((View)receipt.Content));
+        }
+
+        /// <summary>With no saved address, a shipping method chosen stays in the total, and Submit asks for an address.</summary>
+        [Fact]
+        public void CheckoutWithoutAnAddressKeepsTheShippingInTheTotalAndAsksForAnAddress()
+        {
+            lock (State)
+                ((JArray)State.Find("customers", 1)["addresses"]).Clear();
+            InCart(11, 1);
+            var page = OpenCheckout();
+            Assert.Equal("Total: RM18.00", Text(page, "totalLabel"));
+
+            TapOn(Find<View>(page, "shippingLayout"));
+            var select = WaitForPage<SelectShippingPage>();
+            Assert.True(Host.WaitFor(() => Find<ListView>(select, "shippingMethodListView").ItemsSource != null));
+            TapRow(Find<ListView>(select, "shippingMethodListView"), "Standard delivery (RM8.00)");
+            WaitForPage<CheckoutPage>();
+            Assert.True(Host.WaitFor(() => !((Acr.UserDialogs.RecordedUserDialogs)Acr.UserDialogs.UserDialogs.Instance).IsLoading));
+            Assert.Equal("Standard delivery", Text(page, "shippingLabel"));
+            Assert.Equal("Total: RM26.00", Text(page, "totalLabel"));
+
+            TapLabel(page, AppResources.Submit);
+            WaitForAlert("Please select Delivery Address");
+            Assert.Same(page, Current);
+            Assert.Null(Host.Run(() => State.Find("orders", 1001, "Id")));
+        }
+
+        [Fact]
         public void CheckoutTakesAnotherAddressFromMyAddresses()
         {
             lock (State)
@@ -393,9 +436,11 @@ namespace Tests
             Assert.Equal(saved, ServerCart().Select(i => (int)i["quantity"]));
         }
 
+        /// <summary>A value the product no longer has names nothing.</summary>
         [Theory]
         [InlineData(13, "[{id: 2, value: '3'}]", "Mancozeb 80% Fungicide|Pack: 1 kg\n|RM32.00|RM28.80|x 1kg")]
         [InlineData(11, "[]", "Rich Compost 25 kg|RM18.00|x 1bag")]
+        [InlineData(1, "[{id: 1, value: '9'}]", "NPK 15-15-15 Compound 25 kg|RM45.00|RM40.50|x 1bag")]
         public void CartRowsNameTheChosenAttributeValues(int productId, string attributes, string row)
         {
             InCart(productId, 1, attributes);

@@ -140,6 +140,82 @@ namespace Tests
 
         IEnumerable<JObject> Published(System.Func<JObject, bool> filter) => State.All("products").Where(p => (bool)p["published"] && filter(p));
 
+        /// <summary>The server fails (500) on product lists until the returned action undoes it: it cannot read
+        /// the products' discounts.</summary>
+        System.Action BreakProductLists()
+        {
+            var saved = OnServer(s => s.All("products").ToDictionary(p => p, p => p["discount_percent"]));
+            lock (State)
+                foreach (var p in saved.Keys)
+                    p["discount_percent"] = "unreadable";
+            return () =>
+            {
+                lock (State)
+                    foreach (var p in saved)
+                        p.Key["discount_percent"] = p.Value;
+            };
+        }
+
+        /// <summary>Another page shows over this one and goes.</summary>
+        static void LeaveAndComeBack(Page page)
+        {
+            Host.Run(() => page.Navigation.PushAsync(new ContentPage()));
+            Host.Run(() => page.Navigation.PopAsync());
+        }
+
+        [Fact]
+        public void AFailedFirstDiscountPageLoadsWhenTheHomeShowsAgain()
+        {
+            Config.BannerRotateInterval = 200;
+            var restore = BreakProductLists();
+            Start("en");
+            var home = WaitForPage<BuyPage>();
+            WaitForAlert("Error");
+            restore();
+
+            LeaveAndComeBack(home);
+            Assert.True(Host.WaitFor(() => Products(home, "latestProductListView").Count == 4));
+            Assert.True(Host.WaitFor(() => Find<CarouselViewControl>(home, "topCarousel").Position == 1));
+        }
+
+        /// <summary>A failed batch shows the error: the first is asked for again when the list shows again, a
+        /// later one at the next scroll to the end.</summary>
+        [Fact]
+        public void AFailedProductBatchIsAskedForAgain()
+        {
+            var home = Home();
+            var restore = BreakProductLists();
+            TapCategory(home, "mallCategoryListView", "Fertilizers");
+            var fertilizers = WaitForPage<BuySubCategoryPage>();
+            Assert.True(Host.WaitFor(() => Find<ListView>(fertilizers, "subCategoryListView").ItemsSource != null));
+            TapCategory(fertilizers, "subCategoryListView", "Compound fertilizer");
+            var list = WaitForPage<ProductListingPage>();
+            WaitForAlert("Error");
+            restore();
+            LeaveAndComeBack(list);
+            Assert.True(Host.WaitFor(() => Products(list, "productListView").Count == 8));
+
+            restore = BreakProductLists();
+            ScrollToEnd(list, "productListView");
+            Assert.True(Host.WaitFor(() => Host.Dialogs.Count(d => d.Title == "Error") == 2));
+            restore();
+            ScrollToEnd(list, "productListView");
+            Assert.True(Host.WaitFor(() => Products(list, "productListView").Count == Published(p => p["category_ids"].Any(c => (int)c == 21)).Count()));
+            Assert.Empty(Host.Errors);
+        }
+
+        [Fact]
+        public void BackOnAWebPageWithNoHistoryReturns()
+        {
+            var home = Home();
+            Click(home, "fabBtn");
+            var web = WaitForPage<WebviewPage>();
+
+            Host.Run(() => web.SendBackButtonPressed());
+            Assert.True(Host.WaitFor(() => Current == home));
+            Assert.Empty(Host.Errors);
+        }
+
         [Fact]
         public void CategoryTilesOpenChildrenAndALeafOpensItsProductList()
         {
@@ -162,6 +238,84 @@ namespace Tests
             Assert.True(Host.WaitFor(() => Host.MainPage.Navigation.NavigationStack.Select(p => p.GetType().Name)
                 .SequenceEqual(new[] { "BuyPage", "BuySubCategoryPage", "BuySubCategoryPage", "ProductListingPage" })));
             Assert.Equal(Config.Tabs.Market, Footer.SelectedTab);
+        }
+
+        /// <summary>Whether the carousel moves within a second, once a tick sent before may have landed.</summary>
+        static bool Turns(Page page, string carousel)
+        {
+            System.Threading.Thread.Sleep(300);
+            var control = Find<CarouselViewControl>(page, carousel);
+            var at = Host.Run(() => control.Position);
+            return Host.WaitFor(() => control.Position != at, System.TimeSpan.FromSeconds(1));
+        }
+
+        [Fact]
+        public void SubCategoryAdsTurnAgainAfterAnAdIsOpenedAndLeft()
+        {
+            Config.BannerRotateInterval = 200;
+            var home = Home();
+            TapCategory(home, "mallCategoryListView", "Fertilizers");
+            var fertilizers = WaitForPage<BuySubCategoryPage>();
+            Assert.True(Host.WaitFor(() => Find<CarouselViewControl>(fertilizers, "bottomCarousel").ItemsSource != null));
+            TapIn(Find<CarouselViewControl>(fertilizers, "bottomCarousel"));
+            var web = WaitForPage<WebviewPage>();
+
+            Host.Run(() => web.Navigation.PopAsync());
+            Assert.True(Host.WaitFor(() => Current == fertilizers));
+            Assert.True(Turns(fertilizers, "bottomCarousel"));
+        }
+
+        /// <summary>Of several sub-category pages only the one shown turns its ads; a leaf that forwards turns none.</summary>
+        [Fact]
+        public void OnlyTheSubCategoryPageShownTurnsItsAds()
+        {
+            Config.BannerRotateInterval = 200;
+            var home = Home();
+            var pushed = new List<Page>();
+            Host.Run(() => ((NavigationPage)Host.MainPage).Pushed += (s, e) => pushed.Add(e.Page));
+            TapCategory(home, "mallCategoryListView", "Fertilizers");
+            var fertilizers = WaitForPage<BuySubCategoryPage>();
+            Assert.True(Host.WaitFor(() => Find<CarouselViewControl>(fertilizers, "bottomCarousel").ItemsSource != null));
+            TapCategory(fertilizers, "subCategoryListView", "Organic fertilizer");
+            var organic = WaitForNew<BuySubCategoryPage>(fertilizers);
+            Assert.True(Host.WaitFor(() => Find<CarouselViewControl>(organic, "bottomCarousel").ItemsSource != null));
+
+            Host.Run(() => organic.Navigation.PopAsync());
+            Assert.True(Host.WaitFor(() => Current == fertilizers));
+            Assert.True(Turns(fertilizers, "bottomCarousel"));
+            Assert.False(Turns(organic, "bottomCarousel"));
+
+            TapCategory(fertilizers, "subCategoryListView", "Compound fertilizer");
+            WaitForPage<ProductListingPage>();
+            Assert.False(Turns(Host.Run(() => pushed.OfType<BuySubCategoryPage>().Last()), "bottomCarousel"));
+        }
+
+        /// <summary>From a product tile, or opened by the product's id (loaded on each appearance).</summary>
+        [Theory]
+        [InlineData(false)]
+        [InlineData(true)]
+        public void ProductPhotosTurnOnlyWhileTheProductPageShows(bool byId)
+        {
+            Config.BannerRotateInterval = 200;
+            var home = Home();
+            if (byId)
+                Host.Run(() => home.Navigation.PushAsync(new ProductDetailsPage(1)));
+            else
+                TapProduct(home, "latestProductListView", "1");
+            var page = WaitForPage<ProductDetailsPage>();
+            Assert.True(Host.WaitFor(() => page.Title == "NPK 15-15-15 Compound 25 kg"));
+            Assert.True(Turns(page, "productImageCarousel"));
+
+            TapIn(Find<CarouselViewControl>(page, "productImageCarousel"));
+            var photos = WaitForPage<ProductImagePage>();
+            Assert.False(Turns(page, "productImageCarousel"));
+            Host.Run(() => photos.Navigation.PopAsync());
+            Assert.True(Host.WaitFor(() => Current == page));
+            Assert.True(Turns(page, "productImageCarousel"));
+
+            Host.Run(() => page.Navigation.PopAsync());
+            Assert.True(Host.WaitFor(() => Current == home));
+            Assert.False(Turns(page, "productImageCarousel"));
         }
 
         [Fact]
@@ -348,6 +502,31 @@ namespace Tests
 
             WaitForPage<ShoppingCartPage>();
             Assert.Equal(5, (int)CartLine("2")["quantity"]);
+        }
+
+        /// <summary>Confirm asks again for a quantity it cannot read; a product whose attribute list is null
+        /// goes to the cart and shows there.</summary>
+        [Fact]
+        public void ConfirmAsksForAReadableQuantityAndTakesAProductWithNoAttributeList()
+        {
+            LogIn();
+            lock (State)
+                State.Find("products", 3)["attributes"] = null;
+            var home = Home();
+            TapProduct(home, "latestProductListView", "3");
+            TapIn(Find<View>(WaitForPage<ProductDetailsPage>(), "orderNowLayout"));
+            var popup = Popup();
+
+            Type(popup, "quantityEntry", "");
+            TapText(popup, AppResources.Confirm);
+            WaitForAlert($"{AppResources.PleaseEnter} {AppResources.Quantity}");
+            Type(popup, "quantityEntry", "2");
+            TapText(popup, AppResources.Confirm);
+
+            var cart = WaitForPage<ShoppingCartPage>();
+            Assert.True(Host.WaitFor(() => Text(cart, "totalQuantityLabel") == $"{AppResources.Quantity}: 2"));
+            Assert.Equal(2, (int)CartLine("3")["quantity"]);
+            Assert.Empty(Host.Errors);
         }
 
         /// <summary>A banner goes where its link says; the round button opens the user guide.</summary>
