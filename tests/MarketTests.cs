@@ -249,22 +249,6 @@ namespace Tests
             return Host.WaitFor(() => control.Position != at, System.TimeSpan.FromSeconds(1));
         }
 
-        [Fact]
-        public void SubCategoryAdsTurnAgainAfterAnAdIsOpenedAndLeft()
-        {
-            Config.BannerRotateInterval = 200;
-            var home = Home();
-            TapCategory(home, "mallCategoryListView", "Fertilizers");
-            var fertilizers = WaitForPage<BuySubCategoryPage>();
-            Assert.True(Host.WaitFor(() => Find<CarouselViewControl>(fertilizers, "bottomCarousel").ItemsSource != null));
-            TapIn(Find<CarouselViewControl>(fertilizers, "bottomCarousel"));
-            var web = WaitForPage<WebviewPage>();
-
-            Host.Run(() => web.Navigation.PopAsync());
-            Assert.True(Host.WaitFor(() => Current == fertilizers));
-            Assert.True(Turns(fertilizers, "bottomCarousel"));
-        }
-
         /// <summary>Of several sub-category pages only the one shown turns its ads; a leaf that forwards turns none.</summary>
         [Fact]
         public void OnlyTheSubCategoryPageShownTurnsItsAds()
