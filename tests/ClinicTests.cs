@@ -223,23 +223,21 @@ namespace Tests
         {
             Tap(OpenClinic(), AppResources.Advanced);
             var page = WaitForPage<SprayGuideAdvancedPage>();
+            void Calculate(string walkingSpeed)
+            {
+                Type(page, "flowRateText", "2");
+                Type(page, "walkingSpeedText", walkingSpeed);
+                Type(page, "swagLengthText", "1.5");
+                Type(page, "labelDoseRateText", "500");
+                Type(page, "tankSizeText", "18");
+                Tap(page, AppResources.Calculate);
+            }
 
-            Type(page, "flowRateText", "2");
-            Type(page, "walkingSpeedText", "5");
-            Type(page, "swagLengthText", "1.5");
-            Type(page, "labelDoseRateText", "500");
-            Type(page, "tankSizeText", "18");
-            Tap(page, AppResources.Calculate);
-
+            Calculate("5");
             Assert.Equal("3.38ml/ 18.00L", Text(page, "chemicalRateLabel"));
 
             Tap(page, AppResources.CalculateAgain);
-            Type(page, "flowRateText", "2");
-            Type(page, "walkingSpeedText", "0");
-            Type(page, "swagLengthText", "1.5");
-            Type(page, "labelDoseRateText", "500");
-            Type(page, "tankSizeText", "18");
-            Tap(page, AppResources.Calculate);
+            Calculate("0");
             WaitForAlert($"{AppResources.WalkingSpeed} {AppResources.MustBeNumber}");
             Type(page, "flowRateText", "0");
             Type(page, "walkingSpeedText", "5");
