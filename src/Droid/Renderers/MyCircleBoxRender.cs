@@ -24,7 +24,7 @@ namespace Solritra.Droid.Renderers
         /// Evaluated once per process; true selects the path-clipping branch in Draw, false the
         /// bitmap overlay branch.
         /// </summary>
-        static bool Flag = Android.OS.Build.VERSION.SdkInt >= (Android.OS.BuildVersionCodes.JellyBeanMr2);
+        static bool CanClipPath = Android.OS.Build.VERSION.SdkInt >= Android.OS.BuildVersionCodes.JellyBeanMr2;
 
         private Android.Graphics.Color BgColor;
 
@@ -44,7 +44,7 @@ namespace Solritra.Droid.Renderers
 
         protected override void UpdateBackgroundColor()
         {
-            if (Flag == false)
+            if (!CanClipPath)
             {
                 // The original color is kept in BgColor before the element is made transparent, so
                 // later calls that see Transparent leave the saved color untouched.
@@ -65,7 +65,7 @@ namespace Solritra.Droid.Renderers
         /// </summary>
         public override void Draw(Android.Graphics.Canvas canvas)
         {
-            if (Flag)
+            if (CanClipPath)
             {
                 canvas.DrawFilter = new PaintFlagsDrawFilter(PaintFlags.AntiAlias | PaintFlags.FilterBitmap, PaintFlags.AntiAlias | PaintFlags.FilterBitmap);
 
