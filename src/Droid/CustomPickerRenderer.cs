@@ -10,7 +10,6 @@ namespace Solritra.Droid
        protected override void OnElementChanged(ElementChangedEventArgs<Picker> e)
         {
             base.OnElementChanged(e);
-            var view = e.NewElement;
 
             if (Control != null)
             {

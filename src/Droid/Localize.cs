@@ -20,10 +20,9 @@ namespace Solritra.Droid
         public CultureInfo GetCurrentCultureInfo()
         {
             var androidLocale = Java.Util.Locale.Default;
-            var netLanguage = "en";
             // Java locales use underscores, so "ms_MY" becomes "ms-MY" before mapping to a .NET
             // name.
-            netLanguage = AndroidToDotnetLanguage(androidLocale.ToString().Replace("_", "-"));
+            var netLanguage = AndroidToDotnetLanguage(androidLocale.ToString().Replace("_", "-"));
 
             CultureInfo ci = null;
             try

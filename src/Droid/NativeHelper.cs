@@ -43,9 +43,8 @@ namespace Solritra.Droid
 
         public void ClearWebViewCookie()
         {
-            CookieManager cookieManager = CookieManager.Instance;
             // Removes the app's cookies for every WebView.
-            cookieManager.RemoveAllCookie();
+            CookieManager.Instance.RemoveAllCookie();
         }
     }
 }

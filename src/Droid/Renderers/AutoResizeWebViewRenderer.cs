@@ -12,11 +12,8 @@ namespace Solritra.Droid.Renderers
 
     public class AutoResizeWebViewRenderer: WebViewRenderer
     {
-        private Context _context;
-        private static AutoResizeWebView _xwebView;
         public AutoResizeWebViewRenderer(Context context) : base(context)
         {
-            _context = context;
         }
         protected override void OnElementChanged(ElementChangedEventArgs<WebView> e)
         {
