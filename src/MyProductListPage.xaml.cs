@@ -2,8 +2,6 @@ using System;
 using System.Collections.ObjectModel;
 using System.Threading.Tasks;
 
-using FFImageLoading.Forms;
-
 using Flurl;
 using Flurl.Http;
 using Newtonsoft.Json;
