@@ -298,7 +298,7 @@ namespace Solritra
 					MediaFile mediaFile = await CrossMedia.Current.TakePhotoAsync(new StoreCameraMediaOptions
 					{
 						PhotoSize = Plugin.Media.Abstractions.PhotoSize.Medium,
-						CompressionQuality = 60,
+						CompressionQuality = Config.COMPRESS_PERCENTAGE,
 					});
 
 					file = mediaFile;
@@ -315,7 +315,7 @@ namespace Solritra
 					MediaFile mediaFile = await CrossMedia.Current.PickPhotoAsync(new PickMediaOptions
 					{
 						PhotoSize = Plugin.Media.Abstractions.PhotoSize.Medium,
-						CompressionQuality = 60,
+						CompressionQuality = Config.COMPRESS_PERCENTAGE,
 					});
 
 					file = mediaFile;
@@ -609,7 +609,7 @@ namespace Solritra
 					allow_customer_reviews = false,
 					is_free_shipping = freeShipping,
 					disable_buy_button = true,
-					StoreIds = new List<int> { 2 }
+					StoreIds = new List<int> { Config.SOLRITRA_STORE_ID }
 				} };
 
 				// Ignore drops null members, such as each image's src, from the request body.
