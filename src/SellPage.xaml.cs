@@ -149,8 +149,8 @@ namespace Solritra
 
 			var action = string.Empty;
 
-			string imageLabelString = string.Format("image{0}", selectedImageId);
-			CachedImage imageView = photoLayout.FindByName<CachedImage>(imageLabelString);
+			string imageString = string.Format("image{0}", selectedImageId);
+			CachedImage imageView = photoLayout.FindByName<CachedImage>(imageString);
 
 			var picturePopup = new ChoosePicturePopup();
 
@@ -207,9 +207,9 @@ namespace Solritra
 							// children into picker N+1.
 							int level = Convert.ToInt32(((Picker)sender).StyleId);
 							level += 1;
-							string categoryString2 = string.Format("categoryPicker{0}", level);
-							Picker categoryPicker2 = categoryLayout.FindByName<Picker>(categoryString2);
-							await ShowSubcategory(category, categoryPicker2, level);
+							string nextCategoryString = string.Format("categoryPicker{0}", level);
+							Picker nextCategoryPicker = categoryLayout.FindByName<Picker>(nextCategoryString);
+							await ShowSubcategory(category, nextCategoryPicker, level);
 						};
 
 					}
@@ -473,8 +473,8 @@ namespace Solritra
 			for (int i = level + 1; i <= 6; i++)
 			{
 				string categoryPickerString = string.Format("categoryPicker{0}", i);
-				Picker categoryPicker1 = categoryLayout.FindByName<Picker>(categoryPickerString);
-				categoryPicker1.IsVisible = false;
+				Picker categoryPicker = categoryLayout.FindByName<Picker>(categoryPickerString);
+				categoryPicker.IsVisible = false;
 			}
 
 			List<Category> subcategories = await GetCategories(parentCategory.id);
