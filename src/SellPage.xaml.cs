@@ -186,8 +186,7 @@ namespace Solritra
 
 				if (currentUser == null)
 				{
-					Customer existingCustomer = await GetCurrentUser();
-					currentUser = existingCustomer;
+					currentUser = await GetCurrentUser();
 				}
 
 				if (product == null)
@@ -220,8 +219,7 @@ namespace Solritra
 				{
 					languageID = Config.LanguageID
 				}, nullValueHandling: Flurl.NullValueHandling.Remove).GetStringAsync();
-				var json = result;
-				List<SelectListItem> weights = JsonConvert.DeserializeObject<List<SelectListItem>>(json);
+				List<SelectListItem> weights = JsonConvert.DeserializeObject<List<SelectListItem>>(result);
 				weightUnitPicker.ItemsSource = weights;
 
 				//Product Types --> Category --> Options
@@ -229,8 +227,7 @@ namespace Solritra
 				{
 					languageID = Config.LanguageID
 				}, nullValueHandling: Flurl.NullValueHandling.Remove).GetStringAsync();
-				json = result;
-				productTypes = JsonConvert.DeserializeObject<ObservableCollection<SelectListItem>>(json);
+				productTypes = JsonConvert.DeserializeObject<ObservableCollection<SelectListItem>>(result);
 				var columns = new TwoColumnList<SelectListItem>(productTypes);
 				productTypeListView.ItemsSource = columns.ModelPairs;
 				// A ListView inside a ScrollView needs an explicit height: 30 units per row, e.g.
@@ -295,13 +292,11 @@ namespace Solritra
 						return;
 					}
 
-					MediaFile mediaFile = await CrossMedia.Current.TakePhotoAsync(new StoreCameraMediaOptions
+					file = await CrossMedia.Current.TakePhotoAsync(new StoreCameraMediaOptions
 					{
 						PhotoSize = Plugin.Media.Abstractions.PhotoSize.Medium,
 						CompressionQuality = Config.COMPRESS_PERCENTAGE,
 					});
-
-					file = mediaFile;
 				}
 				//Choose From Gallery
 				else if (action == AppResources.ChooseFromGallery)
@@ -312,13 +307,11 @@ namespace Solritra
 						return;
 					}
 
-					MediaFile mediaFile = await CrossMedia.Current.PickPhotoAsync(new PickMediaOptions
+					file = await CrossMedia.Current.PickPhotoAsync(new PickMediaOptions
 					{
 						PhotoSize = Plugin.Media.Abstractions.PhotoSize.Medium,
 						CompressionQuality = Config.COMPRESS_PERCENTAGE,
 					});
-
-					file = mediaFile;
 				}
 				else if (action == AppResources.DeletePicture)
 				{
@@ -376,9 +369,7 @@ namespace Solritra
 					{
 						languageID = Config.LanguageID,
 					}, nullValueHandling: Flurl.NullValueHandling.Remove).WithOAuthBearerToken(Config.AccessToken).PostStringAsync(jsonString).ReceiveString();
-					var newImageJson = uploadImageResult;
-
-					img = JsonConvert.DeserializeObject<JsonImage>(newImageJson);
+					img = JsonConvert.DeserializeObject<JsonImage>(uploadImageResult);
 
 					// The response carries the new server id, used by the next replace or delete
 					// of this slot.
@@ -441,18 +432,15 @@ namespace Solritra
 				orderby = "";
 			}
 
-			string queryString = orderby;
-
 			var result = await $"{Config.ServerUrl}/api/".AppendPathSegment($"categories", false).WithOAuthBearerToken(Config.AccessToken).SetQueryParams(new
 			{
 				parentId = parentID,
 				status = "published",
-				orderby = queryString,
+				orderby = orderby,
 				languageID = Config.LanguageID,
 				deliveryFilter = "unpublished"
 			}, nullValueHandling: Flurl.NullValueHandling.Remove).GetStringAsync();
-			var json = result;
-			JObject output = JsonConvert.DeserializeObject<JObject>(json);
+			JObject output = JsonConvert.DeserializeObject<JObject>(result);
 			if (output["categories"] != null)
 			{
 				List<Category> categories = JsonConvert.DeserializeObject<List<Category>>(output["categories"].ToString());
@@ -588,8 +576,7 @@ namespace Solritra
 					{
 						languageID = Config.LanguageID
 					}, nullValueHandling: Flurl.NullValueHandling.Remove).WithOAuthBearerToken(Config.AccessToken).PutStringAsync("").ReceiveString();
-					var userJson = newUserResult;
-					var newVendor = JsonConvert.DeserializeObject<Vendor>(userJson);
+					var newVendor = JsonConvert.DeserializeObject<Vendor>(newUserResult);
 					currentUser.vendor = newVendor;
 					currentUser.vendor_id = newVendor.Id;
 				}
@@ -782,8 +769,7 @@ namespace Solritra
 				{
 					languageID = Config.LanguageID
 				}).WithOAuthBearerToken(Config.AccessToken).PutStringAsync(jsonString).ReceiveString();
-				var updateStr = result;
-				var updatedResult = JsonConvert.DeserializeObject<JObject>(updateStr);
+				var updatedResult = JsonConvert.DeserializeObject<JObject>(result);
 
 				UserDialogs.Instance.HideLoading();
 				await DisplayAlert(AppResources.Successful, AppResources.ProductUpdated, AppResources.Close);
@@ -809,8 +795,7 @@ namespace Solritra
 				{
 					languageID = Config.LanguageID
 				}).WithOAuthBearerToken(Config.AccessToken).DeleteAsync().ReceiveString();
-				var deleteStr = result;
-				var deleteResult = JsonConvert.DeserializeObject<JObject>(deleteStr);
+				var deleteResult = JsonConvert.DeserializeObject<JObject>(result);
 
 				UserDialogs.Instance.HideLoading();
 				await DisplayAlert(AppResources.Successful, AppResources.ProductDeleted, AppResources.Close);
@@ -837,7 +822,6 @@ namespace Solritra
 				{
 					languageID = Config.LanguageID
 				}, nullValueHandling: Flurl.NullValueHandling.Remove).WithOAuthBearerToken(Config.AccessToken);
-				var resultStr = string.Empty;
 
 				if (checkbox.IsChecked)
 				{
@@ -854,8 +838,7 @@ namespace Solritra
 					};
 					var jsonString = JsonConvert.SerializeObject(entity, Newtonsoft.Json.Formatting.Indented, new JsonSerializerSettings { NullValueHandling = Newtonsoft.Json.NullValueHandling.Ignore });
 					var result = await productSpecURL.PostStringAsync(jsonString).ReceiveString();
-					resultStr = result;
-					var productSpec = JsonConvert.DeserializeObject<ProductSpecificationAttribute>(resultStr);
+					var productSpec = JsonConvert.DeserializeObject<ProductSpecificationAttribute>(result);
 					// Sets the option id on the stored spec so a later uncheck finds it in
 					// product.specs.
 					productSpec.specification_option_id = specID;
@@ -867,8 +850,7 @@ namespace Solritra
 					// The server spec is deleted by its own id, found through the option id.
 					var existingProductSpec = product.specs.Where(s => s.specification_option_id == specID).FirstOrDefault();
 
-					var result = await productSpecURL.AppendPathSegment(existingProductSpec.id.ToString()).DeleteAsync().ReceiveString();
-					resultStr = result;
+					await productSpecURL.AppendPathSegment(existingProductSpec.id.ToString()).DeleteAsync().ReceiveString();
 
 					product.specs.Remove(existingProductSpec);
 				}
