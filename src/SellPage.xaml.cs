@@ -147,8 +147,6 @@ namespace Solritra
 			// imageLabel1..imageLabel6.
 			selectedImageId = ((StackLayout)sender).StyleId;
 
-			var action = string.Empty;
-
 			string imageString = string.Format("image{0}", selectedImageId);
 			CachedImage imageView = photoLayout.FindByName<CachedImage>(imageString);
 
@@ -252,7 +250,7 @@ namespace Solritra
 				if (product == null)
 				{
 					//Simulate Tapped event.
-					var uploadImage = (View)photoLayout.Children[0];
+					var uploadImage = photoLayout.Children[0];
 					// A new listing opens the photo popup for slot 1 straight away.
 					OnUpload(uploadImage, new EventArgs());
 				}
