@@ -147,10 +147,8 @@ namespace Solritra
 			// imageLabel1..imageLabel6.
 			selectedImageId = ((StackLayout)sender).StyleId;
 
-			var action = string.Empty;
-
-			string imageLabelString = string.Format("image{0}", selectedImageId);
-			CachedImage imageView = photoLayout.FindByName<CachedImage>(imageLabelString);
+			string imageString = string.Format("image{0}", selectedImageId);
+			CachedImage imageView = photoLayout.FindByName<CachedImage>(imageString);
 
 			var picturePopup = new ChoosePicturePopup();
 
@@ -186,8 +184,7 @@ namespace Solritra
 
 				if (currentUser == null)
 				{
-					Customer existingCustomer = await GetCurrentUser();
-					currentUser = existingCustomer;
+					currentUser = await GetCurrentUser();
 				}
 
 				if (product == null)
@@ -207,9 +204,9 @@ namespace Solritra
 							// children into picker N+1.
 							int level = Convert.ToInt32(((Picker)sender).StyleId);
 							level += 1;
-							string categoryString2 = string.Format("categoryPicker{0}", level);
-							Picker categoryPicker2 = categoryLayout.FindByName<Picker>(categoryString2);
-							await ShowSubcategory(category, categoryPicker2, level);
+							string nextCategoryString = string.Format("categoryPicker{0}", level);
+							Picker nextCategoryPicker = categoryLayout.FindByName<Picker>(nextCategoryString);
+							await ShowSubcategory(category, nextCategoryPicker, level);
 						};
 
 					}
@@ -220,8 +217,7 @@ namespace Solritra
 				{
 					languageID = Config.LanguageID
 				}, nullValueHandling: Flurl.NullValueHandling.Remove).GetStringAsync();
-				var json = result;
-				List<SelectListItem> weights = JsonConvert.DeserializeObject<List<SelectListItem>>(json);
+				List<SelectListItem> weights = JsonConvert.DeserializeObject<List<SelectListItem>>(result);
 				weightUnitPicker.ItemsSource = weights;
 
 				//Product Types --> Category --> Options
@@ -229,8 +225,7 @@ namespace Solritra
 				{
 					languageID = Config.LanguageID
 				}, nullValueHandling: Flurl.NullValueHandling.Remove).GetStringAsync();
-				json = result;
-				productTypes = JsonConvert.DeserializeObject<ObservableCollection<SelectListItem>>(json);
+				productTypes = JsonConvert.DeserializeObject<ObservableCollection<SelectListItem>>(result);
 				var columns = new TwoColumnList<SelectListItem>(productTypes);
 				productTypeListView.ItemsSource = columns.ModelPairs;
 				// A ListView inside a ScrollView needs an explicit height: 30 units per row, e.g.
@@ -255,7 +250,7 @@ namespace Solritra
 				if (product == null)
 				{
 					//Simulate Tapped event.
-					var uploadImage = (View)photoLayout.Children[0];
+					var uploadImage = photoLayout.Children[0];
 					// A new listing opens the photo popup for slot 1 straight away.
 					OnUpload(uploadImage, new EventArgs());
 				}
@@ -295,13 +290,11 @@ namespace Solritra
 						return;
 					}
 
-					MediaFile mediaFile = await CrossMedia.Current.TakePhotoAsync(new StoreCameraMediaOptions
+					file = await CrossMedia.Current.TakePhotoAsync(new StoreCameraMediaOptions
 					{
 						PhotoSize = Plugin.Media.Abstractions.PhotoSize.Medium,
-						CompressionQuality = 60,
+						CompressionQuality = Config.COMPRESS_PERCENTAGE,
 					});
-
-					file = mediaFile;
 				}
 				//Choose From Gallery
 				else if (action == AppResources.ChooseFromGallery)
@@ -312,13 +305,11 @@ namespace Solritra
 						return;
 					}
 
-					MediaFile mediaFile = await CrossMedia.Current.PickPhotoAsync(new PickMediaOptions
+					file = await CrossMedia.Current.PickPhotoAsync(new PickMediaOptions
 					{
 						PhotoSize = Plugin.Media.Abstractions.PhotoSize.Medium,
-						CompressionQuality = 60,
+						CompressionQuality = Config.COMPRESS_PERCENTAGE,
 					});
-
-					file = mediaFile;
 				}
 				else if (action == AppResources.DeletePicture)
 				{
@@ -376,9 +367,7 @@ namespace Solritra
 					{
 						languageID = Config.LanguageID,
 					}, nullValueHandling: Flurl.NullValueHandling.Remove).WithOAuthBearerToken(Config.AccessToken).PostStringAsync(jsonString).ReceiveString();
-					var newImageJson = uploadImageResult;
-
-					img = JsonConvert.DeserializeObject<JsonImage>(newImageJson);
+					img = JsonConvert.DeserializeObject<JsonImage>(uploadImageResult);
 
 					// The response carries the new server id, used by the next replace or delete
 					// of this slot.
@@ -441,18 +430,15 @@ namespace Solritra
 				orderby = "";
 			}
 
-			string queryString = orderby;
-
 			var result = await $"{Config.ServerUrl}/api/".AppendPathSegment($"categories", false).WithOAuthBearerToken(Config.AccessToken).SetQueryParams(new
 			{
 				parentId = parentID,
 				status = "published",
-				orderby = queryString,
+				orderby = orderby,
 				languageID = Config.LanguageID,
 				deliveryFilter = "unpublished"
 			}, nullValueHandling: Flurl.NullValueHandling.Remove).GetStringAsync();
-			var json = result;
-			JObject output = JsonConvert.DeserializeObject<JObject>(json);
+			JObject output = JsonConvert.DeserializeObject<JObject>(result);
 			if (output["categories"] != null)
 			{
 				List<Category> categories = JsonConvert.DeserializeObject<List<Category>>(output["categories"].ToString());
@@ -473,8 +459,8 @@ namespace Solritra
 			for (int i = level + 1; i <= 6; i++)
 			{
 				string categoryPickerString = string.Format("categoryPicker{0}", i);
-				Picker categoryPicker1 = categoryLayout.FindByName<Picker>(categoryPickerString);
-				categoryPicker1.IsVisible = false;
+				Picker categoryPicker = categoryLayout.FindByName<Picker>(categoryPickerString);
+				categoryPicker.IsVisible = false;
 			}
 
 			List<Category> subcategories = await GetCategories(parentCategory.id);
@@ -588,8 +574,7 @@ namespace Solritra
 					{
 						languageID = Config.LanguageID
 					}, nullValueHandling: Flurl.NullValueHandling.Remove).WithOAuthBearerToken(Config.AccessToken).PutStringAsync("").ReceiveString();
-					var userJson = newUserResult;
-					var newVendor = JsonConvert.DeserializeObject<Vendor>(userJson);
+					var newVendor = JsonConvert.DeserializeObject<Vendor>(newUserResult);
 					currentUser.vendor = newVendor;
 					currentUser.vendor_id = newVendor.Id;
 				}
@@ -609,7 +594,7 @@ namespace Solritra
 					allow_customer_reviews = false,
 					is_free_shipping = freeShipping,
 					disable_buy_button = true,
-					StoreIds = new List<int> { 2 }
+					StoreIds = new List<int> { Config.SOLRITRA_STORE_ID }
 				} };
 
 				// Ignore drops null members, such as each image's src, from the request body.
@@ -782,8 +767,7 @@ namespace Solritra
 				{
 					languageID = Config.LanguageID
 				}).WithOAuthBearerToken(Config.AccessToken).PutStringAsync(jsonString).ReceiveString();
-				var updateStr = result;
-				var updatedResult = JsonConvert.DeserializeObject<JObject>(updateStr);
+				var updatedResult = JsonConvert.DeserializeObject<JObject>(result);
 
 				UserDialogs.Instance.HideLoading();
 				await DisplayAlert(AppResources.Successful, AppResources.ProductUpdated, AppResources.Close);
@@ -809,8 +793,7 @@ namespace Solritra
 				{
 					languageID = Config.LanguageID
 				}).WithOAuthBearerToken(Config.AccessToken).DeleteAsync().ReceiveString();
-				var deleteStr = result;
-				var deleteResult = JsonConvert.DeserializeObject<JObject>(deleteStr);
+				var deleteResult = JsonConvert.DeserializeObject<JObject>(result);
 
 				UserDialogs.Instance.HideLoading();
 				await DisplayAlert(AppResources.Successful, AppResources.ProductDeleted, AppResources.Close);
@@ -837,7 +820,6 @@ namespace Solritra
 				{
 					languageID = Config.LanguageID
 				}, nullValueHandling: Flurl.NullValueHandling.Remove).WithOAuthBearerToken(Config.AccessToken);
-				var resultStr = string.Empty;
 
 				if (checkbox.IsChecked)
 				{
@@ -854,8 +836,7 @@ namespace Solritra
 					};
 					var jsonString = JsonConvert.SerializeObject(entity, Newtonsoft.Json.Formatting.Indented, new JsonSerializerSettings { NullValueHandling = Newtonsoft.Json.NullValueHandling.Ignore });
 					var result = await productSpecURL.PostStringAsync(jsonString).ReceiveString();
-					resultStr = result;
-					var productSpec = JsonConvert.DeserializeObject<ProductSpecificationAttribute>(resultStr);
+					var productSpec = JsonConvert.DeserializeObject<ProductSpecificationAttribute>(result);
 					// Sets the option id on the stored spec so a later uncheck finds it in
 					// product.specs.
 					productSpec.specification_option_id = specID;
@@ -867,8 +848,7 @@ namespace Solritra
 					// The server spec is deleted by its own id, found through the option id.
 					var existingProductSpec = product.specs.Where(s => s.specification_option_id == specID).FirstOrDefault();
 
-					var result = await productSpecURL.AppendPathSegment(existingProductSpec.id.ToString()).DeleteAsync().ReceiveString();
-					resultStr = result;
+					await productSpecURL.AppendPathSegment(existingProductSpec.id.ToString()).DeleteAsync().ReceiveString();
 
 					product.specs.Remove(existingProductSpec);
 				}
