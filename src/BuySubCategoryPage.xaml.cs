@@ -83,10 +83,10 @@ namespace Solritra
 					.WithOAuthBearerToken(Config.AccessToken)
 					.GetStringAsync();
 
-				JObject N = JsonConvert.DeserializeObject<JObject>(response);
-				if (N["categories"] != null)
+				JObject jsonResponse = JsonConvert.DeserializeObject<JObject>(response);
+				if (jsonResponse["categories"] != null)
 				{
-					var categories = JsonConvert.DeserializeObject<List<Category>>(N["categories"].ToString());
+					var categories = JsonConvert.DeserializeObject<List<Category>>(jsonResponse["categories"].ToString());
 					if (categories.Count > 0)
 					{
                         // Packs the categories three to a row so they fit the three-column cell

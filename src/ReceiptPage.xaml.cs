@@ -50,9 +50,9 @@ namespace Solritra
                 #endregion
 
                 #region decode the json request
-                var o = JsonConvert.DeserializeObject<JObject>(json);
+                var jsonResponse = JsonConvert.DeserializeObject<JObject>(json);
 
-                var orders = JsonConvert.DeserializeObject<System.Collections.Generic.List<Model.Order>>(o["orders"].ToString());
+                var orders = JsonConvert.DeserializeObject<System.Collections.Generic.List<Model.Order>>(jsonResponse["orders"].ToString());
 
                 // Only the first returned order is shown; an empty list leads to the alert and a
                 // return to the root page.
