@@ -60,7 +60,7 @@ namespace Solritra
             /// The tapped item arrives as the command parameter and is matched by exact runtime
             /// type, so a subclass of a listed type falls through to the Category branch.
             /// </summary>
-            private void OnTapped(object category)
+            private void OnTapped(object item)
             {
                 Page page;
 
@@ -68,34 +68,34 @@ namespace Solritra
                 // T of this list.
                 if(Common.Footer.SelectedTab == Config.Tabs.KB )
                 {
-                    if (category.GetType() == typeof(WikiCategory))
+                    if (item.GetType() == typeof(WikiCategory))
                     {
-                        WikiCategory wikiCategory = (WikiCategory)category;
+                        WikiCategory wikiCategory = (WikiCategory)item;
                         // Padding items have Id 0, so a tap on an empty cell does nothing.
                         if (wikiCategory.Id == 0)
                             return;
                         page = new ArticleListPage(wikiCategory);
                         Analytics.TrackEvent("KB Category Clicked", new Dictionary<string, string> { { "Name", wikiCategory.Name }});
                     }
-                    else if (category.GetType() == typeof(Article))
+                    else if (item.GetType() == typeof(Article))
                     {
-                        Article article = (Article)category;
+                        Article article = (Article)item;
                         if (article.Id == 0)
                             return;
                         page = new ArticlePage(article, "");
                         Analytics.TrackEvent("KB Article Clicked", new Dictionary<string, string> { { "Name", article.Title } , { "Crop", article.Crop } });
                     }
-                    else if (category.GetType() == typeof(SpecificationAttributeOption))
+                    else if (item.GetType() == typeof(SpecificationAttributeOption))
                     {
-                        SpecificationAttributeOption aio = (SpecificationAttributeOption)category;
-                        if (aio.Id == 0)
+                        SpecificationAttributeOption activeIngredient = (SpecificationAttributeOption)item;
+                        if (activeIngredient.Id == 0)
                             return;
-                        page = new ProductListingPage(new List<int>() { aio.Id });
-                        Analytics.TrackEvent("AI Clicked", new Dictionary<string, string> { { "Name", aio.Name } });
+                        page = new ProductListingPage(new List<int>() { activeIngredient.Id });
+                        Analytics.TrackEvent("AI Clicked", new Dictionary<string, string> { { "Name", activeIngredient.Name } });
                     }
-                    else if (category.GetType() == typeof(Manufacturer))
+                    else if (item.GetType() == typeof(Manufacturer))
                     {
-                        Manufacturer manufacturer = (Manufacturer)category;
+                        Manufacturer manufacturer = (Manufacturer)item;
                         if (manufacturer.Id == 0)
                             return;
                         page = new ProductListingPage(manufacturer);
@@ -105,7 +105,7 @@ namespace Solritra
                     {
                         // Any item that is not one of the types above is cast to Category, which
                         // throws if it is some other type.
-                        var buyCategory = (Category)category;
+                        var buyCategory = (Category)item;
                         if (buyCategory.id == 0)
                             return;
 
@@ -116,9 +116,9 @@ namespace Solritra
                 }
                 else
                 {
-                    if (category.GetType() == typeof(Product))
+                    if (item.GetType() == typeof(Product))
                     {
-                        Product product = (Product)category;
+                        Product product = (Product)item;
                         // Product uses a nullable id, so a padding product has a null id rather
                         // than zero.
                         if (product.id == null)
@@ -128,7 +128,7 @@ namespace Solritra
                     }
                     else
                     {
-                        var buyCategory = (Category)category;
+                        var buyCategory = (Category)item;
                         // Unlike the knowledge-base branch, this also skips negative ids.
                         if (buyCategory != null && buyCategory.id > 0)
                         {
