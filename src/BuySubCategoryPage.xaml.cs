@@ -68,7 +68,7 @@ namespace Solritra
 				string columns = "name";
 
 				//reload all content for all crops
-				if (category.id == 1)
+				if (category.id == Config.CATEGORY_PLANT)
 					columns = "";
 				
 				var response = await Config.ApiLink

@@ -214,7 +214,7 @@ namespace Solritra
                         CustomerId = customerId,
                         BillingAddress = selectedAddress,
                         ShippingAddress = selectedAddress,
-                        PaymentMethodSystemName = "Payments.iPay88",
+                        PaymentMethodSystemName = Config.PAYMENT_METHOD,
                         AuthorizationTransactionId = selectedBank?.Description,
                         ShippingMethod = selectedShippingMethod == null ? null : selectedShippingMethod.Name,
                         ShippingRateComputationMethodSystemName = selectedShippingMethod == null ? null : selectedShippingMethod.ShippingRateComputationMethodSystemName

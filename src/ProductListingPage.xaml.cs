@@ -189,7 +189,7 @@ namespace Solritra
                 url.SetQueryParams(new
                 {
                     category_id = category.id,
-                    limit = 8,
+                    limit = Config.LISTING_DISPLAY_LIMIT,
                     offset = skip,
                     fields = product_fields,
                     status = "published",
@@ -204,7 +204,7 @@ namespace Solritra
                 url.SetQueryParams(new
                 {
                     spec_option_ids = specOptionIds,
-                    limit = 8,
+                    limit = Config.LISTING_DISPLAY_LIMIT,
                     page = page,
                     fields = product_fields,
                     sort = sortBy
@@ -215,7 +215,7 @@ namespace Solritra
                 url.SetQueryParams(new
                 {
                     vendor_id = vendorId,
-                    limit = 8,
+                    limit = Config.LISTING_DISPLAY_LIMIT,
                     offset = skip,
                     fields = product_fields,
                     status = "published",
@@ -227,7 +227,7 @@ namespace Solritra
                 url.SetQueryParams(new
                 {
                     manufacturer_id = manufacturer.Id,
-                    limit = 8,
+                    limit = Config.LISTING_DISPLAY_LIMIT,
                     offset = skip,
                     fields = product_fields,
                     status = "published",
@@ -238,7 +238,7 @@ namespace Solritra
             {
                 url.SetQueryParams(new
                 {
-                    limit = 8,
+                    limit = Config.LISTING_DISPLAY_LIMIT,
                     offset = skip,
                     fields = product_fields,
                     status = "published",
@@ -262,8 +262,8 @@ namespace Solritra
                 }
                 
                 twoColumnList.CreateModelPairs(skip);
-                // Must match limit = 8. After two batches skip is 16 and page is 3.
-                skip += 8;
+                // Must match the limit. After two batches skip is 16 and page is 3.
+                skip += Config.LISTING_DISPLAY_LIMIT;
                 page++;
             }
 
