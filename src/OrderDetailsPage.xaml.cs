@@ -119,7 +119,7 @@ namespace Solritra
 
                 // Only checks that the reply parses as an OrderNote; a parse failure counts as a
                 // failed post.
-                var _order = JsonConvert.DeserializeObject<OrderNote>(result);
+                JsonConvert.DeserializeObject<OrderNote>(result);
                 success = true;
 
             }
@@ -144,7 +144,7 @@ namespace Solritra
                 // customer.
                 order.CustomerId = System.Convert.ToInt32(currentUser.id);
 
-                var result = await $"{ApiHost}/api/"
+                await $"{ApiHost}/api/"
                                  .AppendPathSegment("orders", false)
                                 .AppendPathSegment("reorder", false)
                                 .WithOAuthBearerToken(Config.AccessToken)

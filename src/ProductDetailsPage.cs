@@ -208,7 +208,6 @@ namespace Solritra
                 // the cached cart items stay as they are.
                 if (root["shopping_carts"] != null)
                 {
-                    root = JsonConvert.DeserializeObject<JObject>(result);
                     BasePage.cartItems = JsonConvert.DeserializeObject<ObservableCollection<ShoppingCartItem>>(root["shopping_carts"].ToString());
                     this.customNavigationBar.SetCount(BasePage.cartItems.ToList());
                 }
@@ -253,8 +252,7 @@ namespace Solritra
                 // the user id.
                 if(BasePage.currentUser == null)
                 {
-                    var user = await GetCurrentUser();
-                    BasePage.currentUser = user;
+                    BasePage.currentUser = await GetCurrentUser();
                 }
                 
                 // Read by Continue after the popup returns, to decide between opening the cart and
@@ -275,8 +273,7 @@ namespace Solritra
             {
                 if(BasePage.currentUser == null)
                 {
-                    var user = await GetCurrentUser();
-                    BasePage.currentUser = user;
+                    BasePage.currentUser = await GetCurrentUser();
                 }
 
                 this.proceedToCheckout = false;
@@ -296,13 +293,11 @@ namespace Solritra
 
                 if(BasePage.currentUser == null)
                 {
-                    var user = await GetCurrentUser();
-                    BasePage.currentUser = user;
+                    BasePage.currentUser = await GetCurrentUser();
                 }
 
                 this.proceedToCheckout = false;
-                string phone;
-                phone = _product.vendor_phone;
+                string phone = _product.vendor_phone;
 
                 // A local number with a leading zero gets the +60 country code: "0123456789"
                 // becomes "+60123456789". Numbers already in another form are sent unchanged.
@@ -378,7 +373,7 @@ namespace Solritra
                 .ReceiveString();
 
 
-                var root = JsonConvert.DeserializeObject<JObject>(result);
+                JsonConvert.DeserializeObject<JObject>(result);
 
                 // Reached only when the POST returns without throwing. The response body is not
                 // inspected.

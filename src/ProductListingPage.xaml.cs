@@ -286,7 +286,6 @@ namespace Solritra
 
             if (res["shopping_carts"] != null)
             {
-                res = JsonConvert.DeserializeObject<JObject>(json);
                 cartItems = JsonConvert.DeserializeObject<ObservableCollection<ShoppingCartItem>>(res["shopping_carts"].ToString());
 
                 customNavigationBar.SetCount(cartItems.ToList());

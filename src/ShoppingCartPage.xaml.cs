@@ -50,8 +50,7 @@ namespace Solritra
                 UserDialogs.Instance.ShowLoading();
                 if (currentUser == null)
                 {
-                    var user = await GetCurrentUser();
-                    currentUser = user;
+                    currentUser = await GetCurrentUser();
                 }
 
                 // deleteLabel is visible only in edit mode, so reappearing while editing keeps the
@@ -216,7 +215,7 @@ namespace Solritra
 
                 foreach (var item in removeList)
                 {
-                    var result = await "https://b2b.store.example/api/"
+                    await "https://b2b.store.example/api/"
                      .AppendPathSegment("shopping_cart_items")
                      .AppendPathSegment(item.id)
                      .WithOAuthBearerToken(Config.AccessToken).DeleteAsync();
@@ -264,7 +263,7 @@ namespace Solritra
                         {
                             NullValueHandling = Newtonsoft.Json.NullValueHandling.Ignore
                         });
-                    var result = await "https://b2b.store.example/api/"
+                    await "https://b2b.store.example/api/"
                      .AppendPathSegment("shopping_cart_items")
                      .AppendPathSegment(item.id)
                      .WithOAuthBearerToken(Config.AccessToken).PutStringAsync(json);
