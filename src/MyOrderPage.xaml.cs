@@ -60,7 +60,7 @@ namespace Solritra
                 UserDialogs.Instance.ShowLoading();
                 // The status enum and customer id go out as query parameters; the bearer token
                 // must already be set in Config.AccessToken.
-                var json = await string.Format("{0}/api/", "https://b2b.shop.example").AppendPathSegment("orders")
+                var json = await "https://b2b.shop.example/api/".AppendPathSegment("orders")
                     .SetQueryParams(new
                     {
                         order_fields = order_fields,

@@ -51,7 +51,7 @@ namespace Solritra
         public ProductListingPage(string searchString)
         {
             InitializeComponent();
-            Title = Solritra.Translation.AppResources.Search + " " + Solritra.Translation.AppResources.Result;
+            Title = AppResources.Search + " " + AppResources.Result;
             InitUI();
             this.searchString = searchString;
         }

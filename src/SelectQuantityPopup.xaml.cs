@@ -185,7 +185,7 @@ namespace Solritra
                     var json = JsonConvert.SerializeObject(new { shopping_cart_item = item }, Newtonsoft.Json.Formatting.Indented, new JsonSerializerSettings { NullValueHandling = Newtonsoft.Json.NullValueHandling.Ignore });
                     item.quantity = quantity;
 
-                    var result = await string.Format("{0}/api/", "https://b2b.marketplace.example")
+                    var result = await "https://b2b.marketplace.example/api/"
                             .AppendPathSegment("shopping_cart_items")
                             .AppendPathSegment("stock")
                             .WithOAuthBearerToken(Config.AccessToken)

@@ -30,7 +30,7 @@ namespace Solritra
             try
             {
                 UserDialogs.Instance.ShowLoading();
-                var result = await $"{"https://b2b.storefront.example"}/api/"
+                var result = await "https://b2b.storefront.example/api/"
                              .AppendPathSegment("orders")
                  .AppendPathSegment("shippingmethod")
                  .AppendPathSegment("rates")
