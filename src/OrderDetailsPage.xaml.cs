@@ -31,19 +31,19 @@ namespace Solritra
             bottomButtonIcon.Text = order.PaymentStatus == "Paid" ? "fa-pencil" : "fa-shopping-cart";
             bottomButtonLabel.Text = order.PaymentStatus == "Paid" ? $"{AppResources.Add} {AppResources.OrderNote}" : AppResources.OrderAgain;
            
-            foreach (var view in order.OrderItems)
+            foreach (var item in order.OrderItems)
             {
 
                 // Product.Image is bound in the item template, so it takes the first image;
                 // without images it keeps its existing value.
-                if (view.Product.images != null && view.Product.images.Count>0)
-                    view.Product.Image = view.Product.images[0];
+                if (item.Product.images != null && item.Product.images.Count>0)
+                    item.Product.Image = item.Product.images[0];
 
-                view.QuantityFormatted = string.Format("x {0}", view.Quantity);
-                view.SubTotalFormatted = string.Format("RM{0:0.00}", view.PriceInclTax);
+                item.QuantityFormatted = string.Format("x {0}", item.Quantity);
+                item.SubTotalFormatted = string.Format("RM{0:0.00}", item.PriceInclTax);
                 // Flattens the HTML line breaks so the attribute text fits one label; throws if
                 // AttributeDescription is null.
-                view.AttributeDescription = view.AttributeDescription.Replace("<br />", " ");
+                item.AttributeDescription = item.AttributeDescription.Replace("<br />", " ");
 
             }
             this.order = order;
