@@ -31,19 +31,19 @@ namespace Solritra
             bottomButtonIcon.Text = order.PaymentStatus == "Paid" ? "fa-pencil" : "fa-shopping-cart";
             bottomButtonLabel.Text = order.PaymentStatus == "Paid" ? $"{AppResources.Add} {AppResources.OrderNote}" : AppResources.OrderAgain;
            
-            foreach (var view in order.OrderItems)
+            foreach (var item in order.OrderItems)
             {
 
                 // Product.Image is bound in the item template, so it takes the first image;
                 // without images it keeps its existing value.
-                if (view.Product.images != null && view.Product.images.Count>0)
-                    view.Product.Image = view.Product.images[0];
+                if (item.Product.images != null && item.Product.images.Count>0)
+                    item.Product.Image = item.Product.images[0];
 
-                view.QuantityFormatted = string.Format("x {0}", view.Quantity);
-                view.SubTotalFormatted = string.Format("RM{0:0.00}", view.PriceInclTax);
+                item.QuantityFormatted = string.Format("x {0}", item.Quantity);
+                item.SubTotalFormatted = string.Format("RM{0:0.00}", item.PriceInclTax);
                 // Flattens the HTML line breaks so the attribute text fits one label; throws if
                 // AttributeDescription is null.
-                view.AttributeDescription = view.AttributeDescription.Replace("<br />", " ");
+                item.AttributeDescription = item.AttributeDescription.Replace("<br />", " ");
 
             }
             this.order = order;
@@ -119,7 +119,7 @@ namespace Solritra
 
                 // Only checks that the reply parses as an OrderNote; a parse failure counts as a
                 // failed post.
-                var _order = JsonConvert.DeserializeObject<OrderNote>(result);
+                JsonConvert.DeserializeObject<OrderNote>(result);
                 success = true;
 
             }
@@ -144,7 +144,7 @@ namespace Solritra
                 // customer.
                 order.CustomerId = System.Convert.ToInt32(currentUser.id);
 
-                var result = await $"{ApiHost}/api/"
+                await $"{ApiHost}/api/"
                                  .AppendPathSegment("orders", false)
                                 .AppendPathSegment("reorder", false)
                                 .WithOAuthBearerToken(Config.AccessToken)
