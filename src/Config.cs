@@ -50,7 +50,7 @@ namespace Solritra
         // Attribute Age Group
         public const int ATTRIBUTE_AGE_GROUP = 1;
 
-        public const int ATTRIBUTE_FAMR_SIZE = 2;
+        public const int ATTRIBUTE_FARM_SIZE = 2;
 
         /// <summary>
         /// Every persisted property reads and writes through this shared settings store. Renaming
