@@ -244,7 +244,7 @@ namespace Solritra
                 address.ZipPostalCode = postcodeEntry.Text.Trim();
                 address.StateProvinceId = (statePicker.SelectedItem as State).id;
                 // The country is fixed to 52 for every saved address.
-                address.CountryId = 52;
+                address.CountryId = Config.COUNTRY_ID;
                 address.CreatedOnUtc = System.DateTime.UtcNow;
                 // The address list is replaced by just this address, so the request carries only
                 // the one being saved.

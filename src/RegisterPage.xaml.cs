@@ -52,7 +52,7 @@ namespace Solritra
                 var address = new Address
                 {
                     FirstName = name,
-                    CountryId = 52,
+                    CountryId = Config.COUNTRY_ID,
                     PhoneNumber = mobileNumber,
                     CreatedOnUtc =  DateTime.UtcNow
                 };
@@ -64,7 +64,7 @@ namespace Solritra
                 if(farmSizePicker.SelectedItem != null)
                     itemAttributes.Add(new ProductItemAttribute
                     {
-                        id = 2,
+                        id = Config.ATTRIBUTE_FARM_SIZE,
                         value = ((farmSizePicker.SelectedItem as CustomerAttributeValue).Id).ToString()
                     }) ;
 
@@ -231,7 +231,7 @@ namespace Solritra
                 return false;
             }
 
-            if ((rolePicker.SelectedItem as CustomerRole).id == 14)
+            if ((rolePicker.SelectedItem as CustomerRole).id == Config.ROLE_GROWER)
             {
                 if (plantPicker.SelectedItem == null)
                 {
@@ -309,7 +309,7 @@ namespace Solritra
                 responseString = await "https://b2b.farmstore.example/api/config"
                 .AppendPathSegment("customer")
                 .AppendPathSegment("customattribute")
-                .AppendPathSegment("2")
+                .AppendPathSegment(Config.ATTRIBUTE_FARM_SIZE)
                 .SetQueryParams(new
                 {
                     language = Config.LanguageID
@@ -355,8 +355,8 @@ namespace Solritra
                             // Crop and farm size pickers are shown only while the chosen role id
                             // is 14. This matches the rule in Validated that requires both pickers
                             // for that role.
-                            plantPicker.IsVisible = role.id == 14;
-                            farmSizePicker.IsVisible = role.id == 14;
+                            plantPicker.IsVisible = role.id == Config.ROLE_GROWER;
+                            farmSizePicker.IsVisible = role.id == Config.ROLE_GROWER;
                         }
                                          
                     };
