@@ -97,10 +97,9 @@ namespace Solritra
                     })
                     .PostStringAsync(json)
                     .ReceiveString();
-                var body = responseString;
                 // The reply is parsed only so that a body that is not JSON throws. That sends the
                 // failure into the catch block before the success alert is shown.
-                JsonConvert.DeserializeObject<JObject>(body);
+                JsonConvert.DeserializeObject<JObject>(responseString);
                 // Loading is hidden before the alert so the spinner does not cover the success
                 // dialog. The finally block hides it again on every path.
                 UserDialogs.Instance.HideLoading();
@@ -303,8 +302,7 @@ namespace Solritra
                     language = Config.LanguageID
                 })
                 .GetStringAsync();
-                var body = responseString;
-                var custoemrAttrplant = JsonConvert.DeserializeObject<CustomerAttribute>(body);
+                var plantAttribute = JsonConvert.DeserializeObject<CustomerAttribute>(responseString);
 
                 responseString = await "https://b2b.farmstore.example/api/config"
                 .AppendPathSegment("customer")
@@ -315,11 +313,10 @@ namespace Solritra
                     language = Config.LanguageID
                 })
                 .GetStringAsync();
-                body = responseString;
-                var custoemrAttrfarm = JsonConvert.DeserializeObject<CustomerAttribute>(body);
-                farmSizePicker.Title = custoemrAttrfarm.Name;
+                var farmSizeAttribute = JsonConvert.DeserializeObject<CustomerAttribute>(responseString);
+                farmSizePicker.Title = farmSizeAttribute.Name;
                 // ToList makes a List for ItemsSource, which takes an IList.
-                farmSizePicker.ItemsSource = custoemrAttrfarm.CustomerAttributeValues.ToList();               
+                farmSizePicker.ItemsSource = farmSizeAttribute.CustomerAttributeValues.ToList();               
 
 
 
@@ -332,8 +329,7 @@ namespace Solritra
                     language = Config.LanguageID
                 })
                 .GetStringAsync();
-                body = responseString;
-                var result = JsonConvert.DeserializeObject<JObject>(body);
+                var result = JsonConvert.DeserializeObject<JObject>(responseString);
                 if (result["Roles"] != null)
                 {
                     var roles = JsonConvert.DeserializeObject<List<CustomerRole>>(result["Roles"].ToString());
@@ -382,7 +378,7 @@ namespace Solritra
         /// </summary>
         void OnTnC(object sender, EventArgs e)
         {
-            var link = string.Format("https://corp.farmstore.example/en/terms-of-service/");
+            var link = "https://corp.farmstore.example/en/terms-of-service/";
             var page = new WebviewPage(link, AppResources.TnC, false, false);
             Navigation.PushAsync(page);
         }
