@@ -38,9 +38,8 @@ namespace Solritra
       try
       {
         UserDialogs.Instance.ShowLoading();
-        var fullUrl = string.Format("{0}", "https://b2b.shop.example");
         // Null query values are dropped rather than sent empty.
-        var result = await fullUrl.AppendPathSegment("api", false)
+        var result = await "https://b2b.shop.example".AppendPathSegment("api", false)
           .AppendPathSegment("customers", false)
           .AppendPathSegment("recoverpassword", false)
           .SetQueryParams(new
@@ -52,10 +51,9 @@ namespace Solritra
           .ReceiveString();
 
 
-        var keyValue = result;
         // A reply that is not a JSON object with a msg field throws here and goes to
         // HandleException.
-        JObject objectValue = Newtonsoft.Json.JsonConvert.DeserializeObject<JObject>(keyValue);
+        JObject objectValue = Newtonsoft.Json.JsonConvert.DeserializeObject<JObject>(result);
         await DisplayAlert("", objectValue["msg"].ToString(), "OK");
         // Runs only after the user dismisses the alert, so any earlier failure leaves the page
         // open.
