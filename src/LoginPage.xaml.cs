@@ -77,7 +77,7 @@ namespace Solritra
 
             try
             {
-                var urlEncodedResponse = await "https://b2b.shop.example/api/".AppendPathSegment("token").AllowHttpStatus("400").PostUrlEncodedAsync(new
+                var responseString = await "https://b2b.shop.example/api/".AppendPathSegment("token").AllowHttpStatus("400").PostUrlEncodedAsync(new
                 {
                     username = username,
                     password = password,
@@ -85,16 +85,16 @@ namespace Solritra
                     LanguageID = Config.LanguageID
                 }).ReceiveString();
 
-                var jArrayResponse = JsonConvert.DeserializeObject<JObject>(urlEncodedResponse);
+                var response = JsonConvert.DeserializeObject<JObject>(responseString);
 
                 // A response without access_token (a refused login answers 400 with its
                 // error_description) is treated as a failure and goes through the same catch path
                 // as network errors.
-                if (jArrayResponse["access_token"] != null)
+                if (response["access_token"] != null)
                 {
                     Config.Username = username;
                     Config.Password = password;
-                    Config.AccessToken = jArrayResponse["access_token"].ToString();
+                    Config.AccessToken = response["access_token"].ToString();
 
                     // If pages are on the navigation stack below it, the login page returns to the
                     // page that opened it. Otherwise (it is the root, or not shown) it replaces the
@@ -120,7 +120,7 @@ namespace Solritra
                     return "";
                 } else
                 {
-                    throw new Exception((string)jArrayResponse["error_description"] ?? AppResources.ServerError);
+                    throw new Exception((string)response["error_description"] ?? AppResources.ServerError);
                 }
             }
             catch (Exception ex)
