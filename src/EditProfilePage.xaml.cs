@@ -53,18 +53,18 @@ namespace Solritra
                 UserDialogs.Instance.ShowLoading();
     			currentUser = await GetCurrentUser();
 
-    			fullNameText.Text = EditProfilePage.currentUser.first_name;
-    			phoneLabel.Text = EditProfilePage.currentUser.username;
+    			fullNameText.Text = currentUser.first_name;
+    			phoneLabel.Text = currentUser.username;
 
     			// With no e-mail on the server, the field keeps the empty XAML default.
-    			if (EditProfilePage.currentUser.email != null)
+    			if (currentUser.email != null)
     			{
-    				emailText.Text = EditProfilePage.currentUser.email;
+    				emailText.Text = currentUser.email;
     			}
 
-    			if (EditProfilePage.currentUser.image != null)
+    			if (currentUser.image != null)
     			{
-    				profileImage.Source = EditProfilePage.currentUser.image.src;
+    				profileImage.Source = currentUser.image.src;
     			}
             }
             catch(Exception e)
@@ -122,7 +122,7 @@ namespace Solritra
                 Config.LanguageID
             }).WithOAuthBearerToken(Config.AccessToken).PutStringAsync(data).ReceiveString();
 
-                    var responseJson = JsonConvert.DeserializeObject<JObject>(json);
+                    JsonConvert.DeserializeObject<JObject>(json);
 
     				// Reloads so the shared user reflects what the server stored before the page
     				// closes.
