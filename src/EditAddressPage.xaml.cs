@@ -273,8 +273,8 @@ namespace Solritra
                         NullValueHandling = Newtonsoft.Json.NullValueHandling.Ignore
                     });
 
-                HttpResponseMessage returnValue = await $"{Config.ServerUrl}/api/"
-                    .AppendPathSegment($"customers")
+                await $"{Config.ServerUrl}/api/"
+                    .AppendPathSegment("customers")
                     .AppendPathSegment(currentUser.id)
                     .WithOAuthBearerToken(Config.AccessToken)
                     .PutStringAsync(json);
@@ -312,8 +312,8 @@ namespace Solritra
 
                 UserDialogs.Instance.ShowLoading();
 
-                HttpResponseMessage returnValue = await $"{Config.ServerUrl}/api/"
-                    .AppendPathSegment($"customers")
+                await $"{Config.ServerUrl}/api/"
+                    .AppendPathSegment("customers")
                     .AppendPathSegment("address")
                     .AppendPathSegment(address.Id)
                     .SetQueryParams(new { customerId = currentUser.id }, Flurl.NullValueHandling.Remove)
