@@ -74,7 +74,7 @@ namespace Solritra
         {
             try
             {
-                string jsonRes = await string.Format("{0}/api/", "https://b2b.example")
+                string jsonRes = await "https://b2b.example/api/"
                     .AppendPathSegment("config")
                     .AppendPathSegment("appversion")
                     .AppendPathSegment(Device.RuntimePlatform)
@@ -85,8 +85,7 @@ namespace Solritra
                 // Any mismatch prompts, including a server version older than the installed one.
                 if (latestVersion != currentVer)
                 {
-                    string msg = string.Format(AppResources.PleaseUpdate);
-                    await MainPage.DisplayAlert(AppResources.NewVersionAvailable, msg, AppResources.UpdateNow);
+                    await MainPage.DisplayAlert(AppResources.NewVersionAvailable, AppResources.PleaseUpdate, AppResources.UpdateNow);
                     string storeUrl = versionInfo["storeUrl"].ToString();
                     // The store opens once the single-button alert is dismissed.
                     Device.OpenUri(new Uri(storeUrl));
