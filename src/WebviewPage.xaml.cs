@@ -104,7 +104,7 @@ namespace Solritra
                 }
                 else
                 {
-                    SetURL("http://forum.example/forum/");
+                    SetURL(Config.FORUM_URL);
                 }
 
             }
