@@ -70,7 +70,7 @@ namespace Solritra.Common
             // quantities 2, null, 3 count as 5. A null list throws.
             var count = cartItems.Sum(c => c.quantity).GetValueOrDefault();
             // The badge circle and the number are hidden together when the count is 0.
-            redBoxView.IsVisible = count > 0;
+            badgeCircle.IsVisible = count > 0;
             cartCountLabel.IsVisible = count > 0;
             cartCountLabel.Text = $"{count}";
         }
