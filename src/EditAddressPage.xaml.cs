@@ -244,7 +244,7 @@ namespace Solritra
                 address.ZipPostalCode = postcodeEntry.Text.Trim();
                 address.StateProvinceId = (statePicker.SelectedItem as State).id;
                 // The country is fixed to 52 for every saved address.
-                address.CountryId = 52;
+                address.CountryId = Config.COUNTRY_ID;
                 address.CreatedOnUtc = System.DateTime.UtcNow;
                 // The address list is replaced by just this address, so the request carries only
                 // the one being saved.
@@ -273,8 +273,8 @@ namespace Solritra
                         NullValueHandling = Newtonsoft.Json.NullValueHandling.Ignore
                     });
 
-                HttpResponseMessage returnValue = await $"{Config.ServerUrl}/api/"
-                    .AppendPathSegment($"customers")
+                await $"{Config.ServerUrl}/api/"
+                    .AppendPathSegment("customers")
                     .AppendPathSegment(currentUser.id)
                     .WithOAuthBearerToken(Config.AccessToken)
                     .PutStringAsync(json);
@@ -312,8 +312,8 @@ namespace Solritra
 
                 UserDialogs.Instance.ShowLoading();
 
-                HttpResponseMessage returnValue = await $"{Config.ServerUrl}/api/"
-                    .AppendPathSegment($"customers")
+                await $"{Config.ServerUrl}/api/"
+                    .AppendPathSegment("customers")
                     .AppendPathSegment("address")
                     .AppendPathSegment(address.Id)
                     .SetQueryParams(new { customerId = currentUser.id }, Flurl.NullValueHandling.Remove)

@@ -52,7 +52,7 @@ namespace Solritra
                 var address = new Address
                 {
                     FirstName = name,
-                    CountryId = 52,
+                    CountryId = Config.COUNTRY_ID,
                     PhoneNumber = mobileNumber,
                     CreatedOnUtc =  DateTime.UtcNow
                 };
@@ -64,7 +64,7 @@ namespace Solritra
                 if(farmSizePicker.SelectedItem != null)
                     itemAttributes.Add(new ProductItemAttribute
                     {
-                        id = 2,
+                        id = Config.ATTRIBUTE_FARM_SIZE,
                         value = ((farmSizePicker.SelectedItem as CustomerAttributeValue).Id).ToString()
                     }) ;
 
@@ -97,10 +97,9 @@ namespace Solritra
                     })
                     .PostStringAsync(json)
                     .ReceiveString();
-                var body = responseString;
                 // The reply is parsed only so that a body that is not JSON throws. That sends the
                 // failure into the catch block before the success alert is shown.
-                JsonConvert.DeserializeObject<JObject>(body);
+                JsonConvert.DeserializeObject<JObject>(responseString);
                 // Loading is hidden before the alert so the spinner does not cover the success
                 // dialog. The finally block hides it again on every path.
                 UserDialogs.Instance.HideLoading();
@@ -231,7 +230,7 @@ namespace Solritra
                 return false;
             }
 
-            if ((rolePicker.SelectedItem as CustomerRole).id == 14)
+            if ((rolePicker.SelectedItem as CustomerRole).id == Config.ROLE_GROWER)
             {
                 if (plantPicker.SelectedItem == null)
                 {
@@ -303,23 +302,21 @@ namespace Solritra
                     language = Config.LanguageID
                 })
                 .GetStringAsync();
-                var body = responseString;
-                var custoemrAttrplant = JsonConvert.DeserializeObject<CustomerAttribute>(body);
+                var plantAttribute = JsonConvert.DeserializeObject<CustomerAttribute>(responseString);
 
                 responseString = await "https://b2b.farmstore.example/api/config"
                 .AppendPathSegment("customer")
                 .AppendPathSegment("customattribute")
-                .AppendPathSegment("2")
+                .AppendPathSegment(Config.ATTRIBUTE_FARM_SIZE)
                 .SetQueryParams(new
                 {
                     language = Config.LanguageID
                 })
                 .GetStringAsync();
-                body = responseString;
-                var custoemrAttrfarm = JsonConvert.DeserializeObject<CustomerAttribute>(body);
-                farmSizePicker.Title = custoemrAttrfarm.Name;
+                var farmSizeAttribute = JsonConvert.DeserializeObject<CustomerAttribute>(responseString);
+                farmSizePicker.Title = farmSizeAttribute.Name;
                 // ToList makes a List for ItemsSource, which takes an IList.
-                farmSizePicker.ItemsSource = custoemrAttrfarm.CustomerAttributeValues.ToList();               
+                farmSizePicker.ItemsSource = farmSizeAttribute.CustomerAttributeValues.ToList();               
 
 
 
@@ -332,8 +329,7 @@ namespace Solritra
                     language = Config.LanguageID
                 })
                 .GetStringAsync();
-                body = responseString;
-                var result = JsonConvert.DeserializeObject<JObject>(body);
+                var result = JsonConvert.DeserializeObject<JObject>(responseString);
                 if (result["Roles"] != null)
                 {
                     var roles = JsonConvert.DeserializeObject<List<CustomerRole>>(result["Roles"].ToString());
@@ -355,8 +351,8 @@ namespace Solritra
                             // Crop and farm size pickers are shown only while the chosen role id
                             // is 14. This matches the rule in Validated that requires both pickers
                             // for that role.
-                            plantPicker.IsVisible = role.id == 14;
-                            farmSizePicker.IsVisible = role.id == 14;
+                            plantPicker.IsVisible = role.id == Config.ROLE_GROWER;
+                            farmSizePicker.IsVisible = role.id == Config.ROLE_GROWER;
                         }
                                          
                     };
@@ -382,7 +378,7 @@ namespace Solritra
         /// </summary>
         void OnTnC(object sender, EventArgs e)
         {
-            var link = string.Format("https://corp.farmstore.example/en/terms-of-service/");
+            var link = "https://corp.farmstore.example/en/terms-of-service/";
             var page = new WebviewPage(link, AppResources.TnC, false, false);
             Navigation.PushAsync(page);
         }
