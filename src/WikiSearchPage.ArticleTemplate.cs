@@ -9,7 +9,7 @@ namespace Solritra
 	public partial class WikiSearchPage : global::Solritra.Common.BasePage
 	{
 		
-		private sealed partial class fo {
+		private sealed partial class ArticleItemTemplate {
 			internal object[] parentValues;
 
 			/// <summary>

@@ -133,7 +133,7 @@ namespace Solritra
                 SeparatorVisibility = SeparatorVisibility.None,
                 VerticalOptions = LayoutOptions.FillAndExpand,
                 IsVisible = false,
-                ItemTemplate = new DataTemplate(new fo().LoadDataTemplate),
+                ItemTemplate = new DataTemplate(new ArticleItemTemplate().LoadDataTemplate),
                 Footer = new Label { BackgroundColor = Color.Transparent, HeightRequest = 0 }
             };
             contentLayout.Children.Add(articleListView);
@@ -155,7 +155,7 @@ namespace Solritra
                 SeparatorVisibility = SeparatorVisibility.None,
                 RowHeight = 290,
                 IsVisible = false,
-                ItemTemplate = new DataTemplate(new ItemPairTemplate().LoadDataTemplate),
+                ItemTemplate = new DataTemplate(new ProductItemTemplate().LoadDataTemplate),
                 Footer = noProductLabel
             };
             contentLayout.Children.Add(productListView);

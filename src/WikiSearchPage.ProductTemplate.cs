@@ -3,15 +3,15 @@ using Xamarin.Forms;
 
 namespace Solritra {
     public partial class WikiSearchPage : global::Solritra.Common.BasePage {
-        private sealed partial class ItemPairTemplate {
+        private sealed partial class ProductItemTemplate {
             internal object LoadDataTemplate() {
-                Grid WikiSearchPageView = new Grid {
+                Grid grid = new Grid {
                     Padding = new Thickness(0, 0),
                     ColumnSpacing = 1,
                 };
-                WikiSearchPageView.RowDefinitions.Add(new RowDefinition { Height = GridLength.Auto });
-                WikiSearchPageView.ColumnDefinitions.Add(new ColumnDefinition { Width = new GridLength(50, GridUnitType.Star) });
-                WikiSearchPageView.ColumnDefinitions.Add(new ColumnDefinition { Width = new GridLength(50, GridUnitType.Star) });
+                grid.RowDefinitions.Add(new RowDefinition { Height = GridLength.Auto });
+                grid.ColumnDefinitions.Add(new ColumnDefinition { Width = new GridLength(50, GridUnitType.Star) });
+                grid.ColumnDefinitions.Add(new ColumnDefinition { Width = new GridLength(50, GridUnitType.Star) });
 
                 StackLayout stackLayout_leftitem = new StackLayout { Padding = new Thickness(10) };
                 Grid.SetColumn(stackLayout_leftitem, 0);
@@ -63,7 +63,7 @@ namespace Solritra {
                 stackLayout_leftitemcontent.Children.Add(label_leftvendorstate);
 
                 stackLayout_leftitem.Children.Add(stackLayout_leftitemcontent);
-                WikiSearchPageView.Children.Add(stackLayout_leftitem);
+                grid.Children.Add(stackLayout_leftitem);
 
                 StackLayout stackLayout_rightitem = new StackLayout { Padding = new Thickness(10) };
                 Grid.SetColumn(stackLayout_rightitem, 1);
@@ -115,9 +115,9 @@ namespace Solritra {
                 stackLayout_rightitemcontent.Children.Add(label_rightvendorstate);
 
                 stackLayout_rightitem.Children.Add(stackLayout_rightitemcontent);
-                WikiSearchPageView.Children.Add(stackLayout_rightitem);
+                grid.Children.Add(stackLayout_rightitem);
 
-                return new ViewCell { View = WikiSearchPageView };
+                return new ViewCell { View = grid };
             }
         }
     }

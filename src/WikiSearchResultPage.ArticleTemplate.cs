@@ -5,7 +5,7 @@ namespace Solritra {
     
     public partial class WikiSearchResultPage : Solritra.Common.BasePage {
         
-        private sealed partial class es {
+        private sealed partial class ArticleItemTemplate {
             
             internal object[] parentValues;
 

@@ -16,7 +16,7 @@ namespace Solritra
 {
 	public partial class WikiSearchResultPage : BasePage
 	{
-		private sealed partial class es
+		private sealed partial class ArticleItemTemplate
 		{
 #pragma warning disable 169
 			/// <summary>

@@ -31,7 +31,7 @@ namespace Solritra
             // Each list gets its row layout from the code-built templates; the active
             // ingredient layout is in the XAML.
             categoryListView.ItemTemplate = new DataTemplate(LoadCategoryTemplate);
-            pestListView.ItemTemplate = diseaseListView.ItemTemplate = new DataTemplate(new es { root = this }.LoadDataTemplate);
+            pestListView.ItemTemplate = diseaseListView.ItemTemplate = new DataTemplate(new ArticleItemTemplate { root = this }.LoadDataTemplate);
             productListView.ItemTemplate = LoadProductTemplate();
             registrantListView.ItemTemplate = CreateResultRowTemplate();
             searchModel = model;
