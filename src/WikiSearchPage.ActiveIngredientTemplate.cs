@@ -11,7 +11,7 @@ namespace Solritra
         /// <summary>
         /// Each list row shows three results side by side, one per column.
         /// </summary>
-        private DataTemplate CreateRowTemplate()
+        private DataTemplate CreateActiveIngredientTemplate()
         {
             return new DataTemplate(() =>
             {

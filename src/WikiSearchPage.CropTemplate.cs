@@ -11,7 +11,7 @@ namespace Solritra
         /// Each row's binding context holds three entries, Item1 to Item3, one per column; an empty
         /// slot still gets its tile, with nothing bound.
         /// </summary>
-        DataTemplate CreateResultRowTemplate()
+        DataTemplate CreateCropTemplate()
         {
             return new DataTemplate(() =>
             {

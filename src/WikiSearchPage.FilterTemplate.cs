@@ -10,7 +10,7 @@ namespace Solritra
         /// expose TapCommand and Item1 to Item4, since every binding below resolves against those
         /// names.
         /// </summary>
-        DataTemplate LoadDataTemplate()
+        DataTemplate LoadFilterTemplate()
         {
             return new DataTemplate(() =>
             {

@@ -91,7 +91,7 @@ namespace Solritra
                 SeparatorVisibility = SeparatorVisibility.None
             };
             searchFilterListView.ItemSelected += Handle_ItemSelected;
-            searchFilterListView.ItemTemplate = LoadDataTemplate();
+            searchFilterListView.ItemTemplate = LoadFilterTemplate();
             searchFilterListView.Footer = new Label { HeightRequest = 0, BackgroundColor = Color.Transparent };
             searchLayout.Children.Add(searchFilterListView);
 
@@ -110,7 +110,7 @@ namespace Solritra
                 HasUnevenRows = true,
                 SeparatorVisibility = SeparatorVisibility.None,
                 IsVisible = false,
-                ItemTemplate = CreateResultRowTemplate(),
+                ItemTemplate = CreateCropTemplate(),
                 Footer = new Label { HeightRequest = 0, BackgroundColor = Color.White }
             };
             contentLayout.Children.Add(cropListView);
@@ -143,7 +143,7 @@ namespace Solritra
                 HasUnevenRows = true,
                 VerticalOptions = LayoutOptions.StartAndExpand,
                 IsVisible = false,
-                ItemTemplate = CreateRowTemplate(),
+                ItemTemplate = CreateActiveIngredientTemplate(),
                 Footer = new Label { BackgroundColor = Color.Transparent, HeightRequest = 0 }
             };
             contentLayout.Children.Add(activeIngredientListView);
@@ -165,7 +165,7 @@ namespace Solritra
                 HasUnevenRows = true,
                 VerticalOptions = LayoutOptions.StartAndExpand,
                 IsVisible = false,
-                ItemTemplate = new DataTemplate(CreateSolutionCoverCell),
+                ItemTemplate = new DataTemplate(CreateRegistrantCell),
                 Footer = new Label { BackgroundColor = Color.Transparent, HeightRequest = 0 }
             };
             contentLayout.Children.Add(registrantListView);

@@ -5,10 +5,10 @@ using Solritra.Common;
 namespace Solritra {
     public partial class WikiSearchPage : BasePage {
         /// <summary>
-        /// Each row of the list is one cell holding three covers, so the bound row object must
+        /// Each row of the list is one cell holding three registrants, so the bound row object must
         /// expose Item1, Item2 and Item3 plus a TapCommand.
         /// </summary>
-        private ViewCell CreateSolutionCoverCell() {
+        private ViewCell CreateRegistrantCell() {
             var grid = new Grid {
                 Padding = new Thickness(0, 0),
                 ColumnSpacing = 1
@@ -20,14 +20,14 @@ namespace Solritra {
             grid.ColumnDefinitions.Add(new ColumnDefinition { Width = new GridLength(34, GridUnitType.Star) });
             grid.ColumnDefinitions.Add(new ColumnDefinition { Width = new GridLength(33, GridUnitType.Star) });
 
-            grid.Children.Add(CreateCoverColumn(0, "Item1"));
-            grid.Children.Add(CreateCoverColumn(1, "Item2"));
-            grid.Children.Add(CreateCoverColumn(2, "Item3"));
+            grid.Children.Add(CreateRegistrantColumn(0, "Item1"));
+            grid.Children.Add(CreateRegistrantColumn(1, "Item2"));
+            grid.Children.Add(CreateRegistrantColumn(2, "Item3"));
 
             return new ViewCell { View = grid };
         }
 
-        private static StackLayout CreateCoverColumn(int column, string item) {
+        private static StackLayout CreateRegistrantColumn(int column, string item) {
             var stack = new StackLayout {
                 Padding = new Thickness(0, 10),
                 VerticalOptions = LayoutOptions.FillAndExpand

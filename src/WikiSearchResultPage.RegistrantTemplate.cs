@@ -13,7 +13,7 @@ namespace Solritra
     public partial class WikiSearchResultPage : BasePage
     {
         // Row of three results; each cell shows the item's image and name and fires TapCommand with the item.
-        DataTemplate CreateResultRowTemplate()
+        DataTemplate CreateRegistrantTemplate()
         {
             // The factory runs once per realised cell, so every row gets its own grid, gestures
             // and bindings.

@@ -33,7 +33,7 @@ namespace Solritra
             categoryListView.ItemTemplate = new DataTemplate(LoadCategoryTemplate);
             pestListView.ItemTemplate = diseaseListView.ItemTemplate = new DataTemplate(new ArticleItemTemplate { root = this }.LoadDataTemplate);
             productListView.ItemTemplate = LoadProductTemplate();
-            registrantListView.ItemTemplate = CreateResultRowTemplate();
+            registrantListView.ItemTemplate = CreateRegistrantTemplate();
             searchModel = model;
             viewAllCateogryLabel.IsVisible = true;
             viewAllPestLabel.IsVisible = false;
