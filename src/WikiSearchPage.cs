@@ -284,7 +284,7 @@ namespace Solritra
 				// only drops nulls.
 				string isVeg = "";
 
-				var algoliaHits = await $"{Config.baseUrl}/api/".AppendPathSegment("categories")
+				var json = await $"{Config.baseUrl}/api/".AppendPathSegment("categories")
 					 .SetQueryParams(new
 					 {
 						 page = 1,
@@ -294,8 +294,7 @@ namespace Solritra
 					 }, Flurl.NullValueHandling.Remove)
 					 .WithOAuthBearerToken(Config.AccessToken)
 					 .GetStringAsync();
-				string convertedString = algoliaHits;
-				JObject jsonResponse = JsonConvert.DeserializeObject<JObject>(convertedString);
+				JObject jsonResponse = JsonConvert.DeserializeObject<JObject>(json);
 
 				if (jsonResponse["categories"] != null)
 				{
@@ -331,7 +330,7 @@ namespace Solritra
 				articleListView.ItemsSource = null;
 				articles = new List<Article>();
 				string word = "";
-				var algoliaHits = await $"{Config.baseUrl}/api/wiki/".AppendPathSegment("articles")
+				var json = await $"{Config.baseUrl}/api/wiki/".AppendPathSegment("articles")
 					 .SetQueryParams(new
 					 {
 						 loadBodyInResponse = true,
@@ -342,10 +341,9 @@ namespace Solritra
 					 }, Flurl.NullValueHandling.Remove)
 					 .WithOAuthBearerToken(Config.AccessToken)
 					 .GetStringAsync();
-				string convertedString = algoliaHits;
 				// The cached list is reused by SubSearchBar_TextChanged for filtering, so it
 				// reflects whichever of Pest (1) or Disease (2) was loaded last.
-				articles = JsonConvert.DeserializeObject<List<Article>>(convertedString);
+				articles = JsonConvert.DeserializeObject<List<Article>>(json);
 
 				if (articles.Count > 0)
 				{
@@ -370,15 +368,14 @@ namespace Solritra
 			{
 				UserDialogs.Instance.ShowLoading(null, null);
 
-				var algoliaHits = await $"{Config.baseUrl}/api/".AppendPathSegment("activeingredient")
+				var json = await $"{Config.baseUrl}/api/".AppendPathSegment("activeingredient")
 					 .SetQueryParams(new
 					 {
 						 translation_id = Config.LanguageID
 					 }, Flurl.NullValueHandling.Remove)
 					 .WithOAuthBearerToken(Config.AccessToken)
 					 .GetStringAsync();
-				string convertedString = algoliaHits;
-				activeIngredients = JsonConvert.DeserializeObject<List<SpecificationAttributeOption>>(convertedString);
+				activeIngredients = JsonConvert.DeserializeObject<List<SpecificationAttributeOption>>(json);
 
 				if (activeIngredients.Count > 0)
 				{
@@ -403,7 +400,7 @@ namespace Solritra
 			{
 				UserDialogs.Instance.ShowLoading(null, null);
 
-				var algoliaHits = await $"{Config.baseUrl}/api/".AppendPathSegment("products")
+				var json = await $"{Config.baseUrl}/api/".AppendPathSegment("products")
 					 .SetQueryParams(new
 					 {
 						 page = 1,
@@ -412,8 +409,7 @@ namespace Solritra
 					 })
 					 .WithOAuthBearerToken(Config.AccessToken)
 					 .GetStringAsync();
-				string convertedString = algoliaHits;
-				JObject jsonResponse = JsonConvert.DeserializeObject<JObject>(convertedString);
+				JObject jsonResponse = JsonConvert.DeserializeObject<JObject>(json);
 
 				// Products are read from the "products" property of the response object, so a
 				// response without it throws here; the error is shown to the user.
@@ -461,15 +457,14 @@ namespace Solritra
 
 				// No separator is added between "config" and the appended segment only if Flurl
 				// inserts one; AppendPathSegment adds a slash, giving .../api/config/manufacturers.
-				var algoliaHits = await $"{Config.baseUrl}/api/config".AppendPathSegment("manufacturers")
+				var json = await $"{Config.baseUrl}/api/config".AppendPathSegment("manufacturers")
 					 .SetQueryParams(new
 					 {
 						 translation_id = Config.LanguageID,
 					 }, Flurl.NullValueHandling.Remove)
 					 .WithOAuthBearerToken(Config.AccessToken)
 					 .GetStringAsync();
-				string convertedString = algoliaHits;
-				registrants = JsonConvert.DeserializeObject<List<Manufacturer>>(convertedString);
+				registrants = JsonConvert.DeserializeObject<List<Manufacturer>>(json);
 
 				if (registrants.Count > 0)
 				{
