@@ -79,9 +79,7 @@ namespace Solritra
 
 				if (currentUser == null)
 				{
-					Customer result = await GetCurrentUser();
-
-					BasePage.currentUser = result;
+					BasePage.currentUser = await GetCurrentUser();
 				}
 			}
 			catch (Exception e)
@@ -188,7 +186,7 @@ namespace Solritra
 			if (!subTabLayout.IsVisible)
 				return;
 			
-			var segementControl = sender as SegmentedControl.FormsPlugin.Abstractions.SegmentedControl;
+			var segmentControl = sender as SegmentedControl.FormsPlugin.Abstractions.SegmentedControl;
 			cropListView.IsVisible = false;
 			articleListView.IsVisible = false;
 			productListView.IsVisible = false;
@@ -201,7 +199,7 @@ namespace Solritra
 			subSearchBar.Text = "";
 
 			string selectedTabName = "";
-			switch (segementControl.SelectedSegment)
+			switch (segmentControl.SelectedSegment)
 			{
 				case 0:
 					selectedTabName = "Crop";
@@ -238,7 +236,7 @@ namespace Solritra
 			}
 			// Segment 0 (Crop) is not tracked as a catalogue view; only the other sub-tabs raise
 			// "KB View Catalogue".
-			if(segementControl.SelectedSegment > 0)
+			if(segmentControl.SelectedSegment > 0)
 			{
 				string analyticsEvent = "KB View Catalogue";
 				Dictionary<string, string> analyticsProps = new Dictionary<string, string>();
@@ -282,14 +280,12 @@ namespace Solritra
 				UserDialogs.Instance.ShowLoading(null, null);
 				// An empty faq_provider is sent as an empty query value; NullValueHandling.Remove
 				// only drops nulls.
-				string isVeg = "";
-
 				var json = await $"{Config.baseUrl}/api/".AppendPathSegment("categories")
 					 .SetQueryParams(new
 					 {
 						 page = 1,
 						 published = "published",
-						 faq_provider = isVeg,
+						 faq_provider = "",
 						 translation_id = Config.LanguageID
 					 }, Flurl.NullValueHandling.Remove)
 					 .WithOAuthBearerToken(Config.AccessToken)
@@ -329,13 +325,12 @@ namespace Solritra
 				// leave the other wiki category's articles on screen or in the filter.
 				articleListView.ItemsSource = null;
 				articles = new List<Article>();
-				string word = "";
 				var json = await $"{Config.baseUrl}/api/wiki/".AppendPathSegment("articles")
 					 .SetQueryParams(new
 					 {
 						 loadBodyInResponse = true,
 						 translation_id = Config.LanguageID,
-						 word = word,
+						 word = "",
 						 sortExpression = ProductSortingEnum.NameAsc,
 						 wikicategory_id = wikiCategoryId
 					 }, Flurl.NullValueHandling.Remove)
@@ -425,9 +420,9 @@ namespace Solritra
 						PrepareProductModel(product);
 					}
 
-					TwoColumnList<Product> threeColumn = new TwoColumnList<Product>(products);
+					TwoColumnList<Product> twoColumn = new TwoColumnList<Product>(products);
 
-					productListView.ItemsSource = threeColumn.ModelPairs;
+					productListView.ItemsSource = twoColumn.ModelPairs;
 
 					// The empty-state label is hidden and collapsed to zero height once any
 					// product is shown.
