@@ -23,7 +23,6 @@ using Microsoft.Azure.Mobile.Analytics;
 
 namespace Solritra
 {
-	[XamlCompilation(XamlCompilationOptions.Compile)]
 	public partial class WikiSearchPage : BasePage
 	{
 		List<Article> articles = new List<Article>();
