@@ -35,7 +35,7 @@ namespace Solritra
             productListView.ItemTemplate = LoadProductTemplate();
             registrantListView.ItemTemplate = CreateRegistrantTemplate();
             searchModel = model;
-            viewAllCateogryLabel.IsVisible = true;
+            viewAllCategoryLabel.IsVisible = true;
             viewAllPestLabel.IsVisible = false;
             viewAllDiseaseLabel.IsVisible = false;
             viewAllAiLabel.IsVisible = false;
@@ -77,17 +77,17 @@ namespace Solritra
                     searchModel.Categories = JsonConvert.DeserializeObject<List<Category>>(j["categories"].ToString());
                     // There is one row of three cells, so a "view all" link is needed only when
                     // more than three entries exist.
-                    viewAllCateogryLabel.IsVisible = searchModel.Categories.Count > 3;
+                    viewAllCategoryLabel.IsVisible = searchModel.Categories.Count > 3;
                     if (searchModel.Categories.Count > 0)
                     {
                         // Sized for one row of three items plus the section header. For example, a
                         // row height of 100 gives a request of 120.
                         categoryListView.HeightRequest = categoryListView.RowHeight + HEADER_HEIGHT;
                         categoryListView.ItemsSource = new ThreeColumnList<Category>(searchModel.Categories).ModelPairs;
-                        noCateogryLabel.IsVisible = false;
+                        noCategoryLabel.IsVisible = false;
                         // A hidden label can still keep its requested height, so zeroing it stops
                         // the placeholder from leaving a gap.
-                        noCateogryLabel.HeightRequest = 0;
+                        noCategoryLabel.HeightRequest = 0;
 
                         // The category ids are sent as one comma-separated value, for example
                         // "4,9,12". Articles are fetched for all matched categories in one
