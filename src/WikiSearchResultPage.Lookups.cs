@@ -72,13 +72,13 @@ namespace Solritra
 			return articlesWithImages;
 		}
 
-		private async Task GetActiveIngredients(List<int> activeIngredienIds)
+		private async Task GetActiveIngredients(List<int> activeIngredientIds)
 		{
-			string ingredienIds = string.Join(",", activeIngredienIds);
+			string ingredientIds = string.Join(",", activeIngredientIds);
 			// Ids are sent as one comma-joined string, e.g. [4, 9, 12] becomes "4,9,12";
 			// NameOnly keeps a null parameter in the query as a bare "name" rather than dropping
 			// it.
-			string response = await "https://b2b.shop.example/api/".AppendPathSegment("activeingredient").SetQueryParams(new { language_id = Config.LanguageID, ids = ingredienIds }, Flurl.NullValueHandling.NameOnly).WithOAuthBearerToken(Config.AccessToken).GetStringAsync();
+			string response = await "https://b2b.shop.example/api/".AppendPathSegment("activeingredient").SetQueryParams(new { language_id = Config.LanguageID, ids = ingredientIds }, Flurl.NullValueHandling.NameOnly).WithOAuthBearerToken(Config.AccessToken).GetStringAsync();
 			searchModel.ActiveIngredients = JsonConvert.DeserializeObject<List<SpecificationAttributeOption>>(response);
 
 			viewAllAiLabel.IsVisible = searchModel.ActiveIngredients.Count > 3;
@@ -94,13 +94,13 @@ namespace Solritra
 				activeIngredientListView.ItemsSource = new ThreeColumnList<SpecificationAttributeOption>(searchModel.ActiveIngredients).ModelPairs;
 				noAiLabel.IsVisible = false;
 				noAiLabel.HeightRequest = 0;
-				await GetProductsByActiveIngredients(activeIngredienIds);
+				await GetProductsByActiveIngredients(activeIngredientIds);
 			}
 		}
 		private async Task GetProductsByActiveIngredients(List<int> specOptionIds)
 		{
-			string ingredienIds = string.Join(",", specOptionIds);
-			string response = await "https://b2b.shop.example/api/products".AppendPathSegment("activeingredient").SetQueryParams(new { ids = ingredienIds, fields = product_fields + ",manufacturer_ids", use_specification_attribute_option_id = 1 }, Flurl.NullValueHandling.NameOnly).WithOAuthBearerToken(Config.AccessToken).GetStringAsync();
+			string ingredientIds = string.Join(",", specOptionIds);
+			string response = await "https://b2b.shop.example/api/products".AppendPathSegment("activeingredient").SetQueryParams(new { ids = ingredientIds, fields = product_fields + ",manufacturer_ids", use_specification_attribute_option_id = 1 }, Flurl.NullValueHandling.NameOnly).WithOAuthBearerToken(Config.AccessToken).GetStringAsync();
 			JObject productsJsonObject = JsonConvert.DeserializeObject<JObject>(response);
 			// The products endpoint wraps its list in a "products" property, unlike the other two
 			// endpoints, which return a bare array.
