@@ -331,14 +331,14 @@ namespace Solritra
         void OnCrop(object sender, EventArgs e)
         {
             // Send out to tracker
-            var transactionType = "KB Search Crop";
-            var transactionAction = "View More Clicked";
+            var source = "KB Search Crop";
+            var eventName = "View More Clicked";
             // The keyword is sent with the event, so taps can be grouped by what was searched.
-            var transactionMessage = new Dictionary<string, string> {
-                { "Source", transactionType },
+            var properties = new Dictionary<string, string> {
+                { "Source", source },
                  { "Keyword", searchModel.Keyword }
            };
-            Analytics.TrackEvent(transactionAction, transactionMessage);
+            Analytics.TrackEvent(eventName, properties);
             // SelectedType must be set before the push, because the detail page receives the
             // shared model and picks its list from this value.
             searchModel.SelectedType = WikiSearchModel.SearchType.Crop;
@@ -347,13 +347,13 @@ namespace Solritra
         void OnPest(object sender, EventArgs e)
         {
             // Send out to tracker
-            var transactionType = "KB Search Pest";
-            var transactionAction = "View More Clicked";
-            var transactionMessage = new Dictionary<string, string> {
-                { "Source", transactionType },
+            var source = "KB Search Pest";
+            var eventName = "View More Clicked";
+            var properties = new Dictionary<string, string> {
+                { "Source", source },
                  { "Keyword", searchModel.Keyword }
            };
-            Analytics.TrackEvent(transactionAction, transactionMessage);
+            Analytics.TrackEvent(eventName, properties);
             // This overwrites any earlier selection on the same model, so each tap opens the
             // section it belongs to.
             searchModel.SelectedType = WikiSearchModel.SearchType.Pest;
@@ -362,13 +362,13 @@ namespace Solritra
         void OnDisease(object sender, EventArgs e)
         {
             // Send out to tracker
-            var transactionType = "KB Search Disease";
-            var transactionAction = "View More Clicked";
-            var transactionMessage = new Dictionary<string, string> {
-                { "Source", transactionType },
+            var source = "KB Search Disease";
+            var eventName = "View More Clicked";
+            var properties = new Dictionary<string, string> {
+                { "Source", source },
                  { "Keyword", searchModel.Keyword }
            };
-            Analytics.TrackEvent(transactionAction, transactionMessage);
+            Analytics.TrackEvent(eventName, properties);
             searchModel.SelectedType = WikiSearchModel.SearchType.Disease;
             Navigation.PushAsync(new WikiSearchDetailPage(searchModel));
         }
@@ -376,13 +376,13 @@ namespace Solritra
         void OnActiveIngredient(object sender, EventArgs e)
         {
             // Send out to tracker
-            var transactionType = "KB Search AI";
-            var transactionAction = "View More Clicked";
-            var transactionMessage = new Dictionary<string, string> {
-                { "Source", transactionType },
+            var source = "KB Search AI";
+            var eventName = "View More Clicked";
+            var properties = new Dictionary<string, string> {
+                { "Source", source },
                  { "Keyword", searchModel.Keyword }
            };
-            Analytics.TrackEvent(transactionAction, transactionMessage);
+            Analytics.TrackEvent(eventName, properties);
             // The detail page reads searchModel.ActiveIngredients as stored by the search, with no
             // extra request here.
             searchModel.SelectedType = WikiSearchModel.SearchType.ActiveIngredient;
