@@ -449,8 +449,8 @@ namespace Solritra
 			{
 				UserDialogs.Instance.ShowLoading(null, null);
 
-				// No separator is added between "config" and the appended segment only if Flurl
-				// inserts one; AppendPathSegment adds a slash, giving .../api/config/manufacturers.
+				// AppendPathSegment adds the slash between "config" and the segment, giving
+				// .../api/config/manufacturers.
 				var json = await $"{Config.baseUrl}/api/config".AppendPathSegment("manufacturers")
 					 .SetQueryParams(new
 					 {
