@@ -209,12 +209,12 @@ namespace Solritra
 				case 1:
 					selectedTabName = "Pest";
 					articleListView.IsVisible = true;
-					await GetArticles(1);
+					await GetArticles(Config.KB_CATEGORY_PEST);
 					break;
 				case 2:
 					selectedTabName = "Disease";
 					articleListView.IsVisible = true;
-					await GetArticles(2);
+					await GetArticles(Config.KB_CATEGORY_DISEASE);
 					break;
 				case 3:
 					selectedTabName = "AI";

@@ -103,7 +103,7 @@ namespace Solritra
                         // section and those with 2 go to the disease section. Other articles
                         // appear in neither section but still count toward the solution lookup
                         // below.
-                        searchModel.Pests = PrepareArticleModel(articles.Where(a => a.WikiCategoryId == 1).ToList());
+                        searchModel.Pests = PrepareArticleModel(articles.Where(a => a.WikiCategoryId == Config.KB_CATEGORY_PEST).ToList());
                         viewAllPestLabel.IsVisible = searchModel.Pests.Count > 3;
                         if (searchModel.Pests.Count > 0)
                         {
@@ -115,7 +115,7 @@ namespace Solritra
                             noPestLabel.HeightRequest = 0;
                         }
 
-                        searchModel.Diseases = PrepareArticleModel(articles.Where(a => a.WikiCategoryId == 2).ToList());
+                        searchModel.Diseases = PrepareArticleModel(articles.Where(a => a.WikiCategoryId == Config.KB_CATEGORY_DISEASE).ToList());
                         viewAllDiseaseLabel.IsVisible = searchModel.Diseases.Count > 3;
                         if (searchModel.Diseases.Count > 0)
                         {
@@ -153,7 +153,7 @@ namespace Solritra
                 .GetStringAsync();
                     var articles = JsonConvert.DeserializeObject<List<Article>>(content);
 
-                    searchModel.Pests = PrepareArticleModel(articles.Where(a => a.WikiCategoryId == 1).ToList());
+                    searchModel.Pests = PrepareArticleModel(articles.Where(a => a.WikiCategoryId == Config.KB_CATEGORY_PEST).ToList());
                     viewAllPestLabel.IsVisible = searchModel.Pests.Count > 3;
                     if (searchModel.Pests.Count > 0)
                     {
@@ -163,7 +163,7 @@ namespace Solritra
                         noPestLabel.HeightRequest = 0;
                     }
 
-                    searchModel.Diseases = PrepareArticleModel(articles.Where(a => a.WikiCategoryId == 2).ToList());
+                    searchModel.Diseases = PrepareArticleModel(articles.Where(a => a.WikiCategoryId == Config.KB_CATEGORY_DISEASE).ToList());
                     viewAllDiseaseLabel.IsVisible = searchModel.Diseases.Count > 3;
                     if (searchModel.Diseases.Count > 0)
                     {
