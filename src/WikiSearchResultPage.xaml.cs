@@ -31,11 +31,11 @@ namespace Solritra
             // Each list gets its row layout from the code-built templates; the active
             // ingredient layout is in the XAML.
             categoryListView.ItemTemplate = new DataTemplate(LoadCategoryTemplate);
-            pestListView.ItemTemplate = diseaseListView.ItemTemplate = new DataTemplate(new es { root = this }.LoadDataTemplate);
+            pestListView.ItemTemplate = diseaseListView.ItemTemplate = new DataTemplate(new ArticleItemTemplate { root = this }.LoadDataTemplate);
             productListView.ItemTemplate = LoadProductTemplate();
-            registrantListView.ItemTemplate = CreateResultRowTemplate();
+            registrantListView.ItemTemplate = CreateRegistrantTemplate();
             searchModel = model;
-            viewAllCateogryLabel.IsVisible = true;
+            viewAllCategoryLabel.IsVisible = true;
             viewAllPestLabel.IsVisible = false;
             viewAllDiseaseLabel.IsVisible = false;
             viewAllAiLabel.IsVisible = false;
@@ -77,17 +77,17 @@ namespace Solritra
                     searchModel.Categories = JsonConvert.DeserializeObject<List<Category>>(j["categories"].ToString());
                     // There is one row of three cells, so a "view all" link is needed only when
                     // more than three entries exist.
-                    viewAllCateogryLabel.IsVisible = searchModel.Categories.Count > 3;
+                    viewAllCategoryLabel.IsVisible = searchModel.Categories.Count > 3;
                     if (searchModel.Categories.Count > 0)
                     {
                         // Sized for one row of three items plus the section header. For example, a
                         // row height of 100 gives a request of 120.
                         categoryListView.HeightRequest = categoryListView.RowHeight + HEADER_HEIGHT;
                         categoryListView.ItemsSource = new ThreeColumnList<Category>(searchModel.Categories).ModelPairs;
-                        noCateogryLabel.IsVisible = false;
+                        noCategoryLabel.IsVisible = false;
                         // A hidden label can still keep its requested height, so zeroing it stops
                         // the placeholder from leaving a gap.
-                        noCateogryLabel.HeightRequest = 0;
+                        noCategoryLabel.HeightRequest = 0;
 
                         // The category ids are sent as one comma-separated value, for example
                         // "4,9,12". Articles are fetched for all matched categories in one
@@ -103,7 +103,7 @@ namespace Solritra
                         // section and those with 2 go to the disease section. Other articles
                         // appear in neither section but still count toward the solution lookup
                         // below.
-                        searchModel.Pests = PrepareArticleModel(articles.Where(a => a.WikiCategoryId == 1).ToList());
+                        searchModel.Pests = PrepareArticleModel(articles.Where(a => a.WikiCategoryId == Config.KB_CATEGORY_PEST).ToList());
                         viewAllPestLabel.IsVisible = searchModel.Pests.Count > 3;
                         if (searchModel.Pests.Count > 0)
                         {
@@ -115,7 +115,7 @@ namespace Solritra
                             noPestLabel.HeightRequest = 0;
                         }
 
-                        searchModel.Diseases = PrepareArticleModel(articles.Where(a => a.WikiCategoryId == 2).ToList());
+                        searchModel.Diseases = PrepareArticleModel(articles.Where(a => a.WikiCategoryId == Config.KB_CATEGORY_DISEASE).ToList());
                         viewAllDiseaseLabel.IsVisible = searchModel.Diseases.Count > 3;
                         if (searchModel.Diseases.Count > 0)
                         {
@@ -153,7 +153,7 @@ namespace Solritra
                 .GetStringAsync();
                     var articles = JsonConvert.DeserializeObject<List<Article>>(content);
 
-                    searchModel.Pests = PrepareArticleModel(articles.Where(a => a.WikiCategoryId == 1).ToList());
+                    searchModel.Pests = PrepareArticleModel(articles.Where(a => a.WikiCategoryId == Config.KB_CATEGORY_PEST).ToList());
                     viewAllPestLabel.IsVisible = searchModel.Pests.Count > 3;
                     if (searchModel.Pests.Count > 0)
                     {
@@ -163,7 +163,7 @@ namespace Solritra
                         noPestLabel.HeightRequest = 0;
                     }
 
-                    searchModel.Diseases = PrepareArticleModel(articles.Where(a => a.WikiCategoryId == 2).ToList());
+                    searchModel.Diseases = PrepareArticleModel(articles.Where(a => a.WikiCategoryId == Config.KB_CATEGORY_DISEASE).ToList());
                     viewAllDiseaseLabel.IsVisible = searchModel.Diseases.Count > 3;
                     if (searchModel.Diseases.Count > 0)
                     {
@@ -331,14 +331,14 @@ namespace Solritra
         void OnCrop(object sender, EventArgs e)
         {
             // Send out to tracker
-            var transactionType = "KB Search Crop";
-            var transactionAction = "View More Clicked";
+            var source = "KB Search Crop";
+            var eventName = "View More Clicked";
             // The keyword is sent with the event, so taps can be grouped by what was searched.
-            var transactionMessage = new Dictionary<string, string> {
-                { "Source", transactionType },
+            var properties = new Dictionary<string, string> {
+                { "Source", source },
                  { "Keyword", searchModel.Keyword }
            };
-            Analytics.TrackEvent(transactionAction, transactionMessage);
+            Analytics.TrackEvent(eventName, properties);
             // SelectedType must be set before the push, because the detail page receives the
             // shared model and picks its list from this value.
             searchModel.SelectedType = WikiSearchModel.SearchType.Crop;
@@ -347,13 +347,13 @@ namespace Solritra
         void OnPest(object sender, EventArgs e)
         {
             // Send out to tracker
-            var transactionType = "KB Search Pest";
-            var transactionAction = "View More Clicked";
-            var transactionMessage = new Dictionary<string, string> {
-                { "Source", transactionType },
+            var source = "KB Search Pest";
+            var eventName = "View More Clicked";
+            var properties = new Dictionary<string, string> {
+                { "Source", source },
                  { "Keyword", searchModel.Keyword }
            };
-            Analytics.TrackEvent(transactionAction, transactionMessage);
+            Analytics.TrackEvent(eventName, properties);
             // This overwrites any earlier selection on the same model, so each tap opens the
             // section it belongs to.
             searchModel.SelectedType = WikiSearchModel.SearchType.Pest;
@@ -362,13 +362,13 @@ namespace Solritra
         void OnDisease(object sender, EventArgs e)
         {
             // Send out to tracker
-            var transactionType = "KB Search Disease";
-            var transactionAction = "View More Clicked";
-            var transactionMessage = new Dictionary<string, string> {
-                { "Source", transactionType },
+            var source = "KB Search Disease";
+            var eventName = "View More Clicked";
+            var properties = new Dictionary<string, string> {
+                { "Source", source },
                  { "Keyword", searchModel.Keyword }
            };
-            Analytics.TrackEvent(transactionAction, transactionMessage);
+            Analytics.TrackEvent(eventName, properties);
             searchModel.SelectedType = WikiSearchModel.SearchType.Disease;
             Navigation.PushAsync(new WikiSearchDetailPage(searchModel));
         }
@@ -376,13 +376,13 @@ namespace Solritra
         void OnActiveIngredient(object sender, EventArgs e)
         {
             // Send out to tracker
-            var transactionType = "KB Search AI";
-            var transactionAction = "View More Clicked";
-            var transactionMessage = new Dictionary<string, string> {
-                { "Source", transactionType },
+            var source = "KB Search AI";
+            var eventName = "View More Clicked";
+            var properties = new Dictionary<string, string> {
+                { "Source", source },
                  { "Keyword", searchModel.Keyword }
            };
-            Analytics.TrackEvent(transactionAction, transactionMessage);
+            Analytics.TrackEvent(eventName, properties);
             // The detail page reads searchModel.ActiveIngredients as stored by the search, with no
             // extra request here.
             searchModel.SelectedType = WikiSearchModel.SearchType.ActiveIngredient;

@@ -31,7 +31,7 @@ namespace Solritra
         /// </summary>
         private static string Translate(string key)
         {
-            return (string)((IMarkupExtension)new TranslateExtension { Text = key }).ProvideValue(null);
+            return (string)new TranslateExtension { Text = key }.ProvideValue(null);
         }
 
         private void InitializeComponent()
@@ -91,7 +91,7 @@ namespace Solritra
                 SeparatorVisibility = SeparatorVisibility.None
             };
             searchFilterListView.ItemSelected += Handle_ItemSelected;
-            searchFilterListView.ItemTemplate = LoadDataTemplate();
+            searchFilterListView.ItemTemplate = LoadFilterTemplate();
             searchFilterListView.Footer = new Label { HeightRequest = 0, BackgroundColor = Color.Transparent };
             searchLayout.Children.Add(searchFilterListView);
 
@@ -110,7 +110,7 @@ namespace Solritra
                 HasUnevenRows = true,
                 SeparatorVisibility = SeparatorVisibility.None,
                 IsVisible = false,
-                ItemTemplate = CreateResultRowTemplate(),
+                ItemTemplate = CreateCropTemplate(),
                 Footer = new Label { HeightRequest = 0, BackgroundColor = Color.White }
             };
             contentLayout.Children.Add(cropListView);
@@ -133,7 +133,7 @@ namespace Solritra
                 SeparatorVisibility = SeparatorVisibility.None,
                 VerticalOptions = LayoutOptions.FillAndExpand,
                 IsVisible = false,
-                ItemTemplate = new DataTemplate(new fo().LoadDataTemplate),
+                ItemTemplate = new DataTemplate(new ArticleItemTemplate().LoadDataTemplate),
                 Footer = new Label { BackgroundColor = Color.Transparent, HeightRequest = 0 }
             };
             contentLayout.Children.Add(articleListView);
@@ -143,7 +143,7 @@ namespace Solritra
                 HasUnevenRows = true,
                 VerticalOptions = LayoutOptions.StartAndExpand,
                 IsVisible = false,
-                ItemTemplate = CreateRowTemplate(),
+                ItemTemplate = CreateActiveIngredientTemplate(),
                 Footer = new Label { BackgroundColor = Color.Transparent, HeightRequest = 0 }
             };
             contentLayout.Children.Add(activeIngredientListView);
@@ -155,7 +155,7 @@ namespace Solritra
                 SeparatorVisibility = SeparatorVisibility.None,
                 RowHeight = 290,
                 IsVisible = false,
-                ItemTemplate = new DataTemplate(new ItemPairTemplate().LoadDataTemplate),
+                ItemTemplate = new DataTemplate(new ProductItemTemplate().LoadDataTemplate),
                 Footer = noProductLabel
             };
             contentLayout.Children.Add(productListView);
@@ -165,7 +165,7 @@ namespace Solritra
                 HasUnevenRows = true,
                 VerticalOptions = LayoutOptions.StartAndExpand,
                 IsVisible = false,
-                ItemTemplate = new DataTemplate(CreateSolutionCoverCell),
+                ItemTemplate = new DataTemplate(CreateRegistrantCell),
                 Footer = new Label { BackgroundColor = Color.Transparent, HeightRequest = 0 }
             };
             contentLayout.Children.Add(registrantListView);
