@@ -20,7 +20,7 @@ namespace Solritra
 
         private void SetCulturePractice()
         {
-            //fields are declared / initialized in xaml codebehind
+            //fields are declared in DiagnosticPage.Controls.cs and built in DiagnosticPage.Layout.cs
             culturePracticePicker1.Items.Add(AppResources.Land);
             culturePracticePicker1.Items.Add(AppResources.Irrigation);
             culturePracticePicker1.Items.Add(AppResources.Foliage);
