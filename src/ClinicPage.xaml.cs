@@ -114,7 +114,7 @@ namespace Solritra
             SelectedFertilizerType = AppResources.CompoundGranularFertilizer;
             // All three fertilizer options and the advisory form push the same category (id 1,
             // prompt-to-select-crop name); they differ only in SelectedFertilizerType.
-            Navigation.PushAsync(new BuySubCategoryPage(new Category { id = 1, name = selectCrop }));
+            Navigation.PushAsync(new BuySubCategoryPage(new Category { id = Config.CATEGORY_PLANT, name = selectCrop }));
         }
 
         private void OnWaterSoluble(object sender, EventArgs e)
@@ -125,7 +125,7 @@ namespace Solritra
             };
             Microsoft.Azure.Mobile.Analytics.Analytics.TrackEvent("Clinic Tab Events", analytics);
             SelectedFertilizerType = AppResources.WaterSoluble;
-            Navigation.PushAsync(new BuySubCategoryPage(new Category { id = 1, name = selectCrop }));
+            Navigation.PushAsync(new BuySubCategoryPage(new Category { id = Config.CATEGORY_PLANT, name = selectCrop }));
         }
 
         private void OnFoliageFertilizer(object sender, EventArgs e)
@@ -136,7 +136,7 @@ namespace Solritra
             };
             Microsoft.Azure.Mobile.Analytics.Analytics.TrackEvent("Clinic Tab Events", analytics);
             SelectedFertilizerType = AppResources.FoliageFertilizer;
-            Navigation.PushAsync(new BuySubCategoryPage(new Category { id = 1, name = selectCrop }));
+            Navigation.PushAsync(new BuySubCategoryPage(new Category { id = Config.CATEGORY_PLANT, name = selectCrop }));
         }
 
         private async void OnDiagnosticForm(object sender, EventArgs e)
@@ -149,7 +149,7 @@ namespace Solritra
             // The advisory form reuses the fertilizer crop-selection flow; only this static value
             // tells the next page which option was chosen.
             SelectedFertilizerType = AppResources.AgriculturalAdvisory;
-            await Navigation.PushAsync(new BuySubCategoryPage(new Category { id = 1, name = selectCrop }));
+            await Navigation.PushAsync(new BuySubCategoryPage(new Category { id = Config.CATEGORY_PLANT, name = selectCrop }));
         }
     }
 }

@@ -59,7 +59,7 @@ namespace Solritra
                         return;
                     }
 
-                    file = await CrossMedia.Current.TakePhotoAsync(new StoreCameraMediaOptions { PhotoSize = PhotoSize.Medium, CompressionQuality = 60 });
+                    file = await CrossMedia.Current.TakePhotoAsync(new StoreCameraMediaOptions { PhotoSize = PhotoSize.Medium, CompressionQuality = Config.COMPRESS_PERCENTAGE });
                 }
                 else if (action == AppResources.ChooseFromGallery)
                 {
@@ -69,7 +69,7 @@ namespace Solritra
                         return;
                     }
 
-                    file = await CrossMedia.Current.PickPhotoAsync(new PickMediaOptions { PhotoSize = PhotoSize.Medium, CompressionQuality = 60 });
+                    file = await CrossMedia.Current.PickPhotoAsync(new PickMediaOptions { PhotoSize = PhotoSize.Medium, CompressionQuality = Config.COMPRESS_PERCENTAGE });
                 }
 
                 if (file == null)
