@@ -38,8 +38,7 @@ namespace Solritra
                 // back skips the call.
                 if (currentUser == null)
                 {
-                    var user = await GetCurrentUser();
-                    currentUser = user;
+                    currentUser = await GetCurrentUser();
                 }
 
             }

@@ -260,7 +260,6 @@ namespace Solritra
             try
             {
                 UserDialogs.Instance.ShowLoading();
-                string stringResult = string.Empty;
 
                 string url1 = "https://api.mailgun.net/v3";
                 string url2 = "mail.clinic.example";
@@ -268,7 +267,7 @@ namespace Solritra
                 // Mailgun's messages endpoint is addressed by domain under the v3 base URL. It
                 // uses basic auth with the fixed user name "api" and the key as the password. The
                 // response body is read but not used.
-                stringResult = await $"{url1}/{url2}/messages"
+                await $"{url1}/{url2}/messages"
                         .WithBasicAuth("api", key)
                         .PostMultipartAsync(cfg =>
                         {

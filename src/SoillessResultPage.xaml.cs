@@ -63,8 +63,7 @@ namespace Solritra
                 var response = await url.AppendPathSegment("nutrients")
                                         .SetQueryParams(new { cropId = cropId })
                                         .GetStringAsync();
-                var str = response;
-                var json = JsonConvert.DeserializeObject<List<Nutrient>>(str);
+                var json = JsonConvert.DeserializeObject<List<Nutrient>>(response);
                 // An empty response only shows a toast. Totals are still listed, without
                 // baselines.
                 if (json.Count == 0)
