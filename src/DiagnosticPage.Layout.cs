@@ -1,5 +1,4 @@
 using Xamarin.Forms;
-using Xamarin.Forms.Xaml;
 using Solritra.Common;
 using AsNum.XFControls;
 
@@ -14,7 +13,7 @@ namespace Solritra
 		{
 			string Translate(string key)
 			{
-				return (string)((IMarkupExtension)new TranslateExtension { Text = key }).ProvideValue(null);
+				return (string)new TranslateExtension { Text = key }.ProvideValue(null);
 			}
 
 			Style LookupStyle(string key)

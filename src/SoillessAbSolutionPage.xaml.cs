@@ -49,7 +49,7 @@ namespace Solritra
      Element = "Ca",
      SecondaryElement = "N",
      Composition = 19.0m,
-     CompositionSecondaryElement = (decimal)15.5
+     CompositionSecondaryElement = 15.5m
  });
             _FertilizerPPMList1.Add(new FertilizerPPM
  {
@@ -63,7 +63,7 @@ namespace Solritra
  {
      Name = $"{AppResources.NitricAcid} (67%)",
      Element = "N",
-     Composition = (decimal)14.74
+     Composition = 14.74m
  });
             _FertilizerPPMList1.Add(new FertilizerPPM
  {
@@ -75,7 +75,7 @@ namespace Solritra
  {
      Name = $"{AppResources.IronChelate} (13.3%)",
      Element = "Fe",
-     Composition = (decimal)13.3
+     Composition = 13.3m
  });
 
             // The list is sized to show every row without inner scrolling: RowHeight 60 per row
@@ -152,13 +152,13 @@ namespace Solritra
  {
      Name = AppResources.Solubor,
      Element = "B",
-     Composition = (decimal)20.5
+     Composition = 20.5m
  });
             _FertilizerPPMList2.Add(new FertilizerPPM
  {
      Name = AppResources.Borax,
      Element = "B",
-     Composition = (decimal)11.2
+     Composition = 11.2m
  });
             _FertilizerPPMList2.Add(new FertilizerPPM
  {
@@ -176,7 +176,7 @@ namespace Solritra
  {
      Name = AppResources.ZincChelate,
      Element = "Zn",
-     Composition = (decimal)14.2
+     Composition = 14.2m
  });
             _FertilizerPPMList2.Add(new FertilizerPPM
  {
