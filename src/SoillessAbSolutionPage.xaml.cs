@@ -208,18 +208,18 @@ namespace Solritra
             ppmListView2.ItemsSource = _FertilizerPPMList2;
         }
 
-        void PPM_TextChanged(object entry, TextChangedEventArgs e)
+        void PPM_TextChanged(object sender, TextChangedEventArgs e)
         {
-            var sender = (Entry)entry;
+            var entry = (Entry)sender;
             decimal newValue;
-            if (!string.IsNullOrEmpty(sender.Text) && decimal.TryParse(sender.Text, out newValue))
+            if (!string.IsNullOrEmpty(entry.Text) && decimal.TryParse(entry.Text, out newValue))
             {
                 // Entries are matched to fertilizers by display name (ClassId is bound to Name),
                 // so names must be unique across both tank lists; tank A is searched first.
-                var fertilizer = _FertilizerPPMList1.FirstOrDefault(fe => fe.Name == sender.ClassId);
+                var fertilizer = _FertilizerPPMList1.FirstOrDefault(fe => fe.Name == entry.ClassId);
                 if (fertilizer == null)
                 {
-                    fertilizer = _FertilizerPPMList2.FirstOrDefault(fe => fe.Name == sender.ClassId);
+                    fertilizer = _FertilizerPPMList2.FirstOrDefault(fe => fe.Name == entry.ClassId);
                 }
 
                 fertilizer.PPM = newValue;
@@ -248,7 +248,7 @@ namespace Solritra
             else
             {
                 // A cleared entry takes its fertilizer out of the solution and the totals.
-                var fertilizer = _FertilizerPPMList1.Union(_FertilizerPPMList2).First(fe => fe.Name == sender.ClassId);
+                var fertilizer = _FertilizerPPMList1.Union(_FertilizerPPMList2).First(fe => fe.Name == entry.ClassId);
                 fertilizer.PPM = null;
                 fertilizer.SecondaryElementPPM = null;
                 fertilizer.GramsNeeded = null;
