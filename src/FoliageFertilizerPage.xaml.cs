@@ -361,7 +361,7 @@ namespace Solritra
 			// and result view.
 			if(currentQuestion.IsFinalAnswer)
 			{
-				CalculateAbsortionRate();
+				CalculateAbsorptionRate();
 				return;
 			}
 
@@ -432,7 +432,7 @@ namespace Solritra
 		/// are routed through the catch, including a non-numeric pH, so nothing escapes to the
 		/// caller.
 		/// </summary>
-		async void CalculateAbsortionRate()
+		async void CalculateAbsorptionRate()
 		{
 			try
 			{
