@@ -174,14 +174,14 @@ namespace Solritra
             // sides hold numbers. Validate relies on this to demand a spacing.
             density = density1 * density2;
 
-            // Skipping here avoids a division by zero in CalculateEntity. It also leaves plantArea
+            // Skipping here avoids a division by zero in CalculateTotalPlant. It also leaves plantArea
             // and totalPlant at their last computed values.
             if (density == 0)
             {
                 return;
             }
 
-            CalculateEntity();
+            CalculateTotalPlant();
         }
 
         void OnNext(object sender, EventArgs e)
@@ -328,7 +328,7 @@ namespace Solritra
             nextLayout.IsVisible = false;
         }
 
-        void CalculateEntity()
+        void CalculateTotalPlant()
         {
             // An empty area field, or one not yet a number (such as "."), counts as 1 of the
             // selected unit, so a plant count can still be shown while the field is being edited.
