@@ -168,8 +168,8 @@ namespace Solritra
         /// </summary>
         void DensityTextChanged(object sender, TextChangedEventArgs e)
         {
-            decimal.TryParse(mainLayout.FindByName<Entry>("densityEntry1").Text, out density1);
-            decimal.TryParse(mainLayout.FindByName<Entry>("densityEntry2").Text, out density2);
+            decimal.TryParse(densityEntry1.Text, out density1);
+            decimal.TryParse(densityEntry2.Text, out density2);
             // A blank or unparsable spacing entry parses as 0, so the product stays 0 until both
             // sides hold numbers. Validate relies on this to demand a spacing.
             density = density1 * density2;
