@@ -192,8 +192,6 @@ namespace Solritra
 
         void OnCalculate(object sender, EventArgs e)
         {
-            int i = 1;
-
             try
             {
                 // On a failed check the form returns to the first step, where the area and spacing
@@ -215,7 +213,7 @@ namespace Solritra
                 {
                     Element = "N",
                     SecondaryElement = Translation.AppResources.NITROGEN,
-                    CompositionSecondaryElement = i,
+                    CompositionSecondaryElement = 1,
                     PPM = decimal.TryParse(nEntry.Text, out value) ? kgPerPack * value / 100 : 0,
                 };
 
@@ -223,7 +221,7 @@ namespace Solritra
                 {
                     Element = "P",
                     SecondaryElement = $"P₂O₅",
-                    CompositionSecondaryElement = i,
+                    CompositionSecondaryElement = 1,
                     PPM = decimal.TryParse(pEntry.Text, out value) ? kgPerPack * value / 100 : 0,
                 };
 
@@ -231,7 +229,7 @@ namespace Solritra
                 {
                     Element = "K",
                     SecondaryElement = $"K₂O",
-                    CompositionSecondaryElement = i,
+                    CompositionSecondaryElement = 1,
                     PPM = decimal.TryParse(kEntry.Text, out value) ? kgPerPack * value / 100 : 0,
                 };
 
@@ -239,7 +237,7 @@ namespace Solritra
                 {
                     Element = "Ca",
                     SecondaryElement = Translation.AppResources.CALCIUM,
-                    CompositionSecondaryElement = i,
+                    CompositionSecondaryElement = 1,
                     PPM = decimal.TryParse(caEntry.Text, out value) ? kgPerPack * value / 100 : 0,
                 };
 
@@ -247,7 +245,7 @@ namespace Solritra
                 {
                     Element = "Mg",
                     SecondaryElement = Translation.AppResources.MAGNESIUM,
-                    CompositionSecondaryElement = i,
+                    CompositionSecondaryElement = 1,
                     PPM = decimal.TryParse(mgEntry.Text, out value) ? kgPerPack * value / 100 : 0,
                 };
 
