@@ -261,14 +261,14 @@ namespace Solritra
             {
                 UserDialogs.Instance.ShowLoading();
 
-                string url1 = "https://api.mailgun.net/v3";
-                string url2 = "mail.clinic.example";
-                string key = "YOUR_MAILGUN_API_KEY";
+                string mailgunBaseUrl = "https://api.mailgun.net/v3";
+                string mailDomain = "mail.clinic.example";
+                string apiKey = "YOUR_MAILGUN_API_KEY";
                 // Mailgun's messages endpoint is addressed by domain under the v3 base URL. It
                 // uses basic auth with the fixed user name "api" and the key as the password. The
                 // response body is read but not used.
-                await $"{url1}/{url2}/messages"
-                        .WithBasicAuth("api", key)
+                await $"{mailgunBaseUrl}/{mailDomain}/messages"
+                        .WithBasicAuth("api", apiKey)
                         .PostMultipartAsync(cfg =>
                         {
                             GenerateMailgunParameters(cfg);
