@@ -24,7 +24,7 @@ namespace Solritra
 			doseRateUnitRadioGroup.ItemsSource = selectItems;
 			doseRateUnitRadioGroup.SelectedItem = itemMl;
 			// The handler is attached after the initial selection, so that selection does not
-			// reach it. That is why line 32 sets the unit label directly.
+			// reach it. That is why the unit label is set directly below.
 			doseRateUnitRadioGroup.PropertyChanged += OnRadioGroupPropertyChanged;
 
 			labelDoseRateUnitLabel.Text = itemMl.Name;
