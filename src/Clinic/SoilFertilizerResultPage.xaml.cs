@@ -133,15 +133,15 @@ namespace Solritra.Clinic {
                             element.SecondaryElement = "CaO";
                             elementBaseline *= 1.3994M;
                         }
-                        decimal productionToKg = decimal.One;
+                        decimal productionTonnes = decimal.One;
                         if (!string.IsNullOrEmpty(this.cropProduction)) {
-                            productionToKg = decimal.Parse(this.cropProduction);
-                            productionToKg /= 1000;
+                            productionTonnes = decimal.Parse(this.cropProduction);
+                            productionTonnes /= 1000;
                         }
                         // This scales the per-unit baseline by yield in tonnes (production / 1000,
                         // or 1 when no production is given) and then by area. Example: baseline
                         // 10, production 20000, Value 1, area 2 gives 10 * 20 / 1 * 2 = 400.
-                        elementBaseline = (((elementBaseline * productionToKg) 
+                        elementBaseline = (((elementBaseline * productionTonnes) 
                                     / this.measurementUnit.Value) 
                                     * this.plantArea);
                         // CompositionSecondaryElement and PPM are read with .Value, so an element
