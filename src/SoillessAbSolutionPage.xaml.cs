@@ -233,7 +233,7 @@ namespace Solritra
                 // Grams are only recalculated when a ppm entry changes. Editing the tank volume or
                 // the factor later leaves earlier rows stale until their ppm is retyped.
                 decimal tankVolume = 0;
-                var rawFactor = ((SelectListItem)concentrationFactorRadioGroup.SelectedItem).Id;
+                var concentrationFactor = ((SelectListItem)concentrationFactorRadioGroup.SelectedItem).Id;
                 // If the tank volume is empty or not a number, GramsNeeded keeps its previous
                 // value and is not set to zero.
                 if (decimal.TryParse(tankVolumeEntry.Text.Trim(), out tankVolume))
@@ -242,7 +242,7 @@ namespace Solritra
                     // final solution. Multiplying by the volume and the factor gives grams for the
                     // concentrated stock tank. For example, 150 ppm Ca, 19%, a 100 L tank and
                     // 1:100 gives 150 / 19 / 10 * 100 * 100 = 7894.74 g.
-                    fertilizer.GramsNeeded = decimal.Round(newValue / fertilizer.Composition / 10 * tankVolume * rawFactor, 2);
+                    fertilizer.GramsNeeded = decimal.Round(newValue / fertilizer.Composition / 10 * tankVolume * concentrationFactor, 2);
                 }
             }
             else
@@ -265,12 +265,12 @@ namespace Solritra
 
         void OnCalculate(object sender, EventArgs e)
         {
-            var rawFactor = ((SelectListItem)concentrationFactorRadioGroup.SelectedItem).Id;
+            var concentrationFactor = ((SelectListItem)concentrationFactorRadioGroup.SelectedItem).Id;
             // Both tanks are passed together as one list; the result page receives the factor
             // separately.
             var ppmList = _FertilizerPPMList1.Union(_FertilizerPPMList2).ToList();
 
-            SoillessResultPage soillessSolutionResultPage = new SoillessResultPage(crop.id, rawFactor, ppmList);
+            SoillessResultPage soillessSolutionResultPage = new SoillessResultPage(crop.id, concentrationFactor, ppmList);
             Navigation.PushAsync(soillessSolutionResultPage);
         }
 

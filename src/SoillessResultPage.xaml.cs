@@ -18,9 +18,9 @@ namespace Solritra
     public partial class SoillessResultPage : BasePage
     {
         private int cropId;
-        private int majorFactor;
+        private int concentrationFactor;
         private List<FertilizerPPM> ppmList;
-        public SoillessResultPage(int cropId, int majorFactor, List<FertilizerPPM> ppmList)
+        public SoillessResultPage(int cropId, int concentrationFactor, List<FertilizerPPM> ppmList)
         {
             InitializeComponent();
 
@@ -28,7 +28,7 @@ namespace Solritra
             // lookup works only on entries that contribute something.
             this.ppmList = ppmList.Where(p => p.PPM != null || p.SecondaryElementPPM != null).ToList();
             this.cropId = cropId;
-            this.majorFactor = majorFactor;
+            this.concentrationFactor = concentrationFactor;
             totalNutrientLabel.Text = string.Format("{0} {1}", Translation.AppResources.Total, Translation.AppResources.Nutrient);
             baselineLabel.Text = string.Format("{0} (1 {1} {2} / {3})", Translation.AppResources.Baseline, Translation.AppResources.Tonnes,
                                               Translation.AppResources.Crop, Translation.AppResources.Hectare);
@@ -58,7 +58,7 @@ namespace Solritra
                     }
                 }
 
-                data["majorFactor"] = majorFactor.ToString();
+                data["majorFactor"] = concentrationFactor.ToString();
                 var url = "https://b2b.soilclinic.example/api/wiki/";
                 var response = await url.AppendPathSegment("nutrients")
                                         .SetQueryParams(new { cropId = cropId })
@@ -104,9 +104,9 @@ namespace Solritra
                     // that list it as secondary. For example, 100 PPM primary plus 50 PPM
                     // secondary gives 150.
                     sum = sum + sum2;
-                    // `sum2` is reused to hold the scaled total. With `majorFactor` 3, 150 becomes
+                    // `sum2` is reused to hold the scaled total. With `concentrationFactor` 3, 150 becomes
                     // 450.
-                    sum2 = sum * majorFactor;
+                    sum2 = sum * concentrationFactor;
                     var n = json.FirstOrDefault(n1 => n1.Element.Equals(element));
                     var baseline = string.Empty;
                     // Elements with no baseline from the service keep an empty baseline column and
