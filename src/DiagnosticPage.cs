@@ -101,10 +101,10 @@ namespace Solritra
             // built only when the picker loses focus with an item selected.
             waterPicker1.Unfocused += (sender, e) =>
             {
-                var Picker1 = sender as Picker;
+                var picker = sender as Picker;
                 // A null selection means the picker was dismissed without a choice. In that case
                 // the deeper pickers and the free-text box are left untouched.
-                if (Picker1.SelectedItem == null)
+                if (picker.SelectedItem == null)
                 {
                     return;
                 }
@@ -121,7 +121,7 @@ namespace Solritra
                 waterPicker4.Items.Clear();
                 waterPicker4.IsVisible = false;
 
-                var selectedItem = Picker1.SelectedItem.ToString();
+                var selectedItem = picker.SelectedItem.ToString();
                 // Choices are matched by their localized display text. These checks only work
                 // because the items were added from the same AppResources strings.
                 if (selectedItem == AppResources.Rain)
@@ -154,8 +154,8 @@ namespace Solritra
 
             waterPicker2.Unfocused += (sender, e) =>
             {
-                var Picker2 = sender as Picker;
-                if (Picker2.SelectedItem == null)
+                var picker = sender as Picker;
+                if (picker.SelectedItem == null)
                 {
                     return;
                 }
@@ -168,7 +168,7 @@ namespace Solritra
                 waterPicker4.Items.Clear();
                 waterPicker4.IsVisible = false;
 
-                var selectedItem = Picker2.SelectedItem.ToString();
+                var selectedItem = picker.SelectedItem.ToString();
                 if (selectedItem == AppResources.SelfMakePond)
                 {
                     waterPicker3.Items.Add(AppResources.ColorOfWater);
@@ -191,8 +191,8 @@ namespace Solritra
             // list at level 4.
             waterPicker3.Unfocused += (sender, e) =>
             {
-                var Picker3 = sender as Picker;
-                if (Picker3.SelectedItem == null)
+                var picker = sender as Picker;
+                if (picker.SelectedItem == null)
                 {
                     return;
                 }
@@ -201,7 +201,7 @@ namespace Solritra
                 waterPicker4.Items.Clear();
                 waterPicker4.IsVisible = true;
 
-                var selectedItem = Picker3.SelectedItem.ToString();
+                var selectedItem = picker.SelectedItem.ToString();
                 if (selectedItem == AppResources.ColorOfWater)
                 {
                     waterPicker4.Items.Add(AppResources.Green);
@@ -230,8 +230,8 @@ namespace Solritra
             // hiding the free-text box.
             waterPicker4.Unfocused += (sender, e) =>
             {
-                var Picker4 = sender as Picker;
-                if (Picker4.SelectedItem == null)
+                var picker = sender as Picker;
+                if (picker.SelectedItem == null)
                 {
                     return;
                 }
@@ -240,7 +240,7 @@ namespace Solritra
                 // to a listed colour therefore removes the box.
                 waterEntry.IsVisible = false;
 
-                var selectedItem = Picker4.SelectedItem.ToString();
+                var selectedItem = picker.SelectedItem.ToString();
                 if (selectedItem == AppResources.Other)
                 {
                     waterEntry.IsVisible = true;
@@ -259,8 +259,8 @@ namespace Solritra
             soilIndicationPicker1.Items.Add(AppResources.RootFirmation);
             soilIndicationPicker1.Unfocused += (sender, e) =>
             {
-                var Picker1 = sender as Picker;
-                if (Picker1.SelectedItem == null)
+                var picker = sender as Picker;
+                if (picker.SelectedItem == null)
                 {
                     return;
                 }
@@ -273,7 +273,7 @@ namespace Solritra
                 soilIndicationPicker4.Items.Clear();
                 soilIndicationPicker4.IsVisible = false;
 
-                var selectedItem = Picker1.SelectedItem.ToString();
+                var selectedItem = picker.SelectedItem.ToString();
                 if (selectedItem == AppResources.SoilColor)
                 {
                     soilIndicationPicker2.Items.Add(AppResources.Red);
@@ -329,8 +329,8 @@ namespace Solritra
 
             soilIndicationPicker2.Unfocused += (sender, e) =>
             {
-                var Picker2 = sender as Picker;
-                if (Picker2.SelectedItem == null)
+                var picker = sender as Picker;
+                if (picker.SelectedItem == null)
                 {
                     return;
                 }
@@ -341,7 +341,7 @@ namespace Solritra
                 soilIndicationPicker4.Items.Clear();
                 soilIndicationPicker4.IsVisible = false;
                
-                var selectedItem = Picker2.SelectedItem.ToString();
+                var selectedItem = picker.SelectedItem.ToString();
                 // This reads picker 1's current selection. That is non-null here because picker 2
                 // is only filled and shown after picker 1 has a selection.
                 if (soilIndicationPicker1.SelectedItem.ToString() == AppResources.SoilColor && selectedItem != AppResources.Other)
@@ -393,8 +393,8 @@ namespace Solritra
 
             soilIndicationPicker3.Unfocused += (sender, e) =>
             {
-                var Picker3 = sender as Picker;
-                if (Picker3.SelectedItem == null)
+                var picker = sender as Picker;
+                if (picker.SelectedItem == null)
                 {
                     return;
                 }
@@ -403,7 +403,7 @@ namespace Solritra
                 soilIndicationPicker4.Items.Clear();
                 soilIndicationPicker4.IsVisible = true;
 
-                var selectedItem = Picker3.SelectedItem.ToString();
+                var selectedItem = picker.SelectedItem.ToString();
                 // Only the root-structure path continues to level 4, giving an amount for the main
                 // or sub root. Light/Medium/Dark and the percentage answers stop here.
                 if (selectedItem == AppResources.MainRoot || selectedItem == AppResources.SubRoot)
@@ -430,15 +430,15 @@ namespace Solritra
             // earlier levels as they are.
             soilIndicationPicker4.Unfocused += (sender, e) =>
             {
-                var Picker4 = sender as Picker;
-                if (Picker4.SelectedItem == null)
+                var picker = sender as Picker;
+                if (picker.SelectedItem == null)
                 {
                     return;
                 }
                 lastSoilIndicatorLevel = 4;
                 soilIndicatorEntry.IsVisible = false;
 
-                var selectedItem = Picker4.SelectedItem.ToString();
+                var selectedItem = picker.SelectedItem.ToString();
                 if (selectedItem == AppResources.Other)
                 {
                     soilIndicatorEntry.IsVisible = true;
