@@ -6,11 +6,7 @@ using Solritra.Translation;
 using Xamarin.Forms;
 using System.ComponentModel;
 using AsNum.XFControls;
-using System.Linq;
-using Newtonsoft.Json.Linq;
-using Newtonsoft.Json;
 using Solritra.Common;
-using Newtonsoft.Json.Serialization;
 
 namespace Solritra
 {
