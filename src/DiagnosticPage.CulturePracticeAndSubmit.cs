@@ -363,7 +363,7 @@ namespace Solritra
                 messageText += $"Cl: {entryCl.Text}\r\n";
                 messageText += $"Na: {entryNa.Text}\r\n";
             }
-            messageText += $"\r\n";
+            messageText += "\r\n";
 
             messageText += "Water: ";
             for (int i = 1; i <= lastWaterLevel; i++)

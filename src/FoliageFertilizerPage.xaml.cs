@@ -512,7 +512,7 @@ namespace Solritra
 			}
 			catch (Exception ex)
 			{
-				HandleException(ex, $"Error");
+				HandleException(ex, "Error");
 			}
 			finally
 			{

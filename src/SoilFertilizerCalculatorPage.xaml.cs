@@ -220,7 +220,7 @@ namespace Solritra
                 var fertilizerNpkP = new FertilizerPPM()
                 {
                     Element = "P",
-                    SecondaryElement = $"P₂O₅",
+                    SecondaryElement = "P₂O₅",
                     CompositionSecondaryElement = 1,
                     PPM = decimal.TryParse(pEntry.Text, out value) ? kgPerPack * value / 100 : 0,
                 };
@@ -228,7 +228,7 @@ namespace Solritra
                 var fertilizerNpkK = new FertilizerPPM()
                 {
                     Element = "K",
-                    SecondaryElement = $"K₂O",
+                    SecondaryElement = "K₂O",
                     CompositionSecondaryElement = 1,
                     PPM = decimal.TryParse(kEntry.Text, out value) ? kgPerPack * value / 100 : 0,
                 };
