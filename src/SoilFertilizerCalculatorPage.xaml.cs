@@ -202,7 +202,7 @@ namespace Solritra
                     return;
                 }
 
-                List<FertilizerPPM> lsFertilizerPPMParms = new List<FertilizerPPM>();
+                List<FertilizerPPM> ppmList = new List<FertilizerPPM>();
 
                 decimal kgPerPack;
                 // The pack weight is optional. Without it, every N, P, K, Ca and Mg amount becomes 0.
@@ -250,16 +250,16 @@ namespace Solritra
                 };
 
                 // The nutrients are added in the same order as the entry rows on the screen.
-                lsFertilizerPPMParms.Add(fertilizerNpkN);
-                lsFertilizerPPMParms.Add(fertilizerNpkP);
-                lsFertilizerPPMParms.Add(fertilizerNpkK);
-                lsFertilizerPPMParms.Add(fertilizerNpkCa);
-                lsFertilizerPPMParms.Add(fertilizerNpkMg);
+                ppmList.Add(fertilizerNpkN);
+                ppmList.Add(fertilizerNpkP);
+                ppmList.Add(fertilizerNpkK);
+                ppmList.Add(fertilizerNpkCa);
+                ppmList.Add(fertilizerNpkMg);
 
                 // Resetting to the first step before pushing means that navigating back from the
                 // results shows the form from its start.
                 ShowFirstPage();
-                Navigation.PushAsync(new SoilFertilizerResultPage(selectedCrop.id.ToString(), phEntry.Text, ecEntry.Text, lsFertilizerPPMParms, kgPerPack, measurementUnitRadioGroup.SelectedItem as SelectListItem, cropProductionEntry.Text, plantArea, density1, density2, (int)totalPlant));
+                Navigation.PushAsync(new SoilFertilizerResultPage(selectedCrop.id.ToString(), phEntry.Text, ecEntry.Text, ppmList, kgPerPack, measurementUnitRadioGroup.SelectedItem as SelectListItem, cropProductionEntry.Text, plantArea, density1, density2, (int)totalPlant));
             }
             catch (Exception ex)
             {
