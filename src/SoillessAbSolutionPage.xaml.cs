@@ -49,7 +49,7 @@ namespace Solritra
      Element = "Ca",
      SecondaryElement = "N",
      Composition = 19.0m,
-     CompositionSecondaryElement = (decimal)15.5
+     CompositionSecondaryElement = 15.5m
  });
             _FertilizerPPMList1.Add(new FertilizerPPM
  {
@@ -63,7 +63,7 @@ namespace Solritra
  {
      Name = $"{AppResources.NitricAcid} (67%)",
      Element = "N",
-     Composition = (decimal)14.74
+     Composition = 14.74m
  });
             _FertilizerPPMList1.Add(new FertilizerPPM
  {
@@ -75,7 +75,7 @@ namespace Solritra
  {
      Name = $"{AppResources.IronChelate} (13.3%)",
      Element = "Fe",
-     Composition = (decimal)13.3
+     Composition = 13.3m
  });
 
             // The list is sized to show every row without inner scrolling: RowHeight 60 per row
@@ -152,13 +152,13 @@ namespace Solritra
  {
      Name = AppResources.Solubor,
      Element = "B",
-     Composition = (decimal)20.5
+     Composition = 20.5m
  });
             _FertilizerPPMList2.Add(new FertilizerPPM
  {
      Name = AppResources.Borax,
      Element = "B",
-     Composition = (decimal)11.2
+     Composition = 11.2m
  });
             _FertilizerPPMList2.Add(new FertilizerPPM
  {
@@ -176,7 +176,7 @@ namespace Solritra
  {
      Name = AppResources.ZincChelate,
      Element = "Zn",
-     Composition = (decimal)14.2
+     Composition = 14.2m
  });
             _FertilizerPPMList2.Add(new FertilizerPPM
  {
@@ -208,18 +208,18 @@ namespace Solritra
             ppmListView2.ItemsSource = _FertilizerPPMList2;
         }
 
-        void PPM_TextChanged(object entry, TextChangedEventArgs e)
+        void PPM_TextChanged(object sender, TextChangedEventArgs e)
         {
-            var sender = (Entry)entry;
+            var entry = (Entry)sender;
             decimal newValue;
-            if (!string.IsNullOrEmpty(sender.Text) && decimal.TryParse(sender.Text, out newValue))
+            if (!string.IsNullOrEmpty(entry.Text) && decimal.TryParse(entry.Text, out newValue))
             {
                 // Entries are matched to fertilizers by display name (ClassId is bound to Name),
                 // so names must be unique across both tank lists; tank A is searched first.
-                var fertilizer = _FertilizerPPMList1.FirstOrDefault(fe => fe.Name == sender.ClassId);
+                var fertilizer = _FertilizerPPMList1.FirstOrDefault(fe => fe.Name == entry.ClassId);
                 if (fertilizer == null)
                 {
-                    fertilizer = _FertilizerPPMList2.FirstOrDefault(fe => fe.Name == sender.ClassId);
+                    fertilizer = _FertilizerPPMList2.FirstOrDefault(fe => fe.Name == entry.ClassId);
                 }
 
                 fertilizer.PPM = newValue;
@@ -233,7 +233,7 @@ namespace Solritra
                 // Grams are only recalculated when a ppm entry changes. Editing the tank volume or
                 // the factor later leaves earlier rows stale until their ppm is retyped.
                 decimal tankVolume = 0;
-                var rawFactor = ((SelectListItem)concentrationFactorRadioGroup.SelectedItem).Id;
+                var concentrationFactor = ((SelectListItem)concentrationFactorRadioGroup.SelectedItem).Id;
                 // If the tank volume is empty or not a number, GramsNeeded keeps its previous
                 // value and is not set to zero.
                 if (decimal.TryParse(tankVolumeEntry.Text.Trim(), out tankVolume))
@@ -242,13 +242,13 @@ namespace Solritra
                     // final solution. Multiplying by the volume and the factor gives grams for the
                     // concentrated stock tank. For example, 150 ppm Ca, 19%, a 100 L tank and
                     // 1:100 gives 150 / 19 / 10 * 100 * 100 = 7894.74 g.
-                    fertilizer.GramsNeeded = decimal.Round(newValue / fertilizer.Composition / 10 * tankVolume * rawFactor, 2);
+                    fertilizer.GramsNeeded = decimal.Round(newValue / fertilizer.Composition / 10 * tankVolume * concentrationFactor, 2);
                 }
             }
             else
             {
                 // A cleared entry takes its fertilizer out of the solution and the totals.
-                var fertilizer = _FertilizerPPMList1.Union(_FertilizerPPMList2).First(fe => fe.Name == sender.ClassId);
+                var fertilizer = _FertilizerPPMList1.Union(_FertilizerPPMList2).First(fe => fe.Name == entry.ClassId);
                 fertilizer.PPM = null;
                 fertilizer.SecondaryElementPPM = null;
                 fertilizer.GramsNeeded = null;
@@ -265,12 +265,12 @@ namespace Solritra
 
         void OnCalculate(object sender, EventArgs e)
         {
-            var rawFactor = ((SelectListItem)concentrationFactorRadioGroup.SelectedItem).Id;
+            var concentrationFactor = ((SelectListItem)concentrationFactorRadioGroup.SelectedItem).Id;
             // Both tanks are passed together as one list; the result page receives the factor
             // separately.
             var ppmList = _FertilizerPPMList1.Union(_FertilizerPPMList2).ToList();
 
-            SoillessResultPage soillessSolutionResultPage = new SoillessResultPage(crop.id, rawFactor, ppmList);
+            SoillessResultPage soillessSolutionResultPage = new SoillessResultPage(crop.id, concentrationFactor, ppmList);
             Navigation.PushAsync(soillessSolutionResultPage);
         }
 

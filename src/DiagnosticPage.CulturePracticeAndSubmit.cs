@@ -6,11 +6,7 @@ using Solritra.Translation;
 using Xamarin.Forms;
 using System.ComponentModel;
 using AsNum.XFControls;
-using System.Linq;
-using Newtonsoft.Json.Linq;
-using Newtonsoft.Json;
 using Solritra.Common;
-using Newtonsoft.Json.Serialization;
 
 namespace Solritra
 {
@@ -20,7 +16,7 @@ namespace Solritra
 
         private void SetCulturePractice()
         {
-            //fields are declared / initialized in xaml codebehind
+            //fields are declared in DiagnosticPage.Controls.cs and built in DiagnosticPage.Layout.cs
             culturePracticePicker1.Items.Add(AppResources.Land);
             culturePracticePicker1.Items.Add(AppResources.Irrigation);
             culturePracticePicker1.Items.Add(AppResources.Foliage);
@@ -260,16 +256,15 @@ namespace Solritra
             try
             {
                 UserDialogs.Instance.ShowLoading();
-                string stringResult = string.Empty;
 
-                string url1 = "https://api.mailgun.net/v3";
-                string url2 = "mail.clinic.example";
-                string key = "YOUR_MAILGUN_API_KEY";
+                string mailgunBaseUrl = "https://api.mailgun.net/v3";
+                string mailDomain = "mail.clinic.example";
+                string apiKey = "YOUR_MAILGUN_API_KEY";
                 // Mailgun's messages endpoint is addressed by domain under the v3 base URL. It
                 // uses basic auth with the fixed user name "api" and the key as the password. The
                 // response body is read but not used.
-                stringResult = await $"{url1}/{url2}/messages"
-                        .WithBasicAuth("api", key)
+                await $"{mailgunBaseUrl}/{mailDomain}/messages"
+                        .WithBasicAuth("api", apiKey)
                         .PostMultipartAsync(cfg =>
                         {
                             GenerateMailgunParameters(cfg);
@@ -368,7 +363,7 @@ namespace Solritra
                 messageText += $"Cl: {entryCl.Text}\r\n";
                 messageText += $"Na: {entryNa.Text}\r\n";
             }
-            messageText += $"\r\n";
+            messageText += "\r\n";
 
             messageText += "Water: ";
             for (int i = 1; i <= lastWaterLevel; i++)

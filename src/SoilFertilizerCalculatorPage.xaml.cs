@@ -168,20 +168,20 @@ namespace Solritra
         /// </summary>
         void DensityTextChanged(object sender, TextChangedEventArgs e)
         {
-            decimal.TryParse(mainLayout.FindByName<Entry>("densityEntry1").Text, out density1);
-            decimal.TryParse(mainLayout.FindByName<Entry>("densityEntry2").Text, out density2);
+            decimal.TryParse(densityEntry1.Text, out density1);
+            decimal.TryParse(densityEntry2.Text, out density2);
             // A blank or unparsable spacing entry parses as 0, so the product stays 0 until both
             // sides hold numbers. Validate relies on this to demand a spacing.
             density = density1 * density2;
 
-            // Skipping here avoids a division by zero in CalculateEntity. It also leaves plantArea
+            // Skipping here avoids a division by zero in CalculateTotalPlant. It also leaves plantArea
             // and totalPlant at their last computed values.
             if (density == 0)
             {
                 return;
             }
 
-            CalculateEntity();
+            CalculateTotalPlant();
         }
 
         void OnNext(object sender, EventArgs e)
@@ -192,8 +192,6 @@ namespace Solritra
 
         void OnCalculate(object sender, EventArgs e)
         {
-            int i = 1;
-
             try
             {
                 // On a failed check the form returns to the first step, where the area and spacing
@@ -204,7 +202,7 @@ namespace Solritra
                     return;
                 }
 
-                List<FertilizerPPM> lsFertilizerPPMParms = new List<FertilizerPPM>();
+                List<FertilizerPPM> ppmList = new List<FertilizerPPM>();
 
                 decimal kgPerPack;
                 // The pack weight is optional. Without it, every N, P, K, Ca and Mg amount becomes 0.
@@ -215,23 +213,23 @@ namespace Solritra
                 {
                     Element = "N",
                     SecondaryElement = Translation.AppResources.NITROGEN,
-                    CompositionSecondaryElement = i,
+                    CompositionSecondaryElement = 1,
                     PPM = decimal.TryParse(nEntry.Text, out value) ? kgPerPack * value / 100 : 0,
                 };
 
                 var fertilizerNpkP = new FertilizerPPM()
                 {
                     Element = "P",
-                    SecondaryElement = $"P₂O₅",
-                    CompositionSecondaryElement = i,
+                    SecondaryElement = "P₂O₅",
+                    CompositionSecondaryElement = 1,
                     PPM = decimal.TryParse(pEntry.Text, out value) ? kgPerPack * value / 100 : 0,
                 };
 
                 var fertilizerNpkK = new FertilizerPPM()
                 {
                     Element = "K",
-                    SecondaryElement = $"K₂O",
-                    CompositionSecondaryElement = i,
+                    SecondaryElement = "K₂O",
+                    CompositionSecondaryElement = 1,
                     PPM = decimal.TryParse(kEntry.Text, out value) ? kgPerPack * value / 100 : 0,
                 };
 
@@ -239,7 +237,7 @@ namespace Solritra
                 {
                     Element = "Ca",
                     SecondaryElement = Translation.AppResources.CALCIUM,
-                    CompositionSecondaryElement = i,
+                    CompositionSecondaryElement = 1,
                     PPM = decimal.TryParse(caEntry.Text, out value) ? kgPerPack * value / 100 : 0,
                 };
 
@@ -247,21 +245,21 @@ namespace Solritra
                 {
                     Element = "Mg",
                     SecondaryElement = Translation.AppResources.MAGNESIUM,
-                    CompositionSecondaryElement = i,
+                    CompositionSecondaryElement = 1,
                     PPM = decimal.TryParse(mgEntry.Text, out value) ? kgPerPack * value / 100 : 0,
                 };
 
                 // The nutrients are added in the same order as the entry rows on the screen.
-                lsFertilizerPPMParms.Add(fertilizerNpkN);
-                lsFertilizerPPMParms.Add(fertilizerNpkP);
-                lsFertilizerPPMParms.Add(fertilizerNpkK);
-                lsFertilizerPPMParms.Add(fertilizerNpkCa);
-                lsFertilizerPPMParms.Add(fertilizerNpkMg);
+                ppmList.Add(fertilizerNpkN);
+                ppmList.Add(fertilizerNpkP);
+                ppmList.Add(fertilizerNpkK);
+                ppmList.Add(fertilizerNpkCa);
+                ppmList.Add(fertilizerNpkMg);
 
                 // Resetting to the first step before pushing means that navigating back from the
                 // results shows the form from its start.
                 ShowFirstPage();
-                Navigation.PushAsync(new SoilFertilizerResultPage(selectedCrop.id.ToString(), phEntry.Text, ecEntry.Text, lsFertilizerPPMParms, kgPerPack, measurementUnitRadioGroup.SelectedItem as SelectListItem, cropProductionEntry.Text, plantArea, density1, density2, (int)totalPlant));
+                Navigation.PushAsync(new SoilFertilizerResultPage(selectedCrop.id.ToString(), phEntry.Text, ecEntry.Text, ppmList, kgPerPack, measurementUnitRadioGroup.SelectedItem as SelectListItem, cropProductionEntry.Text, plantArea, density1, density2, (int)totalPlant));
             }
             catch (Exception ex)
             {
@@ -328,7 +326,7 @@ namespace Solritra
             nextLayout.IsVisible = false;
         }
 
-        void CalculateEntity()
+        void CalculateTotalPlant()
         {
             // An empty area field, or one not yet a number (such as "."), counts as 1 of the
             // selected unit, so a plant count can still be shown while the field is being edited.
